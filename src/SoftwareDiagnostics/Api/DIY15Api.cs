@@ -1,0 +1,28 @@
+using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.Logger;
+using Torritix.DordeTor.Client.MessageRouter.Handler;
+using Torritix.DordeTor.Client.MessageRouter;
+using System.Runtime.Versioning;
+
+namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics.Api
+{
+    /// <summary>
+    /// Handler for the DIY15 request. Like the other DIY handlers it holds no logic and hands the
+    /// unchanged message to the shared diagnostics processor.
+    /// </summary>
+    [SupportedOSPlatform("windows")]
+    internal class DIY15Api : BaseHandler
+    {
+        private readonly ISoftwareDiagsInvokeProcessor _softwareDiagsInvokeProcessor;
+        public DIY15Api(ISoftwareDiagsInvokeProcessor softwareDiagsInvokeProcessor,
+             IMessageRouterManager messageRouterManager) : base(messageRouterManager)
+        {
+            _softwareDiagsInvokeProcessor = softwareDiagsInvokeProcessor;
+        }
+        public override void Invoke(MessageResponse message)
+        {
+            // Runs on the caller's thread, so Invoke returns only when the processor returns.
+            _softwareDiagsInvokeProcessor.ApiInvokeProcessor(message);
+        }
+    }
+}

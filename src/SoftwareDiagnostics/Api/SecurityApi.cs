@@ -1,0 +1,30 @@
+using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.MessageRouter.Handler;
+using Torritix.DordeTor.Client.MessageRouter;
+using System.Runtime.Versioning;
+
+namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics.Api
+{
+    /// <summary>
+    /// Handler for the security request. It keeps no state and relays the message unchanged to the
+    /// shared diagnostics processor.
+    /// </summary>
+    [SupportedOSPlatform("windows")]
+    internal sealed class SecurityApi : BaseHandler
+    {
+        private readonly ISoftwareDiagsInvokeProcessor _softwareDiagsInvokeProcessor;
+
+        public SecurityApi(ISoftwareDiagsInvokeProcessor softwareDiagsInvokeProcessor,
+           IMessageRouterManager messageRouterManager) : base(messageRouterManager)
+        {
+            _softwareDiagsInvokeProcessor = softwareDiagsInvokeProcessor;
+        }
+
+        public override void Invoke(MessageResponse message)
+        {
+            // Runs on the caller's thread, so Invoke returns only when the processor returns.
+            _softwareDiagsInvokeProcessor.ApiInvokeProcessor(message);
+        }
+
+    }
+}

@@ -1,0 +1,28 @@
+using Torritix.DordeTor.Client.MessageRouter.Handler;
+using System.Runtime.Versioning;
+using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.Logger;
+using Torritix.DordeTor.Client.MessageRouter;
+
+namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics.Api
+{
+    /// <summary>
+    /// Handler for the tune-performance request. It keeps no state and relays the message unchanged
+    /// to the shared diagnostics processor.
+    /// </summary>
+    [SupportedOSPlatform("windows")]
+    internal class TunePerformanceApi : BaseHandler
+    {
+        private readonly ISoftwareDiagsInvokeProcessor _softwareDiagsInvokeProcessor;
+        public TunePerformanceApi(ISoftwareDiagsInvokeProcessor softwareDiagsInvokeProcessor, IMessageRouterManager messageRouterManager) : base(messageRouterManager)
+        {
+            _softwareDiagsInvokeProcessor = softwareDiagsInvokeProcessor;
+        }
+
+        public override void Invoke(MessageResponse message)
+        {
+            // Runs on the caller's thread, so Invoke returns only when the processor returns.
+            _softwareDiagsInvokeProcessor.ApiInvokeProcessor(message);
+        }
+    }
+}

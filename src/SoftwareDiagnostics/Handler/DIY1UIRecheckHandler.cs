@@ -1,0 +1,41 @@
+using Torritix.DordeTor.Client.Logger;
+using Torritix.DordeTor.Client.MessageRouter.Handler;
+using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.MessageRouter;
+using System.Runtime.Versioning;
+
+namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics.Handler
+{
+    /// <summary>
+    /// Sends DIY1 recheck messages from the UI to the shared invoke processor after acknowledging
+    /// them.
+    /// </summary>
+    [SupportedOSPlatform("windows")]
+    internal class DIY1UIRecheckHandler : BaseHandler
+    {
+        #region Private Member Variables
+        private readonly ISoftwareDiagsInvokeProcessor _softwareDiagsInvokeProcessor;
+        private readonly ILogger Logger = LogManager.GetLogger(typeof(DIY1UIRecheckHandler));
+        #endregion
+
+        #region Constructor
+        public DIY1UIRecheckHandler(ISoftwareDiagsInvokeProcessor softwareDiagsInvokeProcessor, IMessageRouterManager messageRouterManager)
+            : base(messageRouterManager)
+        {
+            _softwareDiagsInvokeProcessor = softwareDiagsInvokeProcessor;
+        }
+        #endregion
+
+        #region Public Methods
+        public override void Invoke(BaseModel message)
+        {
+            Logger.Info("Processing DIY1 Recheck message from UI");
+            base.Invoke(message);
+            // The acknowledgement is sent before processing starts, so the UI gets it whatever the
+            // scan outcome.
+            base.SendAckMessageToExternalClient(message);
+            _softwareDiagsInvokeProcessor.HandlerInvokeProcessor(message);
+        }
+        #endregion
+    }
+}
