@@ -118,7 +118,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                                     PluginResolver.GetInternalPlugin(
                                   UIPlugin.UIAgent,
                                   typeof(ICentralDataStore)
-                        ) as ICentralDataStore, sourceType: EScanSource.Startup);
+                        ) as ICentralDataStore, source: EScanSource.Startup);
         }
 
 

@@ -23,6 +23,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
         /// <summary>
         /// Ok
         /// </summary>
-        Ok = 3
+        Ok = 3,
+
+        /// <summary>
+        /// TakeOver
+        /// </summary>
+        TakeOver = 4
     }
 }

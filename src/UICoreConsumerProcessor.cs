@@ -6,7 +6,7 @@ using Torritix.DordeTor.Client.DomainModel.Notification;
 using Torritix.DordeTor.Client.MessageRouter;
 using Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics;
 using Torritix.DordeTor.Client.Plugin.UICore.Processor;
-using Torritix.DordeTor.Client.Plugin.UICore.ResponseModel;
+using Torritix.DordeTor.Client.ServiceRegistry;
 using Torritix.DordeTor.Client.Utilities;
 using Torritix.DordeTor.Client.Utilities.Contracts;
 using Microsoft.AspNetCore.Http;

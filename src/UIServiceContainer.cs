@@ -475,6 +475,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                     _serviceRegistryCollections.AddSingleton<IBaseHandler, DriversDownloadDNDDetailsHandler>();
                     _serviceRegistryCollections.AddSingleton<IBaseHandler, DriversDownloadInstallHandler>();
                     _serviceRegistryCollections.AddSingleton<IBaseHandler, DriversDownloadStartHandler>();
+                    _serviceRegistryCollections.AddSingleton<IBaseHandler, DriversDownloadReStartHandler>();
                     _serviceRegistryCollections.AddSingleton<IBaseHandler, DriverInstallApi>();
                     _serviceRegistryCollections.AddSingleton<IBaseHandler, DriverScanApi>();
                     _serviceRegistryCollections.AddSingleton<IDriverHelper, DriverHelper>();

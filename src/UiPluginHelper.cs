@@ -614,7 +614,7 @@ public static class UiPluginHelper
     /// </summary>
     /// <param name="pluginResolver">instance of <see cref="IPluginResolver"/></param>
     /// <param name="debugLogType">Type of logs to be collected</param>
-    public static void UploadLogsOnFailure(IPluginResolver pluginResolver, EDebugLogType debugLogType)
+    public static void UploadLogsOnFailure(IPluginResolver pluginResolver, EDebugLogType debugLogType = EDebugLogType.Agent)
     {
         Logger.Info("Uploading debug logs in failure case");
 

@@ -11,7 +11,7 @@ using System.Threading.Tasks;using static Torritix.DordeTor.Client.DomainModel.E
 
 namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers
 {
-    using Extension = Utilities.Extension;
+    using Extension = Torritix.DordeTor.Client.Utilities.Extension;
 
     /// <summary>
     /// Receives progress events from the driver manager during a driver update and clears the

@@ -112,10 +112,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers
             return response;
         }
 
-        public BaseModel FormBaseModelErrorReponseToUI(CommandMapping commandMapping, EScanSource source)
+        public BaseModel FormBaseModelErrorReponseToUI(CommandMapping commandMapping, EClientSource source = EClientSource.UI)
         {
             // Status starts true and no error details are set, so callers must add them. Target is
-            // the scan source passed in.
+            // the client passed in, the UI unless another is given.
             var baseModelMessage = new BaseModel()
             {
                 MetaData = new MetaData()

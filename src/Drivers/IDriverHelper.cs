@@ -21,7 +21,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers
         /// <param name="commandMapping">Command mapping</param>
         /// <param name="source">Scan source</param>
         /// <returns>BaseModel</returns>
-        BaseModel FormBaseModelErrorReponseToUI(CommandMapping commandMapping, EScanSource source);
+        BaseModel FormBaseModelErrorReponseToUI(CommandMapping commandMapping, EClientSource source = EClientSource.UI);
 
         /// <summary>
         /// Gets or sets whether cancel was clicked

@@ -8,7 +8,6 @@ using Torritix.DordeTor.Client.DomainModel.DriverUpdate;
 using Torritix.DordeTor.Client.Logger;
 using Torritix.DordeTor.Client.MessageRouter;
 using Torritix.DordeTor.Client.Plugin.UICore;
-using Torritix.DordeTor.Client.Plugin.UICore.DataAccess.Entities;
 using Torritix.DordeTor.Client.Plugin.UICore.DataStore;
 using Torritix.DordeTor.Client.Plugin.UICore.FeatureMappings;
 using Torritix.DordeTor.Client.Plugin.UICore.History;
@@ -921,14 +920,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             {
                 MessageHeader = new MessageHeader()
                 {
-                    Command = new CommandMapping
-                    {
-                        MessageID = "UIHomePage",
-                        Command = "SogSummary"
-                    }
+                    MessageID = "UIHomePage",
+                    Command = "SogSummary"
                 }
             };
-            BaseModel response = UiPluginHelper.FormBaseModelReponseToUI(request.MessageHeader.Command);
+            BaseModel response = UiPluginHelper.FormBaseModelReponseToUI(new CommandMapping { MessageID = request.MessageHeader.MessageID, Command = request.MessageHeader.Command });
             response.MessageHeader.Message.Add("HistorySummary", Get90DaysHistorySummary());
             Logger.Debug($"Get 90Days HistorySummary, Is Init extension sent: {_uICoreProcessor.IsInitUiExtnSent}");
             if (!_uICoreProcessor.IsInitUiExtnSent)

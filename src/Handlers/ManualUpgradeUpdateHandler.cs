@@ -60,7 +60,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 BaseModel baseModel = UiPluginHelper.FormBaseModelReponseToUI(new CommandMapping { Command = "CloseUI", MessageID = "Terminate" }, null);
                 // The UI is closed even when the launch failed, because this runs once the
                 // response is sent.
-                _terminateHelper.CloseUI(baseModel);
+                _terminateHelper.CloseUI(baseModel, false);
             }
             catch (Exception ex)
             {

@@ -78,7 +78,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 // work, so code waiting on InitUiExtnAutoReset blocks until this particular
                 // response has gone out.
                 UICoreProcessor.IsInitUiExtnSent = false;
-                UICoreProcessor.InitUiExtnAutoReset = new(false);
+                UICoreProcessor.InitUiExtnAutoReset = new AutoResetEvent(false);
                 // Reads the user's alert choice first, because a Skip or NotNow action turns the
                 // reply into a redirect to the Home page instead of a plain init payload.
                 bool isSelfHealAction = HardwareStatusForCriticalAndWarningAlert(message);

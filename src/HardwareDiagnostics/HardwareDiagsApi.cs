@@ -1,3 +1,4 @@
+using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DiagsHelper;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.Logger;
@@ -255,7 +256,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics
                 HardwareDiagsEventProcessor.FlushStateAfterScan();
                 return true;
             }
-            if (message.ResponseData is SystemInformation) //enumeration result
+            if (message.ResponseData is DomainModel.SystemInformation) //enumeration result
             {
                 Logger.Debug("Got response for Hardware Run Test - Enumeration");
                 // Only the 100 percent message carries the full enumeration. Earlier messages

@@ -64,7 +64,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics
             IScheduler scheduler = pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IScheduler)) as IScheduler;
             // A response that is not SystemInformation leaves this null, and the null is passed on
             // to GetFinalEnumerationResult.
-            SystemInformation systemInformation = responseData as SystemInformation;
+            DomainModel.SystemInformation systemInformation = responseData as DomainModel.SystemInformation;
             HardwareDiagsUtility.CachedEnumerationData = new EnumerationData()
             {
                 systemInformation = systemInformation,

@@ -6,8 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Torritix.DordeTor.Client.Plugin.UICore.WebServices;
-using Torritix.DordeTor.Client.Plugin.UICore.Handlers.History.DriveDetails;
+using static Torritix.DordeTor.Client.Plugin.UICore.Handlers.History.DriveDetails;
 using System.Runtime.Versioning;
 
 namespace Torritix.DordeTor.Client.Plugin.UICore.History

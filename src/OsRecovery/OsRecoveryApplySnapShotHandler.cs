@@ -14,7 +14,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
     /// OsRecovery ApplySnapshot Handler
     /// </summary>
     [SupportedOSPlatform("windows")]
-    public class OsRecoveryApplySnapShotHandler : Handler.BaseHandler
+    public class OsRecoveryApplySnapShotHandler : MessageRouter.Handler.BaseHandler
     {
         #region Members
 

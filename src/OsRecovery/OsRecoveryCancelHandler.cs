@@ -12,7 +12,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
     /// OsRecovery Cancel Handler
     /// </summary>
     [SupportedOSPlatform("windows")]
-    public class OsRecoveryCancelHandler : Handler.BaseHandler
+    public class OsRecoveryCancelHandler : MessageRouter.Handler.BaseHandler
     {
         #region Members
 

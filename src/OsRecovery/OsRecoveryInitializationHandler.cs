@@ -9,7 +9,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
     /// OsRecovery Initialization Handler
     /// </summary>
     [SupportedOSPlatform("windows")]
-    public class OsRecoveryInitializationHandler : Handler.BaseHandler
+    public class OsRecoveryInitializationHandler : MessageRouter.Handler.BaseHandler
     {
         #region Members
 

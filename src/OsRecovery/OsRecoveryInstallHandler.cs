@@ -14,7 +14,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
     /// OsRecovery Install Handler
     /// </summary>
     [System.Runtime.Versioning.SupportedOSPlatform("windows")]
-    public class OsRecoveryInstallHandler : Handler.BaseHandler
+    public class OsRecoveryInstallHandler : MessageRouter.Handler.BaseHandler
     {
         #region Members
 

@@ -9,7 +9,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
     /// Handler for OS Recovery Retry
     /// </summary>
     [SupportedOSPlatform("windows")]
-    public class OsRecoveryRetryHandler : Handler.BaseHandler
+    public class OsRecoveryRetryHandler : MessageRouter.Handler.BaseHandler
     {
         #region Members
 

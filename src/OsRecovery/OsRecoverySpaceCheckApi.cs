@@ -11,7 +11,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
     /// SpaceCheckApi Handler
     /// </summary>
     [SupportedOSPlatform("windows")]
-    public class OsRecoverySpaceCheckApi : Handler.BaseHandler
+    public class OsRecoverySpaceCheckApi : MessageRouter.Handler.BaseHandler
     {
         #region Members
 

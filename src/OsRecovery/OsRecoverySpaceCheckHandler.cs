@@ -9,7 +9,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
     /// OS Recovery Space Check Handler
     /// </summary>
     [SupportedOSPlatform("windows")]
-    public class OsRecoverySpaceCheckHandler : Handler.BaseHandler
+    public class OsRecoverySpaceCheckHandler : MessageRouter.Handler.BaseHandler
     {
         #region Members
 

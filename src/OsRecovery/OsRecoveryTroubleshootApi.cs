@@ -11,7 +11,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
     /// Handler for OsRecovery
     /// </summary>
     [SupportedOSPlatform("windows")]
-    public class OsRecoveryTroubleshootApi : Handler.BaseHandler
+    public class OsRecoveryTroubleshootApi : MessageRouter.Handler.BaseHandler
     {
         #region Members
 

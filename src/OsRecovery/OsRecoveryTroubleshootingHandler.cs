@@ -9,7 +9,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
     /// OS Recovery Troubleshooting Handler
     /// </summary>
     [SupportedOSPlatform("windows")]
-    public class OsRecoveryTroubleshootingHandler : Handler.BaseHandler
+    public class OsRecoveryTroubleshootingHandler : MessageRouter.Handler.BaseHandler
     {
         #region Members
 

@@ -11,7 +11,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
     /// Handler for OS Recovery UI
     /// </summary>
     [SupportedOSPlatform("windows")]
-    public class OsRecoveryUIInitHandler : Handler.BaseHandler
+    public class OsRecoveryUIInitHandler : MessageRouter.Handler.BaseHandler
     {
         #region Members
 

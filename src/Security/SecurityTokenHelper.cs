@@ -1,3 +1,4 @@
+using KeyCodeConverters = Torritix.DordeTor.Client.Utilities.KeyCodeConverters;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.Logger;

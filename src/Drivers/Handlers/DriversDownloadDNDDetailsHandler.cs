@@ -12,7 +12,7 @@ using Torritix.DordeTor.Client.SystemInformation.RDP;
 using Torritix.DordeTor.Client.ServiceRegistry;
 using System.Runtime.Versioning;
 using static Torritix.DordeTor.Client.DomainModel.EventUtil;
-using static Torritix.DordeTor.Client.DomainModel.ApplicationConstants;
+using static Torritix.DordeTor.Client.Plugin.UICore.Utilities.ApplicationConstants;
 
 namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers.Handlers
 {

@@ -1,3 +1,4 @@
+using MigrationReportSummary = Torritix.DordeTor.Client.DomainModel.MigrationReportSummary;
 using Microsoft.AspNetCore.Http;
 using System;
 using System.Collections.Generic;

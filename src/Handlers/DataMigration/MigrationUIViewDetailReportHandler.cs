@@ -1,3 +1,4 @@
+using MigrationReportSummary = Torritix.DordeTor.Client.DomainModel.MigrationReportSummary;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.Logger;

@@ -147,7 +147,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
             if (((Dictionary<string, object>)request.MessageHeader.Message).ContainsKey(EDordeTorSettings.WinHTTPProxySettings.ToString()))
             {
                 ICentralDataStore dataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
-                var proxyConnDetails = JsonSerializer.Deserialize<Proxy>(JsonSerializer.Serialize(((Dictionary<string, object>)request.MessageHeader.Message)[EDordeTorSettings.WinHTTPProxySettings.ToString()], null), JsonSerializerOptionsUtility.JsonSerializeOverLoadedConverterOptions());
+                var proxyConnDetails = JsonSerializer.Deserialize<Proxy>(JsonSerializer.Serialize(((Dictionary<string, object>)request.MessageHeader.Message)[EDordeTorSettings.WinHTTPProxySettings.ToString()], (JsonSerializerOptions)null), JsonSerializerOptionsUtility.JsonSerializeOverLoadedConverterOptions());
 
                 Logger.Info("Validating the fields");
                 ValidateFields(proxyConnDetails);
@@ -164,7 +164,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
 
         private void UpdatePrivacyAndBitlockerSettings(BaseModel request)
         {
-            var deserializedRequestMessage = JsonSerializer.Deserialize<Dictionary<string, object>>(JsonSerializer.Serialize(((Dictionary<string, object>)request.MessageHeader.Message)[EDordeTorSettings.PrivacyAndBitlockerSettings.ToString()], null), null);
+            var deserializedRequestMessage = JsonSerializer.Deserialize<Dictionary<string, object>>(JsonSerializer.Serialize(((Dictionary<string, object>)request.MessageHeader.Message)[EDordeTorSettings.PrivacyAndBitlockerSettings.ToString()], (JsonSerializerOptions)null), (JsonSerializerOptions)null);
             // Update only if request is created in proper format
             if (deserializedRequestMessage.Count > 0)
             {
@@ -209,7 +209,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
 
         private void UpdateNotificationSettings(BaseModel request)
         {
-            var deserializedMessage = JsonSerializer.Deserialize<Dictionary<string, object>>(JsonSerializer.Serialize(((Dictionary<string, object>)request.MessageHeader.Message)[EDordeTorSettings.NotificationSettings.ToString()], null), null);
+            var deserializedMessage = JsonSerializer.Deserialize<Dictionary<string, object>>(JsonSerializer.Serialize(((Dictionary<string, object>)request.MessageHeader.Message)[EDordeTorSettings.NotificationSettings.ToString()], (JsonSerializerOptions)null), (JsonSerializerOptions)null);
             INotificationManager dataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
             if (deserializedMessage.Count > 0)
             {

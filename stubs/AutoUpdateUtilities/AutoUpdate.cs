@@ -1,0 +1,69 @@
+// Stand-in for the framework's auto-update checker (AutoUpdateUtilities): asks the update server for the latest version.
+using System.Net;
+using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.Logger;
+
+namespace Torritix.DordeTor.Client.AutoUpdateUtilities
+{
+    public class AutoUpdate : IAutoUpdate
+    {
+        private static readonly ILogger Logger = LogManager.GetLogger(typeof(AutoUpdate));
+
+        /// <summary>
+        /// The server answers GET {FtpServerPath}{projectType} with the latest version ("1.2.3.4");
+        /// the installed version is currentVersion, or the registry's when that is empty.
+        /// </summary>
+        public bool CheckForAutoUpdate(string currentVersion, string projectType, string registryVersion, IWebProxy proxy)
+        {
+            AutoUpdateConstants.ProductToBeInstalled = null;
+            try
+            {
+                using var client = CreateClient(proxy);
+                var latest = Version.Parse(client.GetStringAsync(AutoUpdateConstants.FtpServerPath + projectType).GetAwaiter().GetResult().Trim());
+                var installed = Version.Parse(string.IsNullOrEmpty(currentVersion) ? registryVersion : currentVersion);
+                if (latest <= installed)
+                {
+                    return false;
+                }
+
+                AutoUpdateConstants.ProductToBeInstalled = new AutoUpdateConstants.ProductDetails
+                {
+                    Version = new AutoUpdateConstants.ProductVersion
+                    {
+                        MajorVersion = latest.Major,
+                        MinorVersion = latest.Minor,
+                        BuildNumber = Math.Max(latest.Build, 0),
+                        Revision = Math.Max(latest.Revision, 0)
+                    }
+                };
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error($"Update check for {projectType} failed: {ex.Message}");
+                return false;
+            }
+        }
+
+        public void DownloadHashDb(string url, IWebProxy proxy)
+        {
+            try
+            {
+                using var client = CreateClient(proxy);
+                var bytes = client.GetByteArrayAsync(url).GetAwaiter().GetResult();
+                var path = Path.Combine(AppContext.BaseDirectory, Path.GetFileName(new Uri(url).LocalPath));
+                File.WriteAllBytes(path, bytes);
+                Logger.Info($"Hash DB saved to {path}.");
+            }
+            catch (Exception ex)
+            {
+                Logger.Error($"Hash DB download from {url} failed: {ex.Message}");
+            }
+        }
+
+        private static HttpClient CreateClient(IWebProxy proxy)
+        {
+            return new HttpClient(new HttpClientHandler { Proxy = proxy, UseProxy = proxy != null });
+        }
+    }
+}

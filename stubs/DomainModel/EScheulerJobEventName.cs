@@ -1,0 +1,29 @@
+// Stand-in for the framework's EScheulerJobEventName enum (DomainModel).
+namespace Torritix.DordeTor.Client.DomainModel
+{
+    public enum EScheulerJobEventName
+    {
+        AutoLaunchMigrationNotification,
+        CachedEnumeration,
+        DCHClientIOTScan,
+        DataMigrationEraseNotification,
+        DataMigrationRemindMeLaterNotification,
+        EraseEventNotification,
+        HandleForIotRequestIdClean,
+        MigrationEraseNotification,
+        MigrationEventNotification,
+        MigrationRemindMeLater,
+        OSRecoveryBackUpCheck,
+        OSRecoveryDiskSizeIncreased,
+        OSRecoveryDiskSizeReduced,
+        OSRecoveryFreeSpaceMonthlyCheck,
+        OsRecoveryBackUpJob,
+        OsRecoveryFreeSpaceIncreaseJob,
+        OsRecoveryFreeSpaceMonthlyJob,
+        OsRecoveryFreeSpaceReducedJob,
+        OsRecoveryScheduledScanJob,
+        OsRecoveryServiceStartJob,
+        OsRecoverySuccess,
+        OsRecoveryTimerRegister,
+    }
+}

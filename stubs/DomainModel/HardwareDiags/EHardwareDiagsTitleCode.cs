@@ -1,0 +1,14 @@
+// Stand-in for the framework's EHardwareDiagsTitleCode enum (DomainModel.HardwareDiags).
+namespace Torritix.DordeTor.Client.DomainModel.HardwareDiags
+{
+    /// <remarks>
+    /// Alert title codes ("Title_<code>", >= 1000 shows as error); AnotherScanRunning shares 1015
+    /// with the software scan's "busy with another scan" code.
+    /// </remarks>
+    public enum EHardwareDiagsTitleCode
+    {
+        DiagnosticsScanStopped = 1013,
+        AnotherScanRunning = 1015,
+        CategoryScanAlreadyRunning = 1016,
+    }
+}

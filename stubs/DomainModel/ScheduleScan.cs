@@ -1,0 +1,16 @@
+// Stand-in for the framework's scheduled scan setting (DomainModel).
+namespace Torritix.DordeTor.Client.DomainModel
+{
+    public class ScheduleScan
+    {
+        public string ScanName { get; set; }
+        public bool IsAutoScanEnabled { get; set; }
+        public string FrequencyType { get; set; }
+        public int FrequencyPeriod { get; set; }
+        public int FrequencyTime { get; set; }
+        public string StartTime { get; set; }
+        public string EndTime { get; set; }
+        /// <summary>DateTime ticks of the last change.</summary>
+        public long ModifiedTime { get; set; }
+    }
+}

@@ -1,0 +1,69 @@
+// Stand-in for the framework's driver processor (DriverProcessor): checks the app state and reads scan results from the data store.
+using System.Globalization;
+using Torritix.DordeTor.Client.AgentContracts;
+using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.DomainModel.DriverUpdate;
+using Torritix.DordeTor.Client.DriverProcessor.Model;
+using Torritix.DordeTor.Client.Logger;
+
+namespace Torritix.DordeTor.Client.DriverProcessor
+{
+    public class DriverProcessor : IDriverProcessor
+    {
+        private static readonly ILogger Logger = LogManager.GetLogger(typeof(DriverProcessor));
+
+        private static readonly Dictionary<EDriverOperationCategory, EOperationType[]> CategoryOperations = new Dictionary<EDriverOperationCategory, EOperationType[]>
+        {
+            [EDriverOperationCategory.Scan] = new[] { EOperationType.DriverScan, EOperationType.DriverInstall, EOperationType.DriverDownload },
+            [EDriverOperationCategory.DriverInstall] = new[] { EOperationType.DriverScan, EOperationType.DriverInstall, EOperationType.DriverDownload },
+        };
+
+        public List<DriverFile> DriverInstallList { get; set; } = new List<DriverFile>();
+
+        public bool PrecheckForScan(ICentralDataStore centralDataStore, IAgent agent, EServiceType serviceType)
+        {
+            bool ready = !centralDataStore.GetCurrentAppStateAsync().GetAwaiter().GetResult().Any(state => state.IsServiceBusy);
+            Logger.Info($"Driver request precheck for {serviceType}: ready = {ready}");
+            return ready;
+        }
+
+        public bool CanProcessRequest(ICentralDataStore centralDataStore, EDriverOperationCategory category)
+        {
+            var conflicting = CategoryOperations[category];
+            return !centralDataStore.GetCurrentAppStateAsync().GetAwaiter().GetResult().Any(state => conflicting.Contains(state.OperationType));
+        }
+
+        public EDriverUpdateErrorCode TriggerScan(RequestDetails requestDetails, ICentralDataStore centralDataStore, IDriverManager driverManager, bool isSilent)
+        {
+            // The driver manager stand-in takes no scan request yet (see the report of issue 5).
+            Logger.Error($"Driver scan {requestDetails.RequestId} could not be handed to the driver manager.");
+            return EDriverUpdateErrorCode.InvalidOperationErrorCode;
+        }
+
+        public EDriverUpdateErrorCode DownloadInstall(DriverInstallRequestParams requestParams, ICentralDataStore centralDataStore, IDriverManager driverManager, bool isSilent = true)
+        {
+            // The driver manager stand-in takes no install request yet (see the report of issue 5).
+            Logger.Error($"Driver install {requestParams.RequestDetails?.RequestId} could not be handed to the driver manager.");
+            return EDriverUpdateErrorCode.InvalidOperationErrorCode;
+        }
+
+        public List<DriverScanDetails> GetDriverDetailsList(ICentralDataStore centralDataStore)
+        {
+            return centralDataStore.GetLastScanDriverDetailsAsync().GetAwaiter().GetResult() ?? new List<DriverScanDetails>();
+        }
+
+        public List<FileProgress> GetFileProgresses(List<DriverScanDetails> drivers)
+        {
+            // Sizes are stored in bytes and shown in MB, e.g. 5,242,880 gives 5.
+            return drivers.Select(driver => new FileProgress
+            {
+                DriverId = driver.DriverId,
+                DriverTitle = driver.DriverTitle,
+                FileName = driver.FileName,
+                FileUniqueId = driver.FileUniqueId,
+                DownloadedMB = "0",
+                TotalFileSize = Convert.ToSingle(Math.Round(Convert.ToDouble(driver.DriverSize, CultureInfo.InvariantCulture) / 1024 / 1024, 2)),
+            }).ToList();
+        }
+    }
+}

@@ -1,0 +1,68 @@
+// Stand-in for the host's IoT agent: not connected to a cloud; it keeps the remote command a test gives it and the scans readied for it.
+using Torritix.DordeTor.Client.AgentContracts;
+using Torritix.DordeTor.Client.DomainModel;
+
+namespace Torritix.DordeTor.Client.Host
+{
+    public class StandInIotPlugin : IIotPlugin
+    {
+        private readonly List<string> _readyRequestIds = new List<string>();
+
+        public event EventHandler<MessageResponse> ResponseEvent;
+
+        /// <summary>The remote command waiting for the user's terms-and-conditions answer, and its parameters (none by default).</summary>
+        public string PendingCommand { get; set; }
+        public List<string> Parameters { get; set; } = new List<string>();
+
+        public Task IotScanReadinessAsync(string requestId)
+        {
+            lock (_readyRequestIds)
+            {
+                _readyRequestIds.Add(requestId);
+            }
+            return Task.CompletedTask;
+        }
+
+        public Task<string> GetIotScanNameAsync() => Task.FromResult(PendingCommand);
+
+        public Task<List<string>> GetParmsDetailsAsync() => Task.FromResult(Parameters.ToList());
+
+        /// <summary>Accepted terms hand out the pending command; declined ones drop it.</summary>
+        public Task<string> GetIotCmdNameOnTncSelectionAsync(bool isAccepted)
+        {
+            string command = isAccepted ? PendingCommand : null;
+            if (!isAccepted)
+            {
+                PendingCommand = null;
+            }
+            return Task.FromResult(command);
+        }
+
+        public Task<string> GetPageNameOnNotificationClickAsync() => Task.FromResult(PendingCommand);
+
+        /// <summary>The IoT scans readied are given up; nothing goes to a cloud from here.</summary>
+        public Task CancelSoftwareScanAsync() => ClearReady();
+
+        public Task HandleUICloseAsync() => ClearReady();
+
+        public Task SendErrorMessageBackToIot() => ClearReady();
+
+        public Task SendErrorResponseforUnavailablePupAsync() => ClearReady();
+
+        public Task SendDriverErrorDetailstoDTCAsync() => ClearReady();
+
+        public Task SendIotHWRemediationStatusAsync(IotCaseCreationStatus status, string caseNumber) => Task.CompletedTask;
+
+        /// <summary>Not connected to a cloud: the telemetry is not sent.</summary>
+        public Task<bool> SendSystemRestoreD2CAsync(CommandResult commandResult) => Task.FromResult(false);
+
+        private Task ClearReady()
+        {
+            lock (_readyRequestIds)
+            {
+                _readyRequestIds.Clear();
+            }
+            return Task.CompletedTask;
+        }
+    }
+}
