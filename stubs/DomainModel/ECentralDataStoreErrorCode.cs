@@ -6,6 +6,6 @@ namespace Torritix.DordeTor.Client.DomainModel
     /// </remarks>
     public enum ECentralDataStoreErrorCode
     {
-        ErrorRunningApp = 4005,
+        ErrorRunningApp = (int)EAgentErrorCode.OperationRunningAlready,
     }
 }

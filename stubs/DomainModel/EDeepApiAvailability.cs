@@ -6,7 +6,7 @@ namespace Torritix.DordeTor.Client.DomainModel
     /// </remarks>
     public enum EDeepApiAvailability
     {
-        NotRequired = 0,
-        Default = 1,
+        NotRequired = (int)EAvailabilityFeature.NotApplicable,
+        Default = (int)EAvailabilityFeature.Enabled,
     }
 }

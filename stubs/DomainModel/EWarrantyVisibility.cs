@@ -6,7 +6,7 @@ namespace Torritix.DordeTor.Client.DomainModel
     /// </remarks>
     public enum EWarrantyVisibility
     {
-        AvScanNone = 0,
-        AvScanDefault = 1,
+        AvScanNone = (int)EAvailabilityFeature.NotApplicable,
+        AvScanDefault = (int)EAvailabilityFeature.Enabled,
     }
 }

@@ -5,6 +5,7 @@ using System.Net.WebSockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -28,7 +29,8 @@ namespace Torritix.DordeTor.Client.WebSocketServer
     {
         private static readonly ILogger Logger = LogManager.GetLogger(typeof(WebSocketServerManager));
 
-        private static readonly JsonSerializerOptions ReadOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
+        /// <summary>Enums travel by name; a number is read too.</summary>
+        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true, Converters = { new JsonStringEnumConverter() } };
 
         private readonly IMessageRouterManager _messageRouter;
 
@@ -144,7 +146,7 @@ namespace Torritix.DordeTor.Client.WebSocketServer
                     BaseModel message;
                     try
                     {
-                        message = JsonSerializer.Deserialize<BaseModel>(text, ReadOptions);
+                        message = JsonSerializer.Deserialize<BaseModel>(text, JsonOptions);
                     }
                     catch (JsonException ex)
                     {
@@ -196,7 +198,7 @@ namespace Torritix.DordeTor.Client.WebSocketServer
 
         private void SendToClients(BaseModel message)
         {
-            var bytes = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(message));
+            var bytes = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(message, JsonOptions));
             foreach (var client in _clients)
             {
                 if (client.Key.State != WebSocketState.Open)

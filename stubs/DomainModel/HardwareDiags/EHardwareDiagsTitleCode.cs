@@ -2,7 +2,7 @@
 namespace Torritix.DordeTor.Client.DomainModel.HardwareDiags
 {
     /// <remarks>
-    /// Alert title codes ("Title_<code>", >= 1000 shows as error); AnotherScanRunning shares 1015
+    /// Alert title codes (shown as "Title_" + code; 1000 and above show as an error); AnotherScanRunning shares 1015
     /// with the software scan's "busy with another scan" code.
     /// </remarks>
     public enum EHardwareDiagsTitleCode

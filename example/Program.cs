@@ -1,0 +1,17 @@
+// The example host: loads the UI agent plug-in as the host service does, and keeps it running until stopped.
+using Torritix.DordeTor.Client.AgentContracts;
+using Torritix.DordeTor.Client.Host;
+using Torritix.DordeTor.Client.Plugin.UICore;
+
+var agent = new StandInAgent("DordeTor Client Service");
+var plugin = new UIPlugin(agent);
+HostAgents.Register(typeof(IUIPlugin), plugin);
+plugin.OnStartPlugin();
+Console.WriteLine("UI plug-in started: http://localhost:5700/UIServices/GetLaunchArgs (Ctrl+C stops it)");
+
+var stopped = new TaskCompletionSource();
+Console.CancelKeyPress += (_, e) => { e.Cancel = true; stopped.TrySetResult(); };
+AppDomain.CurrentDomain.ProcessExit += (_, _) => stopped.TrySetResult();
+await stopped.Task;
+
+plugin.OnStopPlugin();
