@@ -526,7 +526,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
         /// <inheritdoc/>
         public Task NotifyAsync(BaseCommand eventMessage)
         {
-            return new Task(() =>
+            return Task.Run(() =>
             {
                 Logger.Debug("NotifyAsync method executed");
             });
@@ -535,7 +535,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
         /// <inheritdoc/>
         public Task NotifyAsync(MessageResponse eventMessage)
         {
-            return new Task(() =>
+            return Task.Run(() =>
             {
                 Logger.Debug("NotifyAsync method executed");
             });

@@ -339,9 +339,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                             WaitForExit = false
                         });
                     }
+                    // Waits for the launch task, so the result reflects how the toolkit process
+                    // finished.
+                    task.Wait();
                 }
-                // Waits for the launch task, so the result reflects how the toolkit process
-                // finished.
                 return isLaunched;
             }
             catch (Exception)

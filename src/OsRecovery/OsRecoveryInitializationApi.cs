@@ -46,7 +46,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
 
         /// <summary>
         /// Occurs when the response message is received from the message router for the message Id 
-        /// registered(<see cref="EApiMessageId.CheckAndInitializeOsRecovery"/>) corresponding 
+        /// registered(<see cref="EApiMessageId.OsRecoveryInitialization"/>) corresponding 
         /// to this api execution.
         /// </summary>
         /// <param name="message">message with response</param>
@@ -63,7 +63,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
                     Logger.Error("Error occured while processing OsRecoveryInitializationApi response");
                     // Code 5001 means the reply failed or processing threw; 5002 below means the
                     // reply arrived but an install or upgrade is needed.
-                    OsRecoveryUtilities.SendErrorRespose(MessageRouter, EApiMessageId.CheckAndInitializeOsRecovery,
+                    OsRecoveryUtilities.SendErrorRespose(MessageRouter, EApiMessageId.OsRecoveryInitialization,
                         "5001", "Error occured while processing CheckAndInitializeOsRecovery");
                     return;
                 }
@@ -76,19 +76,19 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
                 if (!isSuccessfulApiResponse)
                 {
                     Logger.Info("Installation or Upgrade of OsRecovery Application is required");
-                    OsRecoveryUtilities.SendErrorRespose(MessageRouter, EApiMessageId.CheckAndInitializeOsRecovery,
+                    OsRecoveryUtilities.SendErrorRespose(MessageRouter, EApiMessageId.OsRecoveryInitialization,
                         "5002", "Need Install or Upgrade");
                     return;
                 }
 
                 // Settings are sent to the UI only after the processor reports a successful
                 // status.
-                OsRecoveryProcessor.SendSettingsResponse(responseData, EApiMessageId.CheckAndInitializeOsRecovery);
+                OsRecoveryProcessor.SendSettingsResponse(responseData, EApiMessageId.OsRecoveryInitialization);
             }
             catch(Exception ex)
             {
                 Logger.Error("Error occured while processing OsRecoveryInitializationApi response: " + ex.Message);
-                OsRecoveryUtilities.SendErrorRespose(MessageRouter, EApiMessageId.CheckAndInitializeOsRecovery,
+                OsRecoveryUtilities.SendErrorRespose(MessageRouter, EApiMessageId.OsRecoveryInitialization,
                     "5001", "Error occured while processing CheckAndInitializeOsRecovery");
             }
         }

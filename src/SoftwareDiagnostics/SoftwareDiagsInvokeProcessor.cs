@@ -401,55 +401,55 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics
             {
                 switch (messageId)
                 {
-                    case EApiMessageId.Start:
+                    case EApiMessageId.CleanFiles:
                         eMessageTrackerkey = EMessageTrackerkey.CleanFiles;
                         break;
 
-                    case EApiMessageId.CleanerDefaultRun:
+                    case EApiMessageId.OptimizeNetwork:
                         eMessageTrackerkey = EMessageTrackerkey.DisableStartupPrograms;
                         break;
 
-                    case EApiMessageId.CleanerStartupDefaultList:
+                    case EApiMessageId.TunePerformance:
                         eMessageTrackerkey = EMessageTrackerkey.RemindMeLater;
                         break;
 
-                    case EApiMessageId.PendingRestart:
+                    case EApiMessageId.Security:
                         eMessageTrackerkey = EMessageTrackerkey.TunePerformance;
                         break;
 
-                    case EApiMessageId.GetOptimizeNetworkStatus:
+                    case EApiMessageId.DIY1:
                         eMessageTrackerkey = EMessageTrackerkey.GetOptimizeNetworkDIY;
                         break;
 
-                    case EApiMessageId.WiredNetworkDetails:
+                    case EApiMessageId.DIY3:
                         eMessageTrackerkey = EMessageTrackerkey.DIY1;
                         break;
 
-                    case EApiMessageId.WiredActiveInterface:
+                    case EApiMessageId.DIY4:
                         eMessageTrackerkey = EMessageTrackerkey.DIY13WiredActiveInterface;
                         break;
 
-                    case EApiMessageId.WirelessAvailableDevices:
+                    case EApiMessageId.DIY5:
                         eMessageTrackerkey = EMessageTrackerkey.DIY13WirelessAvailableDevices;
                         break;
 
-                    case EApiMessageId.DetailedWiredInterface:
+                    case EApiMessageId.DIY6:
                         eMessageTrackerkey = EMessageTrackerkey.DIY15WiredTroubleshoot;
                         break;
 
-                    case EApiMessageId.DetailedWirelessInterface:
+                    case EApiMessageId.DIY13:
                         eMessageTrackerkey = EMessageTrackerkey.DIY15WirelessTroubleshoot;
                         break;
 
-                    case EApiMessageId.OptimizeNetworkAppRecommendation:
+                    case EApiMessageId.DIY15:
                         eMessageTrackerkey = EMessageTrackerkey.DIY15NetworkOptimize;
                         break;
 
-                    case EApiMessageId.DIYScanStart:
+                    case EApiMessageId.DIY20:
                         eMessageTrackerkey = EMessageTrackerkey.DIYDetailedScan;
                         break;
 
-                    case EApiMessageId.PCDoctorFirmwareStart:
+                    case EApiMessageId.BoostPerformance:
                         eMessageTrackerkey = EMessageTrackerkey.DIYPCDoctorFirmware;
                         break;
                     default:
@@ -487,14 +487,14 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics
             // By default the scan id is the message id itself; only the cases below change it
             // based on the command.
             string scanId = messageId;
-            // For GetOptimizeNetworkStatus the command chooses the scan, for example "Wired" gives
+            // For DIY1 the command chooses the scan, for example "Wired" gives
             // OSUpgradeWired, and an unknown command keeps the message id.
-            if (messageId == EApiMessageId.GetOptimizeNetworkStatus.ToString())
+            if (messageId == EApiMessageId.DIY1.ToString())
             {
                 switch (command)
                 {
                     case "UITroubleshoot":
-                        scanId = EApiMessageId.GetOptimizeNetworkStatus.ToString();
+                        scanId = EApiMessageId.DIY1.ToString();
                         break;
 
                     case "Wired":
@@ -513,22 +513,22 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics
                         break;
                 }
             }
-            if (messageId == EApiMessageId.DIYScanStart.ToString())
+            if (messageId == EApiMessageId.DIY20.ToString())
             {
-                // For DIYScanStart only "Recheck" is special; any other command, including null,
-                // gives DIYScanStart.
+                // For DIY20 only "Recheck" is special; any other command, including null,
+                // gives DIY20.
                 if (command == "Recheck")
                 {
                     scanId = EApiMessageId.StartRecheck.ToString();
                 }
                 else
                 {
-                    scanId = EApiMessageId.DIYScanStart.ToString();
+                    scanId = EApiMessageId.DIY20.ToString();
                 }
             }
-            if (messageId == EApiMessageId.PendingRestart.ToString() && command == "Start")
+            if (messageId == EApiMessageId.Security.ToString() && command == "Start")
             {
-                scanId = EApiMessageId.PendingRestart.ToString();
+                scanId = EApiMessageId.Security.ToString();
             }
             return scanId;
         }
@@ -566,27 +566,27 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics
             // no scan, even though the tracker is already registered.
             switch (messageId)
             {
-                case EApiMessageId.Start:
-                case EApiMessageId.DetailedWirelessInterface:
+                case EApiMessageId.CleanFiles:
+                case EApiMessageId.DIY13:
                     sreDiagnostics.RunCleanFileScanAsync(request);
                     break;
-                case EApiMessageId.CleanerDefaultRun:
-                case EApiMessageId.GetOptimizeNetworkStatus:
-                case EApiMessageId.WiredNetworkDetails:
-                case EApiMessageId.WiredActiveInterface:
-                case EApiMessageId.WirelessAvailableDevices:
-                case EApiMessageId.DIYScanStart:
+                case EApiMessageId.OptimizeNetwork:
+                case EApiMessageId.DIY1:
+                case EApiMessageId.DIY3:
+                case EApiMessageId.DIY4:
+                case EApiMessageId.DIY5:
+                case EApiMessageId.DIY20:
                     sreDiagnostics.RunNetworkOptimizationScanAsync(request);
                     break;
-                case EApiMessageId.CleanerStartupDefaultList:
-                case EApiMessageId.OptimizeNetworkAppRecommendation:
+                case EApiMessageId.TunePerformance:
+                case EApiMessageId.DIY15:
                     sreDiagnostics.RunTunePerformanceScanAsync(request);
                     break;
-                case EApiMessageId.PendingRestart:
-                case EApiMessageId.DetailedWiredInterface:
+                case EApiMessageId.Security:
+                case EApiMessageId.DIY6:
                     sreDiagnostics.RunSecurityScanAsync(request);
                     break;
-                case EApiMessageId.PCDoctorFirmwareStart:
+                case EApiMessageId.BoostPerformance:
                     sreDiagnostics.RunBoostPerformanceScanAsync(request);
                     break;
                 default:

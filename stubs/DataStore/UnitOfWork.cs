@@ -24,21 +24,56 @@ namespace Torritix.DordeTor.Client.DataStore
             _session = SessionFactories.GetOrAdd(Path.GetFullPath(dbFile), path => BuildSessionFactory(path, showSql)).OpenSession();
         }
 
+        /// <summary>
+        /// The session is shared by the threads that use this unit of work: each one holds it from its
+        /// BeginTransaction to its CommitTransaction or RollbackTransaction.
+        /// </summary>
         public void BeginTransaction()
         {
-            _transaction = _session.BeginTransaction();
+            Monitor.Enter(_session);
+            try
+            {
+                _transaction = _session.BeginTransaction();
+            }
+            catch
+            {
+                Monitor.Exit(_session);
+                throw;
+            }
         }
 
         public void CommitTransaction()
         {
-            _transaction.Commit();
+            try
+            {
+                _transaction.Commit();
+            }
+            finally
+            {
+                Release();
+            }
         }
 
         public void RollbackTransaction()
         {
-            if (_transaction != null && _transaction.IsActive)
+            try
             {
-                _transaction.Rollback();
+                if (_transaction != null && _transaction.IsActive)
+                {
+                    _transaction.Rollback();
+                }
+            }
+            finally
+            {
+                Release();
+            }
+        }
+
+        private void Release()
+        {
+            if (Monitor.IsEntered(_session))
+            {
+                Monitor.Exit(_session);
             }
         }
 

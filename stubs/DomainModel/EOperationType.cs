@@ -23,7 +23,6 @@ namespace Torritix.DordeTor.Client.DomainModel
         HardwareScan,
         HwDiagnosticsScan,
         InternalError,
-        NONE,
         OsRecovery,
         OsRecoveryInstallation,
         OsRecoveryPresetup,
@@ -32,5 +31,7 @@ namespace Torritix.DordeTor.Client.DomainModel
         Scan,
         SoftwareDiagnostics,
         SoftwareScan,
+        /// <summary>The same value as None: the callers use both spellings for "no operation" (IsSystemStateFree saves no state for it).</summary>
+        NONE = None,
     }
 }

@@ -7,5 +7,8 @@ namespace Torritix.DordeTor.Client.DomainModel
         public int ProxyPort { get; set; }
         public string ProxyUserName { get; set; }
         public string ProxySecretCode { get; set; }
+
+        /// <summary>The settings as text: callers compare a stored and a requested proxy by it.</summary>
+        public override string ToString() => $"{ProxyAddress}:{ProxyPort}:{ProxyUserName}:{ProxySecretCode}";
     }
 }

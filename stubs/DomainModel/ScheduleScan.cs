@@ -12,5 +12,8 @@ namespace Torritix.DordeTor.Client.DomainModel
         public string EndTime { get; set; }
         /// <summary>DateTime ticks of the last change.</summary>
         public long ModifiedTime { get; set; }
+
+        /// <summary>The schedule as text: callers tell a changed schedule from the stored one by it.</summary>
+        public override string ToString() => $"{ScanName}:{IsAutoScanEnabled}:{FrequencyType}:{FrequencyPeriod}:{FrequencyTime}";
     }
 }

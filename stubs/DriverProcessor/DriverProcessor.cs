@@ -35,16 +35,16 @@ namespace Torritix.DordeTor.Client.DriverProcessor
 
         public EDriverUpdateErrorCode TriggerScan(RequestDetails requestDetails, ICentralDataStore centralDataStore, IDriverManager driverManager, bool isSilent)
         {
-            // The driver manager stand-in takes no scan request yet (see the report of issue 5).
-            Logger.Error($"Driver scan {requestDetails.RequestId} could not be handed to the driver manager.");
-            return EDriverUpdateErrorCode.InvalidOperationErrorCode;
+            Logger.Info($"Driver scan {requestDetails.RequestId} handed to the driver manager (silent: {isSilent}).");
+            driverManager.ScanAsync(requestDetails, isSilent);
+            return default; // no error: progress follows through the driver manager's events
         }
 
         public EDriverUpdateErrorCode DownloadInstall(DriverInstallRequestParams requestParams, ICentralDataStore centralDataStore, IDriverManager driverManager, bool isSilent = true)
         {
-            // The driver manager stand-in takes no install request yet (see the report of issue 5).
-            Logger.Error($"Driver install {requestParams.RequestDetails?.RequestId} could not be handed to the driver manager.");
-            return EDriverUpdateErrorCode.InvalidOperationErrorCode;
+            Logger.Info($"Driver install {requestParams.RequestDetails?.RequestId} handed to the driver manager (silent: {isSilent}).");
+            driverManager.DownloadInstallAsync(requestParams.RequestDetails, requestParams.DriverInstallData, isSilent);
+            return default; // no error: progress follows through the driver manager's events
         }
 
         public List<DriverScanDetails> GetDriverDetailsList(ICentralDataStore centralDataStore)

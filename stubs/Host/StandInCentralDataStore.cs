@@ -25,14 +25,16 @@ namespace Torritix.DordeTor.Client.Host
         public bool IsUIConnected { get; set; }
         public DeviceDetails Device { get; set; }
         public InstallDetails Install { get; set; }
-        public Proxy Proxy { get; set; }
+        /// <summary>No proxy configured: an empty record, as the host keeps one.</summary>
+        public Proxy Proxy { get; set; } = new Proxy();
         public RegisterResponse Registration { get; set; } = new RegisterResponse();
         public List<CustomerContact> Contacts { get; set; } = new List<CustomerContact>();
         public MyAccountDetails MyAccount { get; set; } = new MyAccountDetails();
-        public TorritixConnectDetails TorritixConnect { get; set; }
+        /// <summary>No remote session yet: an empty record, as the host keeps one.</summary>
+        public TorritixConnectDetails TorritixConnect { get; set; } = new TorritixConnectDetails();
         public CustomCatalogDetails CustomCatalog { get; set; }
-        /// <summary>No warranty until the warranty agent (or a test) stores one: not entitled.</summary>
-        public WarrantyDetails Warranty { get; set; } = new WarrantyDetails { Status = EWarrantyStatus.NoWarranty };
+        /// <summary>No warranty until the warranty agent (or a test) stores one: not entitled, an unnamed record.</summary>
+        public WarrantyDetails Warranty { get; set; } = new WarrantyDetails { Status = EWarrantyStatus.NoWarranty, DisplayName = string.Empty };
         public List<WarrantyDetails> Warranties { get; set; } = new List<WarrantyDetails>();
         public List<ScheduleScan> ScheduleScans { get; set; } = new List<ScheduleScan>();
         public List<AlertDetails> Alerts { get; } = new List<AlertDetails>();
@@ -141,7 +143,16 @@ namespace Torritix.DordeTor.Client.Host
 
         public Task<TorritixConnectDetails> GetTorritixConnectDetailsAsync() => Read(() => TorritixConnect);
 
-        public Task<bool> SaveTorritixConnectDetailsAsync(TorritixConnectDetails details) => Read(() => { TorritixConnect = details; return true; });
+        /// <summary>Updates only the fields given (callers pass one at a time); a connect (status true) is stamped with the time it was saved.</summary>
+        public Task<bool> SaveTorritixConnectDetailsAsync(TorritixConnectDetails details) => Read(() =>
+        {
+            TorritixConnect.TorritixConnectStatus = details.TorritixConnectStatus ?? TorritixConnect.TorritixConnectStatus;
+            TorritixConnect.TorritixConnectTimeStamp = details.TorritixConnectStatus == true ? DateTime.Now : TorritixConnect.TorritixConnectTimeStamp;
+            TorritixConnect.ToolKitTimeStamp = details.ToolKitTimeStamp != default ? details.ToolKitTimeStamp : TorritixConnect.ToolKitTimeStamp;
+            TorritixConnect.Passcode = details.Passcode ?? TorritixConnect.Passcode;
+            TorritixConnect.Type = details.Type ?? TorritixConnect.Type;
+            return true;
+        });
 
         public Task<CustomCatalogDetails> GetCustomCatalogDetailsAsync() => Read(() => CustomCatalog);
 
@@ -161,8 +172,9 @@ namespace Torritix.DordeTor.Client.Host
             return true;
         });
 
+        /// <summary>Ends the operation's state whoever saved it: IsSystemStateFree saves it as DordeTor, the job ends it under its own source (UI, GUI, ...).</summary>
         public Task<bool> RemoveCurrentAppStateAsync(EOperationType operationType, EScanSource scanSource) =>
-            Read(() => _appStates.RemoveAll(s => s.OperationType == operationType && s.CurrentOwner == scanSource) > 0);
+            Read(() => _appStates.RemoveAll(s => s.OperationType == operationType) > 0);
 
         /// <summary>On app close: drops the states the closing source owns with the given service-busy flag.</summary>
         public Task<bool> RemoveCurrentStateOnAppCloseAsync(bool isServiceBusy, EScanSource scanSource) =>
@@ -292,7 +304,8 @@ namespace Torritix.DordeTor.Client.Host
 
         public Task<List<DriverScanDetails>> GetLastScanDriverDetailsAsync() => Read(() => DriverScanDetails.ToList());
 
-        public Task<DriverScan> GetLastDriverScanInfoDetailsAsync() => Read(() => DriverScans.OrderBy(s => s.ID).LastOrDefault());
+        /// <summary>The last driver scan; before any, an empty record of a scan that did not complete.</summary>
+        public Task<DriverScan> GetLastDriverScanInfoDetailsAsync() => Read(() => DriverScans.OrderBy(s => s.ID).LastOrDefault() ?? new DriverScan { Status = EDriverScanStatus.Failed });
 
         public Task<DriverScan> GetLastDriverScanCompleteDetailsAsync() =>
             Read(() => DriverScans.Where(s => s.Status != EDriverScanStatus.Failed).OrderBy(s => s.ID).LastOrDefault());

@@ -8,12 +8,20 @@ namespace Torritix.DordeTor.Client.Host
 {
     public class StandInHardwareDiagnostics : IHardwareDiagnostics
     {
+        private readonly ICentralDataStore _dataStore;
+
+        public StandInHardwareDiagnostics(ICentralDataStore dataStore)
+        {
+            _dataStore = dataStore;
+        }
+
         public event EventHandler<MessageResponse> OnProgressChanged;
 
-        /// <summary>Enumeration: the system information known here (when it was taken).</summary>
+        /// <summary>Enumeration: the system information known here (when it was taken); the enumeration's service state ends with it.</summary>
         public Task GetSystemInfoAsync(SystemInfoRequest request)
         {
-            return AgentResponder.Respond(this, () => OnProgressChanged, request.RequestDetails, null, new DomainModel.SystemInformation { ModifiedDate = DateTime.Now });
+            _dataStore.RemoveCurrentAppStateAsync(EOperationType.EnumerationService, request.RequestDetails.ScanSource);
+            return AgentResponder.Respond(this, () => OnProgressChanged, AsGuiJob(request.RequestDetails), null, new DomainModel.SystemInformation { ModifiedDate = DateTime.Now });
         }
 
         public Task RunTestAsync(RunTestRequest request) => RunScripts(request.RequestDetails, request.SelectedDevices);
@@ -38,7 +46,13 @@ namespace Torritix.DordeTor.Client.Host
                     new RunningTests { Tests = (devices ?? new List<SelectedDeviceInfo>()).Select(d => new TestInfo { Name = d.ScriptFileName }).ToList() }
                 }
             };
-            return AgentResponder.Respond(this, () => OnProgressChanged, requestDetails, running, Result(HardwareDiagsUtility.EHwDiagScanResults.Error));
+            return AgentResponder.Respond(this, () => OnProgressChanged, AsGuiJob(requestDetails), running, Result(HardwareDiagsUtility.EHwDiagScanResults.Error));
+        }
+
+        /// <summary>The agent keeps a job asked for by the client's UI agent as a GUI job, and answers it as such.</summary>
+        private static RequestDetails AsGuiJob(RequestDetails requestDetails)
+        {
+            return new RequestDetails { RequestId = requestDetails?.RequestId, LaunchContext = requestDetails?.LaunchContext ?? default, ScanSource = EScanSource.GUI };
         }
 
         private static DiagsRunningInformation Result(HardwareDiagsUtility.EHwDiagScanResults result)

@@ -14,6 +14,9 @@ namespace Torritix.DordeTor.Client.Host
         public string PendingCommand { get; set; }
         public List<string> Parameters { get; set; } = new List<string>();
 
+        /// <summary>What the agent does when the cloud answers a request the plug-in registered: raises ResponseEvent with its id.</summary>
+        public Task Respond(string requestId) => AgentResponder.Respond(this, () => ResponseEvent, new RequestDetails { RequestId = requestId }, null, null);
+
         public Task IotScanReadinessAsync(string requestId)
         {
             lock (_readyRequestIds)

@@ -1,4 +1,4 @@
-// Stand-in for the host's My Account agent: there is no account server here, so no sign-in succeeds and no token is issued.
+// Stand-in for the host's My Account agent: there is no account server here, so only a code a test issued signs in.
 using System.Text.Json;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
@@ -14,8 +14,22 @@ namespace Torritix.DordeTor.Client.Host
             _dataStore = dataStore;
         }
 
-        /// <summary>The code can't be exchanged without the account server: the answer carries no tokens.</summary>
-        public Task<MyAccountDetails> GetTokensAsync(string code, string codeVerifier) => Task.FromResult(new MyAccountDetails());
+        /// <summary>Sign-in codes the account server would accept, with the tokens it would issue for each (none unless a test adds one).</summary>
+        public Dictionary<string, MyAccountDetails> IssuedCodes { get; } = new Dictionary<string, MyAccountDetails>();
+
+        /// <summary>An issued code is exchanged once and signs in (the tokens are stored); any other code gets no tokens.</summary>
+        public Task<MyAccountDetails> GetTokensAsync(string code, string codeVerifier)
+        {
+            lock (IssuedCodes)
+            {
+                if (code == null || !IssuedCodes.Remove(code, out var tokens))
+                {
+                    return Task.FromResult(new MyAccountDetails());
+                }
+                _dataStore.MyAccount = tokens;
+                return Task.FromResult(tokens);
+            }
+        }
 
         /// <summary>The access token of the stored sign-in, if any.</summary>
         public async Task<string> GetAccessTokenAsync() => (await _dataStore.GetMyAccountDetailsAsync())?.AccessToken;

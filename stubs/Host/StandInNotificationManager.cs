@@ -77,9 +77,16 @@ namespace Torritix.DordeTor.Client.Host
             return cards.Count > 0;
         }
 
-        public Task<List<TakeOverNotificationDetails>> GetTakeOverNotificationListAsync() => Read(() => TakeOvers.ToList());
+        public Task<List<TakeOverNotificationDetails>> GetTakeOverNotificationListAsync() => Read(() => TakeOvers.Select(Copy).ToList());
 
-        public Task<TakeOverNotificationDetails> GetTakeOverDetailsBasedOnQueueIdAsync(long queueId) => Read(() => TakeOvers.FirstOrDefault(t => t.QueueId == queueId));
+        public Task<TakeOverNotificationDetails> GetTakeOverDetailsBasedOnQueueIdAsync(long queueId) => Read(() => Copy(TakeOvers.FirstOrDefault(t => t.QueueId == queueId)));
+
+        /// <summary>Takeovers are read out as records, as from a database: what the caller changes on one is not stored.</summary>
+        private static TakeOverNotificationDetails Copy(TakeOverNotificationDetails t) => t == null ? null : new TakeOverNotificationDetails
+        {
+            NotificationId = t.NotificationId, QueueId = t.QueueId, NotificationType = t.NotificationType, Category = t.Category,
+            ActionTaken = t.ActionTaken, Priority = t.Priority, LastModifiedTime = t.LastModifiedTime, Parameters = t.Parameters,
+        };
 
         public Task<bool> UpdateInBuiltTakeoverNotificationActionAsync(string notificationId, EActionTaken actionTaken, long queueId = 0) =>
             Read(() => SetTakeOverAction(t => t.NotificationId == notificationId && (queueId == 0 || t.QueueId == queueId), actionTaken));

@@ -7,17 +7,18 @@ namespace Torritix.DordeTor.Client.Host
 {
     public class StandInOsRecovery : IOsRecovery
     {
-        private readonly OsRecoveryDetails _details = new OsRecoveryDetails { SnapshotDetails = new List<Dictionary<string, object>>() };
+        /// <summary>What the agent keeps: its service's version check, the spaces, backup and snapshots (a test may set them).</summary>
+        public OsRecoveryDetails Details { get; } = new OsRecoveryDetails { SnapshotDetails = new List<Dictionary<string, object>>() };
 
         public event EventHandler<MessageResponse> OnResponseReceived;
 
         public Task GetOsRecoveryDetailsAsync(string requestId) => Answer(requestId, Snapshot());
 
-        /// <summary>Without the user's consent pre-setup does not start; with it, it can't run on this machine.</summary>
+        /// <summary>Without the user's consent the missing partition is only reported as needed; with it, partitioning can't run on this machine.</summary>
         public Task PreSetupAsync(string requestId, bool isUserConsent)
         {
             var details = Snapshot();
-            details.PreSetupResult = isUserConsent ? "NotSupported" : "NoConsent";
+            details.PreSetupResult = isUserConsent ? "PRESETUP_UNSUPPORTED" : "PRESETUP_NEEDED";
             return Answer(requestId, details);
         }
 
@@ -39,11 +40,11 @@ namespace Torritix.DordeTor.Client.Host
         /// <summary>Keeps the instant-restore choice and the space the user opted for; a null leaves it as it was.</summary>
         public Task SaveOsRecoverySettingsAsync(bool? isEnabled, bool? isInstantRestoreEnabled, int? userOptedSpace = null)
         {
-            lock (_details)
+            lock (Details)
             {
-                _details.IsInstantRestoreEnabled = isInstantRestoreEnabled ?? _details.IsInstantRestoreEnabled;
-                _details.UserOptedSpace = userOptedSpace ?? _details.UserOptedSpace;
-                _details.ModifiedTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                Details.IsInstantRestoreEnabled = isInstantRestoreEnabled ?? Details.IsInstantRestoreEnabled;
+                Details.UserOptedSpace = userOptedSpace ?? Details.UserOptedSpace;
+                Details.ModifiedTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             }
             return Task.CompletedTask;
         }
@@ -51,9 +52,9 @@ namespace Torritix.DordeTor.Client.Host
         /// <summary>A copy of the kept details, so a response is not changed by later saves.</summary>
         private OsRecoveryDetails Snapshot()
         {
-            lock (_details)
+            lock (Details)
             {
-                return JsonSerializer.Deserialize<OsRecoveryDetails>(JsonSerializer.Serialize(_details));
+                return JsonSerializer.Deserialize<OsRecoveryDetails>(JsonSerializer.Serialize(Details));
             }
         }
 

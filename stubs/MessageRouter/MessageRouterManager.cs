@@ -68,6 +68,7 @@ namespace Torritix.DordeTor.Client.MessageRouter
             { EApiMessageId.MigrationViewSummaryReport, "MigrationReportResponseApi" },
             { EApiMessageId.OsRecoveryCreateBackup, "OsRecoveryBackUpExistsApi" },
             { EApiMessageId.OsRecoveryGetRestorePoints, "OsRecoveryRestorePointsApi" },
+            { EApiMessageId.OsRecoveryInitialization, "OsRecoveryInitializationApi" },
             { EApiMessageId.OsRecoveryPreSetup, "OsRecoveryInstallApi" },
             { EApiMessageId.OsRecoverySetting, "OsRecoveryServiceVersionApi" },
             { EApiMessageId.ScanDrivers, "OsRecoveryDriverScanApi" },

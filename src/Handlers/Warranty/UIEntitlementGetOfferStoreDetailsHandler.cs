@@ -71,7 +71,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Warranty
                     // converts to true; a missing key or a false value skips it, and a value
                     // Convert.ToBoolean cannot parse throws into the catch block.
                     if (message.MessageHeader?.Message?.ContainsKey("WarrantyCall") == true
-                        && Convert.ToBoolean(message.MessageHeader.Message["WarrantyCall"]))
+                        && Convert.ToBoolean(message.MessageHeader.Message["WarrantyCall"].ToString()))
                     {
                         // Blocks until the warranty plugin finishes its refresh, so the central
                         // data store read in the response builder sees the refreshed data.

@@ -1,0 +1,345 @@
+using System.Text.Json;
+using Torritix.DordeTor.Client.AgentContracts;
+using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.Host;
+using Xunit;
+
+namespace UICore.Tests
+{
+    [Collection("Plugin")]
+    public class HardwareTests
+    {
+        private readonly PluginFixture _plugin;
+
+        public HardwareTests(PluginFixture plugin)
+        {
+            _plugin = plugin;
+        }
+
+        private static StandInCentralDataStore Store => (StandInCentralDataStore)HostAgents.Get(typeof(ICentralDataStore));
+
+        private static StandInPolicyManager Policy => (StandInPolicyManager)HostAgents.Get(typeof(IPolicyManager));
+
+        private static JsonElement Message(JsonElement? reply) => reply.Value.GetProperty("MessageHeader").GetProperty("Message");
+
+        private static JsonElement Header(JsonElement? reply) => reply.Value.GetProperty("MessageHeader");
+
+        /// <summary>Releases the busy states a closed UI leaves, as the data store does when the app closes.</summary>
+        private static void CloseEarlierScans()
+        {
+            Store.RemoveCurrentStateOnAppCloseAsync(true, EScanSource.DordeTor).Wait();
+        }
+
+        private JsonElement? SendAndReceive(string messageId, string command, object message, string replyId, string replyCommand, Func<JsonElement, bool> condition = null)
+        {
+            _plugin.Clear();
+            _plugin.Send(messageId, command, message);
+            return _plugin.Receive(replyId, replyCommand, condition);
+        }
+
+        /// <summary>The scan's result, then its closing redirect (so the next scan starts after this one ended).</summary>
+        private JsonElement FinishScan()
+        {
+            var result = Message(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(100)));
+            _plugin.Receive("UIHomePage", "Redirect", timeoutMs: 3000);
+            return result;
+        }
+
+        private static Func<JsonElement, bool> AtProgress(int progress) =>
+            m => Header(m).GetProperty("Progress").TryGetProperty("Progress", out var p) && p.GetInt32() == progress;
+
+        private static void SeedDrivers(params (string Id, string Level)[] drivers)
+        {
+            lock (Store.DriverScans)
+            {
+                Store.DriverScanDetails.Clear();
+                Store.DriverScanDetails.AddRange(drivers.Select(d => new DriverScanDetails { DriverId = d.Id, DriverTitle = "Driver " + d.Id, DriverImportanceLevel = d.Level, DriverSize = "5242880" }));
+            }
+        }
+
+        // ---- Hardware diagnostics
+
+        [Fact]
+        public void EnumerationAnswersWithTheAgentsSystemInformation()
+        {
+            var reply = SendAndReceive("HardwareDevice", "DoEnumeration", new { Type = "force" }, "HardwareDevice", "EnumerationResult");
+            Assert.True(Header(reply).GetProperty("Status").GetBoolean());
+            Assert.True(Message(reply).GetProperty("DiagCategories").TryGetProperty("ModifiedDate", out _));
+
+            // A second request enumerates again: the first one's service state ended with it.
+            reply = SendAndReceive("HardwareDevice", "DoEnumeration", new { Type = "force" }, "HardwareDevice", "EnumerationResult");
+            Assert.True(Header(reply).GetProperty("Status").GetBoolean());
+        }
+
+        [Fact]
+        public void RunDefaultReportsTheRunningScriptThenTheFailedResult()
+        {
+            CloseEarlierScans();
+            int saved = Store.HardwareDiagResults.Count;
+            _plugin.Clear();
+            _plugin.Send("HardwareDiags", "RunDefault");
+            var progress = _plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(50));
+            Assert.Equal("DefaultScan", Message(progress).GetProperty("CurrentRunningDeviceTestStr").GetString());
+
+            // The tests can't run here, so the agent's result is Error: a hardware failure for the alert page.
+            var result = FinishScan();
+            Assert.True(result.GetProperty("DiagnosticRunInAlertMode").GetBoolean());
+            Assert.Equal("Error", result.GetProperty("FailureErrorCodes")[0].GetString());
+            Assert.Equal(EDiagnosticFlowType.DefaultScan, Store.HardwareDiagResults.Skip(saved).Single().SourceType);
+        }
+
+        [Fact]
+        public void RunFullScanRunsTheFullScanScript()
+        {
+            CloseEarlierScans();
+            _plugin.Clear();
+            _plugin.Send("HardwareDiags", "RunFullScan");
+            var progress = _plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(50));
+            Assert.Equal("FullScan", Message(progress).GetProperty("CurrentRunningDeviceTestStr").GetString());
+            FinishScan();
+        }
+
+        [Fact]
+        public void RunComponentRunsThePolicysScriptForTheComponent()
+        {
+            CloseEarlierScans();
+            lock (Policy.HwDiagnosticScripts)
+            {
+                Policy.HwDiagnosticScripts["Memory"] = "memory-test.xml";
+            }
+            _plugin.Clear();
+            _plugin.Send("HardwareDiags", "RunComponent", new { Script = "Memory", DeviceID = "DIMM0" });
+            var progress = _plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(50));
+            Assert.Equal("memory-test.xml", Message(progress).GetProperty("CurrentRunningDeviceTestStr").GetString());
+            FinishScan();
+        }
+
+        [Fact]
+        public async Task RunComponentFromTtkRunsEachScriptTheToolkitAskedFor()
+        {
+            CloseEarlierScans();
+            await _plugin.Plugin.RunHardwareDiagnosticsAsync("cpu,fan", Guid.NewGuid().ToString());
+            _plugin.Clear();
+            _plugin.Send("HardwareDiags", "RunComponentFromTtk");
+            var progress = _plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(50));
+            var tests = Message(progress).GetProperty("CurrentRunningDeviceTest").GetProperty("Tests");
+            Assert.Equal(new[] { "cpu", "fan" }, tests.EnumerateArray().Select(t => t.GetProperty("Name").GetString()));
+            FinishScan();
+        }
+
+        [Fact]
+        public void AScanWhileAnotherUserOperationHoldsTheSystemIsRefused()
+        {
+            Store.SaveCurrentAppStateAsync(new StateInfo { Context = ELaunchContext.User, CurrentOwner = EScanSource.Service, OperationType = EOperationType.SoftwareDiagnostics, IsServiceBusy = true }).Wait();
+            try
+            {
+                var reply = SendAndReceive("HardwareDiags", "RunDefault", null, "HardwareDiags", "RunDefaultStatus");
+                Assert.False(Header(reply).GetProperty("Status").GetBoolean());
+                Assert.Equal((int)ECentralDataStoreErrorCode.ErrorRunningApp, Header(reply).GetProperty("ErrorDetails").GetProperty("Code").GetInt32());
+            }
+            finally
+            {
+                Store.RemoveCurrentAppStateAsync(EOperationType.SoftwareDiagnostics, EScanSource.Service).Wait();
+            }
+        }
+
+        // ---- Hardware remediation
+
+        private static AlertDetails SeedAlert(int trapId, string eventId, string commodity)
+        {
+            var alert = new AlertDetails { TrapId = trapId, EventId = eventId, Commodity = commodity, EventSource = (EEventSource)1 /* any source but SmartAlert */, ModifiedTime = 1700000000, AlertRecommendations = new AlertRecommendations() };
+            lock (Store.Alerts)
+            {
+                Store.Alerts.Add(alert);
+            }
+            return alert;
+        }
+
+        private static void RemoveAlert(AlertDetails alert)
+        {
+            lock (Store.Alerts)
+            {
+                Store.Alerts.Remove(alert);
+            }
+        }
+
+        [Fact]
+        public void FixListsTheIssuesAndOffersThePurchaseWithoutWarranty()
+        {
+            var alert = SeedAlert(812, "5", "Battery");
+            try
+            {
+                var message = Message(SendAndReceive("HwRemediation", "Fix", null, "HwRemediation", "Fix"));
+                Assert.Contains(message.GetProperty("HwIssue").EnumerateArray(), i => i.GetProperty("Issue").GetString() == "IssueTitle_812_5");
+                Assert.True(message.GetProperty("RedirectToPurchase").GetBoolean());
+            }
+            finally
+            {
+                RemoveAlert(alert);
+            }
+        }
+
+        [Fact]
+        public void ViewDetailsListsTheIssuesAndTheCasesFiled()
+        {
+            var alert = SeedAlert(813, null, "Fan");
+            lock (Store.Cases)
+            {
+                Store.Cases.Add(new CaseDetails { CaseId = "SR-813", ClosedOn = "0" });
+            }
+            try
+            {
+                var message = Message(SendAndReceive("HwRemediation", "ViewDetails", null, "HwRemediation", "ViewDetails"));
+                Assert.Contains(message.GetProperty("HwIssue").EnumerateArray(), i => i.GetProperty("Issue").GetString() == "IssueTitle_813");
+                Assert.Contains(message.GetProperty("IssueCaseDetails").EnumerateArray(), c => c.GetProperty("SRNumber").GetString() == "SR-813");
+            }
+            finally
+            {
+                RemoveAlert(alert);
+                lock (Store.Cases)
+                {
+                    Store.Cases.RemoveAll(c => c.CaseId == "SR-813");
+                }
+            }
+        }
+
+        [Fact]
+        public void CreateCaseWithNoCaseFiledAnswersFailure()
+        {
+            // The alert management stand-in has no support back end, so no case is filed.
+            var reply = SendAndReceive("HwRemediation", "CreateCase", null, "HwRemediation", "CreateCaseStatus");
+            Assert.False(Header(reply).GetProperty("Status").GetBoolean());
+            Assert.False(Message(reply).TryGetProperty("IssueCaseDetails", out _));
+        }
+
+        [Fact]
+        public void NeverRemindMeTakesTheAlertOffWhilePurchaseKeepsIt()
+        {
+            var alert = SeedAlert(814, "7", "Memory");
+            try
+            {
+                Assert.NotNull(SendAndReceive("HwRemediation", "OnProductPurchased", new { AlertId = "IssueTitle_814_7" }, "HwRemediation", "OnProductPurchased"));
+                Assert.Contains(alert, Store.Alerts);
+
+                Assert.NotNull(SendAndReceive("HwRemediation", "NeverRemindMe", new { AlertId = "IssueTitle_814_7" }, "HwRemediation", "NeverRemindMe"));
+                Assert.DoesNotContain(alert, Store.Alerts);
+            }
+            finally
+            {
+                RemoveAlert(alert);
+            }
+        }
+
+        [Fact]
+        public void RemediationCancelIsAcknowledged()
+        {
+            var ack = SendAndReceive("HwRemediation", "Cancel", new { ScanSource = "IOTREMOTESCAN" }, "HwRemediation", "Cancel");
+            Assert.Equal("ACK", ack.Value.GetProperty("MetaData").GetProperty("MessageType").GetString());
+        }
+
+        // ---- Drivers
+
+        [Fact]
+        public void DriverScanReportsProgressThenTheUpdatesFoundByImportance()
+        {
+            CloseEarlierScans();
+            SeedDrivers(("D1", "Urgent"), ("D2", "Optional"), ("D3", "Urgent"));
+            _plugin.Clear();
+            _plugin.Send("DriversDownload", "Start");
+            var progress = _plugin.Receive("DriversDownload", "ScanStatus");
+            Assert.Equal("50", Header(progress).GetProperty("Progress").GetProperty("PercentageCompleted").GetString());
+            var final = _plugin.Receive("DriversDownload", "ScanStatus");
+            Assert.Equal("100", Header(final).GetProperty("Progress").GetProperty("PercentageCompleted").GetString());
+            Assert.Equal(2, Message(final).GetProperty("Urgent").GetInt32());
+            Assert.Equal(1, Message(final).GetProperty("Optional").GetInt32());
+            Assert.NotNull(_plugin.Receive("UIHomePage", "Redirect"));
+        }
+
+        [Fact]
+        public void DriverScanWhileTheServiceIsBusyIsRefused()
+        {
+            Store.SaveCurrentAppStateAsync(new StateInfo { Context = ELaunchContext.System, CurrentOwner = EScanSource.Service, OperationType = EOperationType.DriverInstall, IsServiceBusy = true }).Wait();
+            try
+            {
+                var reply = SendAndReceive("DriversDownload", "Start", null, "DriversDownload", "ScanStatus");
+                Assert.False(Header(reply).GetProperty("Status").GetBoolean());
+                Assert.Equal("AgentAlreadyProcessingRequest", Header(reply).GetProperty("ErrorDetails").GetProperty("ErrorNumber").GetString());
+            }
+            finally
+            {
+                Store.RemoveCurrentAppStateAsync(EOperationType.DriverInstall, EScanSource.Service).Wait();
+            }
+        }
+
+        [Fact]
+        public void CheckForScanIsFalseOnceAScanHasRun()
+        {
+            CloseEarlierScans();
+            SeedDrivers();
+            SendAndReceive("DriversDownload", "Start", null, "DriversDownload", "ScanStatus", m => Header(m).GetProperty("Progress").GetProperty("PercentageCompleted").GetString() == "100");
+            var reply = SendAndReceive("DriversDownload", "CheckForScan", null, "DriversDownload", "CheckForScan");
+            Assert.False(Message(reply).GetProperty("ScanRequired").GetBoolean());
+        }
+
+        [Fact]
+        public void DndDetailsListsTheLastScansDriversUnlessPolicyTurnsDriversOff()
+        {
+            SeedDrivers(("D7", "Recommended"));
+            var reply = SendAndReceive("DriversDownload", "DNDDetails", null, "DriversDownload", "DNDDetails");
+            Assert.True(Header(reply).GetProperty("Status").GetBoolean());
+            Assert.Equal("D7", Message(reply).GetProperty("DriverDetails")[0].GetProperty("DriverId").GetString());
+
+            lock (Policy.FeatureStates)
+            {
+                Policy.FeatureStates[EFeatureName.Drivers] = false;
+            }
+            try
+            {
+                reply = SendAndReceive("DriversDownload", "DNDDetails", null, "DriversDownload", "DNDDetails");
+                Assert.False(Header(reply).GetProperty("Status").GetBoolean());
+                Assert.Equal("DRV_ERR_NoAdminRights", Header(reply).GetProperty("ErrorDetails").GetProperty("ErrorNumber").GetString());
+            }
+            finally
+            {
+                lock (Policy.FeatureStates)
+                {
+                    Policy.FeatureStates.Remove(EFeatureName.Drivers);
+                }
+            }
+        }
+
+        [Fact]
+        public void InstallReportsDownloadingThenTheFailedInstallOfEachSelectedDriver()
+        {
+            CloseEarlierScans();
+            SeedDrivers(("D1", "Urgent"), ("D2", "Optional"));
+            _plugin.Clear();
+            _plugin.Send("DriversDownload", "Install", new { driverFiles = "[{\"DriverID\":\"D2\"}]" });
+            var progress = Message(_plugin.Receive("DriversDownload", "DriverInstallStatus"));
+            Assert.False(progress.GetProperty("IsDownloadCompleted").GetBoolean());
+            Assert.Equal("DownloadingUpdates", progress.GetProperty("HeaderDetails").GetProperty("CurrentStage").GetString());
+            Assert.Equal("Driver D2", progress.GetProperty("AllFilesProgress")[0].GetProperty("DriverTitle").GetString());
+
+            // Drivers can't be installed on this machine: each selected one ends in error.
+            var final = Message(_plugin.Receive("DriversDownload", "DriverInstallStatus"));
+            Assert.True(final.GetProperty("IsDownloadCompleted").GetBoolean());
+            Assert.Equal("FailedToInstallSelUpdates", final.GetProperty("HeaderDetails").GetProperty("CurrentStage").GetString());
+        }
+
+        [Fact]
+        public void InstallWithoutTheDriverListAnswersRequestFailed()
+        {
+            var reply = SendAndReceive("DriversDownload", "Install", new { }, "DriversDownload", "DriverInstallStatus");
+            Assert.Equal("RequestFailed", Header(reply).GetProperty("ErrorDetails").GetProperty("ErrorNumber").GetString());
+        }
+
+        [Fact]
+        public void CancelAnswersTheCancelStatusWithInstallAndBackEnabled()
+        {
+            var reply = SendAndReceive("DriversDownload", "Cancel", null, "DriversDownload", "CancelDriversInstallationStatus");
+            var branding = Message(reply).GetProperty("BrandingDetails");
+            Assert.Equal("H1_1011", branding.GetProperty("DriverHeader1").GetString());
+            Assert.True(branding.GetProperty("DriverPrimaryButtonState").GetBoolean());
+        }
+    }
+}
