@@ -163,6 +163,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
             InitExtensionHelper = DependencyContainer.GetService<IInitExtensionHelper>();
             UICoreProcessor = DependencyContainer.GetService<IUICoreProcessor>();
            _webServerManager = DependencyContainer.GetService<IWebServerManager>();
+            WSSServer = DependencyContainer.GetService<IWebSocketServerManager>();
             // The web server and event registration run on the thread pool, so OnStartPlugin
             // returns before any of them has finished. Anything that needs the server cannot
             // assume it is up once this method returns.

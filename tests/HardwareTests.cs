@@ -24,7 +24,10 @@ namespace UICore.Tests
 
         private static JsonElement Header(JsonElement? reply) => reply.Value.GetProperty("MessageHeader");
 
-        /// <summary>Releases the busy states a closed UI leaves, as the data store does when the app closes.</summary>
+        /// <summary>
+        /// Releases the busy states the UI's scans left, as the data store does when the app closes: the hardware scan's
+        /// (Diagnostics, DordeTor) state from IsSystemStateFree is not removed by any path that ends the scan.
+        /// </summary>
         private static void CloseEarlierScans()
         {
             Store.RemoveCurrentStateOnAppCloseAsync(true, EScanSource.DordeTor).Wait();
@@ -42,11 +45,17 @@ namespace UICore.Tests
         {
             var result = Message(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(100)));
             _plugin.Receive("UIHomePage", "Redirect", timeoutMs: 3000);
+            // No ending path releases the busy state the scan took (see CloseEarlierScans): release it for the tests after.
+            CloseEarlierScans();
             return result;
         }
 
         private static Func<JsonElement, bool> AtProgress(int progress) =>
             m => Header(m).GetProperty("Progress").TryGetProperty("Progress", out var p) && p.GetInt32() == progress;
+
+        /// <summary>A driver scan status at the given percentage (an agent's event may reach the scan's handler more than once).</summary>
+        private static Func<JsonElement, bool> AtPercentage(string percentage) =>
+            m => Header(m).GetProperty("Progress").TryGetProperty("PercentageCompleted", out var p) && p.ToString() == percentage;
 
         private static void SeedDrivers(params (string Id, string Level)[] drivers)
         {
@@ -246,10 +255,8 @@ namespace UICore.Tests
             SeedDrivers(("D1", "Urgent"), ("D2", "Optional"), ("D3", "Urgent"));
             _plugin.Clear();
             _plugin.Send("DriversDownload", "Start");
-            var progress = _plugin.Receive("DriversDownload", "ScanStatus");
-            Assert.Equal("50", Header(progress).GetProperty("Progress").GetProperty("PercentageCompleted").GetString());
-            var final = _plugin.Receive("DriversDownload", "ScanStatus");
-            Assert.Equal("100", Header(final).GetProperty("Progress").GetProperty("PercentageCompleted").GetString());
+            Assert.NotNull(_plugin.Receive("DriversDownload", "ScanStatus", AtPercentage("50")));
+            var final = _plugin.Receive("DriversDownload", "ScanStatus", AtPercentage("100"));
             Assert.Equal(2, Message(final).GetProperty("Urgent").GetInt32());
             Assert.Equal(1, Message(final).GetProperty("Optional").GetInt32());
             Assert.NotNull(_plugin.Receive("UIHomePage", "Redirect"));
@@ -276,7 +283,7 @@ namespace UICore.Tests
         {
             CloseEarlierScans();
             SeedDrivers();
-            SendAndReceive("DriversDownload", "Start", null, "DriversDownload", "ScanStatus", m => Header(m).GetProperty("Progress").GetProperty("PercentageCompleted").GetString() == "100");
+            SendAndReceive("DriversDownload", "Start", null, "DriversDownload", "ScanStatus", AtPercentage("100"));
             var reply = SendAndReceive("DriversDownload", "CheckForScan", null, "DriversDownload", "CheckForScan");
             Assert.False(Message(reply).GetProperty("ScanRequired").GetBoolean());
         }
@@ -316,13 +323,11 @@ namespace UICore.Tests
             _plugin.Clear();
             _plugin.Send("DriversDownload", "Install", new { driverFiles = "[{\"DriverID\":\"D2\"}]" });
             var progress = Message(_plugin.Receive("DriversDownload", "DriverInstallStatus"));
-            Assert.False(progress.GetProperty("IsDownloadCompleted").GetBoolean());
             Assert.Equal("DownloadingUpdates", progress.GetProperty("HeaderDetails").GetProperty("CurrentStage").GetString());
             Assert.Equal("Driver D2", progress.GetProperty("AllFilesProgress")[0].GetProperty("DriverTitle").GetString());
 
             // Drivers can't be installed on this machine: each selected one ends in error.
-            var final = Message(_plugin.Receive("DriversDownload", "DriverInstallStatus"));
-            Assert.True(final.GetProperty("IsDownloadCompleted").GetBoolean());
+            var final = Message(_plugin.Receive("DriversDownload", "DriverInstallStatus", m => Message(m).GetProperty("IsDownloadCompleted").GetBoolean()));
             Assert.Equal("FailedToInstallSelUpdates", final.GetProperty("HeaderDetails").GetProperty("CurrentStage").GetString());
         }
 

@@ -284,6 +284,16 @@ namespace UICore.Tests
             Assert.True(Flag(reply, "Status"));
             Assert.True(Flag(reply, "RunAllRequired"));
 
+            Policy.FeatureStates[EFeatureName.EvgIpThreatCheckAndPrompt] = false;
+            try
+            {
+                Assert.False(Flag(Ask("ManualCase", "Send", null, "ManualCase", "Show"), "RunAllRequired"));
+            }
+            finally
+            {
+                Policy.FeatureStates.Remove(EFeatureName.EvgIpThreatCheckAndPrompt);
+            }
+
             long recent = UnixNow - 3600;
             var hardware = new HardwareDiagResults { ModifiedTime = recent };
             var clean = new CleanFile { Id = 9201, ModifiedTime = recent };
@@ -380,6 +390,9 @@ namespace UICore.Tests
             var tile = Next("InitTile", "EnableUI");
             Assert.Equal("DriverPack", Text(tile, "TileName"));
             Assert.Equal("DriverPack", Text(tile, "EndTile"));
+            // The run-all itself holds no job state, so its tile's scan is not refused as busy.
+            var error = Next("HardwareDiags", "RunDefaultStatus").GetProperty("ErrorDetails");
+            Assert.False(error.ValueKind == JsonValueKind.Object && error.GetProperty("Code").GetInt32() == (int)ECentralDataStoreErrorCode.ErrorRunningApp);
             Next("SystemOptimization", "ScanResults");
         }
 

@@ -100,7 +100,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
                             // with an interval of 360; the flag stays unset so a later check can
                             // notify.
                             UiPluginHelper.SubscribeToSchedulerEvent(PrimaryTriggerCondition.TriggerAppStart,
-                           OsRecoveryServiceStartProcessor.OsRecoveryBackUpJob, EScheulerJobEventName.OSRecoveryBackUpCheck,
+                           OsRecoveryServiceStartProcessor.OsRecoveryBackUpJob, EScheulerJobEventName.OsRecoveryBackUpJob,
                            360, PluginResolver);
                         }
                         else
@@ -186,7 +186,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
 
             // Subscribing to Monthly Free Space Check Job, which will be triggered on SA startup for monthly free space checks
             UiPluginHelper.SubscribeToSchedulerEvent(PrimaryTriggerCondition.TriggerAppStart,
-                OsRecoveryServiceStartProcessor.OsRecoveryFreeSpaceMonthlyJob, EScheulerJobEventName.OSRecoveryFreeSpaceMonthlyCheck,
+                OsRecoveryServiceStartProcessor.OsRecoveryFreeSpaceMonthlyJob, EScheulerJobEventName.OsRecoveryFreeSpaceMonthlyJob,
                 43200, PluginResolver);
         }
 

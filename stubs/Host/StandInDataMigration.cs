@@ -1,4 +1,4 @@
-// Stand-in for the host's data migration agent: answers each request through ResponseEvent, from the request, with this machine as both PCs.
+// Stand-in for the host's data migration agent: answers through ResponseEvent from the request, this machine playing both PCs (the pre-check still finds no other PC).
 using System.Diagnostics;
 using System.Globalization;
 using System.Text.Json;

@@ -29,8 +29,8 @@ namespace Torritix.DordeTor.Client.WebSocketServer
     {
         private static readonly ILogger Logger = LogManager.GetLogger(typeof(WebSocketServerManager));
 
-        /// <summary>Enums travel by name; a number is read too.</summary>
-        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true, Converters = { new JsonStringEnumConverter() } };
+        /// <summary>Enums travel by name (a number is read too); fields such as a tuple's items are written.</summary>
+        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true, IncludeFields = true, Converters = { new JsonStringEnumConverter() } };
 
         private readonly IMessageRouterManager _messageRouter;
 
