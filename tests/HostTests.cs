@@ -382,6 +382,10 @@ namespace UICore.Tests
                 await Task.Delay(100);
             }
             Assert.Equal(nameof(EOsRecoverySetupReq.PartitionRequired), DataAccess.GetAppSettingValue(nameof(EUiAppsetting.OsRecoverySetUpStatus)));
+            for (int i = 0; i < 50 && await notifications.GetWacNotificationDetailsAsync(ENotificationName.OsRecoveryPartitionNeeded) == null; i++)
+            {
+                await Task.Delay(100);
+            }
             Assert.NotNull(await notifications.GetWacNotificationDetailsAsync(ENotificationName.OsRecoveryPartitionNeeded));
         }
 

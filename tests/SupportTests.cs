@@ -381,18 +381,16 @@ namespace UICore.Tests
 
         // ---- Run all ----
 
-        /// <summary>The driver tile's own scan fails here (see the hardware jobs); the run still ends with the results.</summary>
         [Fact]
         public void SystemOptimizationExecuteScanRunsTheRequestedTilesAndEndsWithTheResults()
         {
-            var ack = Ask("SystemOptimization", "ExecuteScan", new { Component = new[] { "DriverPack", "Unknown" } }, "SystemOptimization", "ExecuteScan");
+            var ack = Ask("SystemOptimization", "ExecuteScan", new { Component = new[] { "DriverPack", "Unknown" }, ParentPID = "4242", ParentWindowHandle = "0" }, "SystemOptimization", "ExecuteScan");
             Assert.True(ack.GetProperty("Status").GetBoolean());
             var tile = Next("InitTile", "EnableUI");
             Assert.Equal("DriverPack", Text(tile, "TileName"));
             Assert.Equal("DriverPack", Text(tile, "EndTile"));
             // The run-all itself holds no job state, so its tile's scan is not refused as busy.
-            var error = Next("HardwareDiags", "RunDefaultStatus").GetProperty("ErrorDetails");
-            Assert.False(error.ValueKind == JsonValueKind.Object && error.GetProperty("Code").GetInt32() == (int)ECentralDataStoreErrorCode.ErrorRunningApp);
+            Assert.Equal(JsonValueKind.Null, Next("HardwareDiags", "RunDefaultStatus").GetProperty("ErrorDetails").ValueKind);
             Next("SystemOptimization", "ScanResults");
         }
 

@@ -19,19 +19,23 @@ namespace Torritix.DordeTor.Client.DomainModel
         EnumerateHwDiagnosticsFlow,
         Enumeration,
         EnumerationService,
-        HardwareCheck,
         HardwareScan,
-        HwDiagnosticsScan,
         InternalError,
         OsRecovery,
         OsRecoveryInstallation,
         OsRecoveryPresetup,
         OsRecoverySchedule,
         SERVICE_ADVISOR,
-        Scan,
         SoftwareDiagnostics,
         SoftwareScan,
         /// <summary>The same value as None: the callers use both spellings for "no operation" (IsSystemStateFree saves no state for it).</summary>
         NONE = None,
+        /// <summary>
+        /// The same value as Diagnostics: a hardware scan is saved as busy under Diagnostics, cleared under Scan and
+        /// HwDiagnosticsScan, and its run-all error is written under Diagnostics or HwDiagnosticsScan and read under HardwareCheck.
+        /// </summary>
+        Scan = Diagnostics,
+        HwDiagnosticsScan = Diagnostics,
+        HardwareCheck = Diagnostics,
     }
 }
