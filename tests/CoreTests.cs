@@ -148,6 +148,11 @@ namespace UICore.Tests
                 Assert.Equal("NoWarranty", body.GetProperty("Entitlement").GetString());
                 Assert.Equal("None", body.GetProperty("WarrantyDisplayName").GetString());
                 Assert.StartsWith("http://localhost", body.GetProperty("EndPoint").GetProperty("ESupportUrl").GetString());
+                // The flag is saved after the answer is sent.
+                for (int i = 0; i < 50 && AppSetting(EAppSetting.HTTPInitRequestReceived) != "true"; i++)
+                {
+                    Thread.Sleep(100);
+                }
                 Assert.Equal("true", AppSetting(EAppSetting.HTTPInitRequestReceived));
             }
             finally
@@ -329,6 +334,11 @@ namespace UICore.Tests
         {
             // Restarting itself runs Windows' ShutDown, which is not on this machine.
             Assert.True(IsAck(Ask("System", "ReStart")));
+            // The flag is saved after the acknowledgement is sent.
+            for (int i = 0; i < 50 && AppSetting(EAppSetting.IsSystemRestarted) != "true"; i++)
+            {
+                Thread.Sleep(100);
+            }
             Assert.Equal("true", AppSetting(EAppSetting.IsSystemRestarted));
         }
 

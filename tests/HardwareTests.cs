@@ -2,6 +2,7 @@ using System.Text.Json;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.Host;
+using Torritix.DordeTor.Client.Plugin.UICore;
 using Xunit;
 
 namespace UICore.Tests
@@ -44,7 +45,9 @@ namespace UICore.Tests
         private JsonElement FinishScan()
         {
             var result = Message(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(100)));
-            _plugin.Receive("UIHomePage", "Redirect", timeoutMs: 3000);
+            _plugin.Receive("UIHomePage", "Redirect");
+            // The scan's state is flushed after the redirect: a scan started before that would lose its job to it.
+            SpinWait.SpinUntil(() => !HandlerUtilities.GetJobDetailsInProgress().ContainsValue(EApiMessageId.Diagnostics), 5000);
             // No ending path releases the busy state the scan took (see CloseEarlierScans): release it for the tests after.
             CloseEarlierScans();
             return result;
@@ -284,6 +287,8 @@ namespace UICore.Tests
             CloseEarlierScans();
             SeedDrivers();
             SendAndReceive("DriversDownload", "Start", null, "DriversDownload", "ScanStatus", AtPercentage("100"));
+            // The scan ends (and frees the system for the tests after) with the redirect.
+            _plugin.Receive("UIHomePage", "Redirect");
             var reply = SendAndReceive("DriversDownload", "CheckForScan", null, "DriversDownload", "CheckForScan");
             Assert.False(Message(reply).GetProperty("ScanRequired").GetBoolean());
         }

@@ -243,6 +243,11 @@ namespace UICore.Tests
 
             await _plugin.Plugin.InitiateUIPluginServiceStartFlowAsync(true);
             await Task.Delay(1000);
+            // The flow runs in the background: under load it may need more than the second above.
+            for (int i = 0; i < 50 && !IsScheduled(nameof(EScheulerJobEventName.OsRecoveryServiceStartJob)); i++)
+            {
+                await Task.Delay(100);
+            }
             Assert.False(IsScheduled(job));
             Assert.True(IsScheduled(nameof(EScheulerJobEventName.OsRecoveryServiceStartJob)));
 
@@ -258,7 +263,8 @@ namespace UICore.Tests
 
                 _plugin.Clear();
                 Store.IsUIConnected = true;
-                _plugin.Agent.RaiseEvent(job);
+                // The flow registers for the job's event after scheduling it.
+                RaiseWhenRegistered(job);
                 Assert.False(IsScheduled(job));
                 Assert.Equal("true", Setting(EAppSetting.IsMigrationCompletePromptShown));
                 Assert.NotNull(Redirect(nameof(LaunchAction.MigrationUIStart)));
@@ -401,7 +407,7 @@ namespace UICore.Tests
             Assert.True(IsScheduled(increased));
             Assert.False(IsScheduled(reduced));
 
-            _plugin.Agent.RaiseEvent(increased);
+            RaiseWhenRegistered(increased);
             Assert.Null(await notifications.GetWacNotificationDetailsAsync(ENotificationName.LowDiskSpace));
             Assert.True(IsScheduled(reduced));
             Assert.False(IsScheduled(increased));
@@ -413,6 +419,9 @@ namespace UICore.Tests
             var osRecovery = (StandInOsRecovery)HostAgents.Get(typeof(IOsRecovery));
             string job = nameof(EScheulerJobEventName.OsRecoveryServiceStartJob);
             DataAccess.SaveAppSettingValue(nameof(EUiAppsetting.NeedOsRecoveryInstall), "");
+            // An earlier test's flow scheduled the job: unschedule it, so the wait below is for this flow's (which
+            // could otherwise schedule it again after the job has run).
+            await Scheduler.UnRegisterAsync(job);
             await _plugin.Plugin.InitiateUIPluginServiceStartFlowAsync(true);
             for (int i = 0; i < 50 && !IsScheduled(job); i++)
             {

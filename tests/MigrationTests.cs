@@ -36,6 +36,19 @@ namespace UICore.Tests
 
         private static JsonElement Msg(JsonElement header, string key) => header.GetProperty("Message").GetProperty(key);
 
+        /// <summary>Waits (up to 10 s) for what a handler does after its acknowledgement.</summary>
+        private static void WaitFor(Func<bool> done) => SpinWait.SpinUntil(done, 10000);
+
+        private static bool IsScheduled(string job) => ((IScheduler)HostAgents.Get(typeof(IScheduler))).IsScheduledCriteriaAvailableAsync(job).Result;
+
+        /// <summary>Raises the host event once the handler has registered for it (its last step, after the acknowledgement).</summary>
+        private bool RaiseWhenRegistered(string eventName)
+        {
+            bool raised = false;
+            WaitFor(() => raised = _plugin.Agent.RaiseEvent(eventName));
+            return raised;
+        }
+
         private void AssertGenericError()
         {
             var error = Reply("MigrationEventUI", "Status");
@@ -316,10 +329,11 @@ namespace UICore.Tests
             Assert.NotNull(_plugin.Receive("Survey", "SaveSurveyDetails"));
             _plugin.Send("Migration", "FeedbackSubmit", new { StarRating = "4", Description = "fast\r\nand\tgood" });
             Assert.NotNull(_plugin.Receive("Migration", "FeedbackSubmit"));
-            Thread.Sleep(300);
 
-            var latest = new DirectoryInfo(Path.Combine(DataStore.Install.ProgramDataDir, "logs", "Survey")).GetFiles().OrderByDescending(f => f.CreationTime).First();
-            var survey = JsonDocument.Parse(File.ReadAllText(latest.FullName)).RootElement;
+            string Latest() => File.ReadAllText(new DirectoryInfo(Path.Combine(DataStore.Install.ProgramDataDir, "logs", "Survey")).GetFiles().OrderByDescending(f => f.CreationTime).First().FullName);
+            // The feedback is written after the acknowledgement.
+            WaitFor(() => Latest().Contains("fastandgood"));
+            var survey = JsonDocument.Parse(Latest()).RootElement;
             Assert.Equal("4", survey.GetProperty("Rating").GetString());
             Assert.Equal("fastandgood", survey.GetProperty("Feedback").GetString());
             Assert.Equal("migration", survey.GetProperty("SessionId").GetString());
@@ -330,14 +344,14 @@ namespace UICore.Tests
         {
             _plugin.Send("MigrationEntitlementUI", "RemindMeLater");
             Assert.NotNull(_plugin.Receive("MigrationEntitlementUI", "RemindMeLater"));
-            Thread.Sleep(300);
+            WaitFor(() => DataStore.GetAppSettingsValueAsync(EAppSetting.IsMigrationRemindMeLaterClicked).Result == "TRUE" && IsScheduled("MigrationEventNotification"));
             Assert.Equal("TRUE", DataStore.GetAppSettingsValueAsync(EAppSetting.IsMigrationRemindMeLaterClicked).Result);
-            Assert.True(((IScheduler)HostAgents.Get(typeof(IScheduler))).IsScheduledCriteriaAvailableAsync("MigrationEventNotification").Result);
+            Assert.True(IsScheduled("MigrationEventNotification"));
 
             // The core marks the reminder due; the scheduler's event then shows it and clears the mark.
             DataStore.SaveAppSettingValueAsync(EAppSetting.IsDMRemindLaterApplicable, "true").Wait();
             DataStore.SaveAppSettingValueAsync(EAppSetting.DataMigrationRemindLaterNotificationSelectionTime, DateTimeOffset.Now.ToUnixTimeSeconds().ToString()).Wait();
-            Assert.True(_plugin.Agent.RaiseEvent("DataMigrationRemindMeLaterNotification"));
+            Assert.True(RaiseWhenRegistered("DataMigrationRemindMeLaterNotification"));
             var notifications = (INotificationManager)HostAgents.Get(typeof(INotificationManager));
             Assert.NotNull(notifications.GetWacNotificationDetailsAsync(ENotificationName.DataMigrationRemindLaterDesktopNotification).Result);
             Assert.Equal("false", DataStore.GetAppSettingsValueAsync(EAppSetting.IsDMRemindLaterApplicable).Result);
@@ -348,13 +362,13 @@ namespace UICore.Tests
         {
             _plugin.Send("MigrationEntitlementUI", "EraseRemindMeLater");
             Assert.NotNull(_plugin.Receive("MigrationEntitlementUI", "EraseRemindMeLater"));
-            Thread.Sleep(300);
+            WaitFor(() => DataStore.GetAppSettingsValueAsync(EAppSetting.EraseRemindMeLaterClicked).Result == "TRUE" && IsScheduled("EraseEventNotification"));
             Assert.Equal("TRUE", DataStore.GetAppSettingsValueAsync(EAppSetting.EraseRemindMeLaterClicked).Result);
-            Assert.True(((IScheduler)HostAgents.Get(typeof(IScheduler))).IsScheduledCriteriaAvailableAsync("EraseEventNotification").Result);
+            Assert.True(IsScheduled("EraseEventNotification"));
 
             DataStore.SaveAppSettingValueAsync(EAppSetting.IsEraseLaterApplicable, "true").Wait();
             DataStore.SaveAppSettingValueAsync(EAppSetting.EraseLaterNotificationSelectionTime, DateTimeOffset.Now.ToUnixTimeSeconds().ToString()).Wait();
-            Assert.True(_plugin.Agent.RaiseEvent("DataMigrationEraseNotification"));
+            Assert.True(RaiseWhenRegistered("DataMigrationEraseNotification"));
             var notifications = (INotificationManager)HostAgents.Get(typeof(INotificationManager));
             Assert.NotNull(notifications.GetWacNotificationDetailsAsync(ENotificationName.DataMigrationEraseLaterDesktopNotification).Result);
             Assert.Equal("false", DataStore.GetAppSettingsValueAsync(EAppSetting.IsEraseLaterApplicable).Result);

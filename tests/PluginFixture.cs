@@ -122,15 +122,16 @@ namespace UICore.Tests
         private async Task ReceiveLoop()
         {
             var buffer = new byte[1 << 16];
-            var text = new StringBuilder();
+            // Bytes, not text, until the message is whole: a read may end inside a multi-byte character.
+            var bytes = new MemoryStream();
             while (_socket.State == WebSocketState.Open)
             {
                 var result = await _socket.ReceiveAsync(buffer, CancellationToken.None);
-                text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+                bytes.Write(buffer, 0, result.Count);
                 if (result.EndOfMessage)
                 {
-                    _received.Add(JsonDocument.Parse(text.ToString()).RootElement.Clone());
-                    text.Clear();
+                    _received.Add(JsonDocument.Parse(bytes.ToArray()).RootElement.Clone());
+                    bytes.SetLength(0);
                 }
             }
         }

@@ -74,6 +74,8 @@ namespace UICore.Tests
             Assert.Equal(50, half.GetProperty("Progress").GetProperty("TASKPERCENT").GetInt32());
             Assert.Equal("CleanFiles", half.GetProperty("Message").GetProperty("ScanName").GetString());
             Assert.Equal(100, Header(Progress("CleanFiles", "Scan")).GetProperty("Progress").GetProperty("TASKPERCENT").GetInt32());
+            // The scan ends (and frees the system for the tests after) with the redirect.
+            _plugin.Receive("UIHomePage", "Redirect");
         }
 
         [Theory]

@@ -227,6 +227,8 @@ namespace UICore.Tests
                 var stop = Ask("ActionCard", "Perform", new { Id = "8001", Action = "RightTouched" }, "TakeOverNotification", "Stop");
                 Assert.Equal("UI", Text(stop, "Source"));
                 Assert.Equal(EActionTaken.RightTouched, card.Action);
+                // The takeover's action is stored after the stop is sent.
+                SpinWait.SpinUntil(() => takeOver.ActionTaken == EActionTaken.RightTouched, 5000);
                 Assert.Equal(EActionTaken.RightTouched, takeOver.ActionTaken);
 
                 // An action the UI names wrongly changes nothing.
