@@ -71,11 +71,7 @@ namespace UICore.Tests
             string text = "click " + Guid.NewGuid();
             string pageViews = Path.Combine(FolderPath.GetFolderPath(EFeaurePath.SADataPath, Store.Install.ProgramDataDir), ClickFeedUtility.PageViewFileName);
             _plugin.Send("ClickFeedLog", "WriteLog", new { Log = text, IsApplicationClose = "True" });
-            var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (!(File.Exists(pageViews) && File.ReadAllText(pageViews).Contains(text)) && DateTime.UtcNow < deadline)
-            {
-                Thread.Sleep(100);
-            }
+            PluginFixture.WaitUntil(() => File.Exists(pageViews) && File.ReadAllText(pageViews).Contains(text), 10000);
             Assert.Contains(text, File.ReadAllText(pageViews));
 
             var reply = Ask("ClickFeedLog", "WriteLog", new { Log = "x", IsApplicationClose = "maybe" });
@@ -149,10 +145,7 @@ namespace UICore.Tests
                 Assert.Equal("None", body.GetProperty("WarrantyDisplayName").GetString());
                 Assert.StartsWith("http://localhost", body.GetProperty("EndPoint").GetProperty("ESupportUrl").GetString());
                 // The flag is saved after the answer is sent.
-                for (int i = 0; i < 50 && AppSetting(EAppSetting.HTTPInitRequestReceived) != "true"; i++)
-                {
-                    Thread.Sleep(100);
-                }
+                PluginFixture.WaitUntil(() => AppSetting(EAppSetting.HTTPInitRequestReceived) == "true");
                 Assert.Equal("true", AppSetting(EAppSetting.HTTPInitRequestReceived));
             }
             finally
@@ -335,10 +328,7 @@ namespace UICore.Tests
             // Restarting itself runs Windows' ShutDown, which is not on this machine.
             Assert.True(IsAck(Ask("System", "ReStart")));
             // The flag is saved after the acknowledgement is sent.
-            for (int i = 0; i < 50 && AppSetting(EAppSetting.IsSystemRestarted) != "true"; i++)
-            {
-                Thread.Sleep(100);
-            }
+            PluginFixture.WaitUntil(() => AppSetting(EAppSetting.IsSystemRestarted) == "true");
             Assert.Equal("true", AppSetting(EAppSetting.IsSystemRestarted));
         }
 

@@ -279,7 +279,7 @@ namespace UICore.Tests
             try
             {
                 Answer("TakeOver", "NotificationPerform", new { QueueId = "9201", ActionTaken = "Ignore", NotificationGuid = "home-takeover", TakeOverNotificationCategory = "ConsumerEntitlement", NotificationType = "InBuilt" });
-                Assert.True(SpinWait.SpinUntil(() => card.Action == EActionTaken.Ignore, 5000));
+                Assert.True(PluginFixture.WaitUntil(() => card.Action == EActionTaken.Ignore, 5000));
             }
             finally
             {
@@ -315,8 +315,8 @@ namespace UICore.Tests
             var notifications = (StandInNotificationManager)HostAgents.Get(typeof(INotificationManager));
             Store.SaveAppSettingValueAsync(EAppSetting.DevMode, "true").Wait();
             Assert.True(Ack("Terminate", "CloseUI", new { FlowType = "OSRecovery" }));
-            Assert.True(SpinWait.SpinUntil(() => Setting(EAppSetting.DevMode) == "false", 5000));
-            Assert.True(SpinWait.SpinUntil(() => notifications.GetWacNotificationDetailsAsync(ENotificationName.MediaPartitionInProgress).Result != null, 5000));
+            Assert.True(PluginFixture.WaitUntil(() => Setting(EAppSetting.DevMode) == "false", 5000));
+            Assert.True(PluginFixture.WaitUntil(() => notifications.GetWacNotificationDetailsAsync(ENotificationName.MediaPartitionInProgress).Result != null, 5000));
         }
 
         [Fact]
@@ -324,7 +324,7 @@ namespace UICore.Tests
         {
             Store.SaveAppSettingValueAsync(EAppSetting.DevMode, "true").Wait();
             Assert.True(Ack("Terminate", "RestartUI", new { Mode = "Minimized" }));
-            Assert.True(SpinWait.SpinUntil(() => Setting(EAppSetting.DevMode) == "false", 5000));
+            Assert.True(PluginFixture.WaitUntil(() => Setting(EAppSetting.DevMode) == "false", 5000));
         }
     }
 }

@@ -244,10 +244,7 @@ namespace UICore.Tests
             await _plugin.Plugin.InitiateUIPluginServiceStartFlowAsync(true);
             await Task.Delay(1000);
             // The flow runs in the background: under load it may need more than the second above.
-            for (int i = 0; i < 50 && !IsScheduled(nameof(EScheulerJobEventName.OsRecoveryServiceStartJob)); i++)
-            {
-                await Task.Delay(100);
-            }
+            PluginFixture.WaitUntil(() => IsScheduled(nameof(EScheulerJobEventName.OsRecoveryServiceStartJob)));
             Assert.False(IsScheduled(job));
             Assert.True(IsScheduled(nameof(EScheulerJobEventName.OsRecoveryServiceStartJob)));
 
@@ -255,16 +252,13 @@ namespace UICore.Tests
             try
             {
                 await _plugin.Plugin.InitiateUIPluginServiceStartFlowAsync(true);
-                for (int i = 0; i < 50 && !IsScheduled(job); i++)
-                {
-                    await Task.Delay(100);
-                }
+                PluginFixture.WaitUntil(() => IsScheduled(job));
                 Assert.True(IsScheduled(job));
 
                 _plugin.Clear();
                 Store.IsUIConnected = true;
                 // The flow registers for the job's event after scheduling it.
-                RaiseWhenRegistered(job);
+                _plugin.RaiseWhenRegistered(job);
                 Assert.False(IsScheduled(job));
                 Assert.Equal("true", Setting(EAppSetting.IsMigrationCompletePromptShown));
                 Assert.NotNull(Redirect(nameof(LaunchAction.MigrationUIStart)));
@@ -365,15 +359,6 @@ namespace UICore.Tests
 
         private static IUIDataAccess DataAccess => (IUIDataAccess)UIPlugin.DependencyContainer.GetService(typeof(IUIDataAccess));
 
-        /// <summary>Raises the host event once something has registered for it (the start flow registers in the background).</summary>
-        private void RaiseWhenRegistered(string eventName)
-        {
-            for (int i = 0; i < 100 && !_plugin.Agent.RaiseEvent(eventName); i++)
-            {
-                Thread.Sleep(50);
-            }
-        }
-
         [Fact]
         public async Task OsRecoverySetupStatusNotDeterminedAsksForThePartition()
         {
@@ -383,15 +368,9 @@ namespace UICore.Tests
 
             await _plugin.Plugin.InitiateOsRecoverySetupStatusAsync();
 
-            for (int i = 0; i < 50 && DataAccess.GetAppSettingValue(nameof(EUiAppsetting.OsRecoverySetUpStatus)) != nameof(EOsRecoverySetupReq.PartitionRequired); i++)
-            {
-                await Task.Delay(100);
-            }
+            PluginFixture.WaitUntil(() => DataAccess.GetAppSettingValue(nameof(EUiAppsetting.OsRecoverySetUpStatus)) == nameof(EOsRecoverySetupReq.PartitionRequired));
             Assert.Equal(nameof(EOsRecoverySetupReq.PartitionRequired), DataAccess.GetAppSettingValue(nameof(EUiAppsetting.OsRecoverySetUpStatus)));
-            for (int i = 0; i < 50 && await notifications.GetWacNotificationDetailsAsync(ENotificationName.OsRecoveryPartitionNeeded) == null; i++)
-            {
-                await Task.Delay(100);
-            }
+            PluginFixture.WaitUntil(() => notifications.GetWacNotificationDetailsAsync(ENotificationName.OsRecoveryPartitionNeeded).Result != null);
             Assert.NotNull(await notifications.GetWacNotificationDetailsAsync(ENotificationName.OsRecoveryPartitionNeeded));
         }
 
@@ -402,12 +381,12 @@ namespace UICore.Tests
             string reduced = nameof(EScheulerJobEventName.OsRecoveryFreeSpaceReducedJob), increased = nameof(EScheulerJobEventName.OsRecoveryFreeSpaceIncreaseJob);
             _ = _plugin.Plugin.InitiateUIPluginServiceStartFlowAsync(false);
 
-            RaiseWhenRegistered(reduced);
+            _plugin.RaiseWhenRegistered(reduced);
             Assert.NotNull(await notifications.GetWacNotificationDetailsAsync(ENotificationName.LowDiskSpace));
             Assert.True(IsScheduled(increased));
             Assert.False(IsScheduled(reduced));
 
-            RaiseWhenRegistered(increased);
+            _plugin.RaiseWhenRegistered(increased);
             Assert.Null(await notifications.GetWacNotificationDetailsAsync(ENotificationName.LowDiskSpace));
             Assert.True(IsScheduled(reduced));
             Assert.False(IsScheduled(increased));
@@ -423,18 +402,12 @@ namespace UICore.Tests
             // could otherwise schedule it again after the job has run).
             await Scheduler.UnRegisterAsync(job);
             await _plugin.Plugin.InitiateUIPluginServiceStartFlowAsync(true);
-            for (int i = 0; i < 50 && !IsScheduled(job); i++)
-            {
-                await Task.Delay(100);
-            }
+            PluginFixture.WaitUntil(() => IsScheduled(job));
 
-            RaiseWhenRegistered(job);
+            _plugin.RaiseWhenRegistered(job);
             Assert.False(IsScheduled(job));
             string expected = (!osRecovery.Details.IsValidServiceVersion).ToString();
-            for (int i = 0; i < 50 && DataAccess.GetAppSettingValue(nameof(EUiAppsetting.NeedOsRecoveryInstall)) != expected; i++)
-            {
-                await Task.Delay(100);
-            }
+            PluginFixture.WaitUntil(() => DataAccess.GetAppSettingValue(nameof(EUiAppsetting.NeedOsRecoveryInstall)) == expected);
             Assert.Equal(expected, DataAccess.GetAppSettingValue(nameof(EUiAppsetting.NeedOsRecoveryInstall)));
         }
 

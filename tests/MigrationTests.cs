@@ -36,18 +36,7 @@ namespace UICore.Tests
 
         private static JsonElement Msg(JsonElement header, string key) => header.GetProperty("Message").GetProperty(key);
 
-        /// <summary>Waits (up to 10 s) for what a handler does after its acknowledgement.</summary>
-        private static void WaitFor(Func<bool> done) => SpinWait.SpinUntil(done, 10000);
-
         private static bool IsScheduled(string job) => ((IScheduler)HostAgents.Get(typeof(IScheduler))).IsScheduledCriteriaAvailableAsync(job).Result;
-
-        /// <summary>Raises the host event once the handler has registered for it (its last step, after the acknowledgement).</summary>
-        private bool RaiseWhenRegistered(string eventName)
-        {
-            bool raised = false;
-            WaitFor(() => raised = _plugin.Agent.RaiseEvent(eventName));
-            return raised;
-        }
 
         private void AssertGenericError()
         {
@@ -332,7 +321,7 @@ namespace UICore.Tests
 
             string Latest() => File.ReadAllText(new DirectoryInfo(Path.Combine(DataStore.Install.ProgramDataDir, "logs", "Survey")).GetFiles().OrderByDescending(f => f.CreationTime).First().FullName);
             // The feedback is written after the acknowledgement.
-            WaitFor(() => Latest().Contains("fastandgood"));
+            PluginFixture.WaitUntil(() => Latest().Contains("fastandgood"), 10000);
             var survey = JsonDocument.Parse(Latest()).RootElement;
             Assert.Equal("4", survey.GetProperty("Rating").GetString());
             Assert.Equal("fastandgood", survey.GetProperty("Feedback").GetString());
@@ -344,14 +333,14 @@ namespace UICore.Tests
         {
             _plugin.Send("MigrationEntitlementUI", "RemindMeLater");
             Assert.NotNull(_plugin.Receive("MigrationEntitlementUI", "RemindMeLater"));
-            WaitFor(() => DataStore.GetAppSettingsValueAsync(EAppSetting.IsMigrationRemindMeLaterClicked).Result == "TRUE" && IsScheduled("MigrationEventNotification"));
+            PluginFixture.WaitUntil(() => DataStore.GetAppSettingsValueAsync(EAppSetting.IsMigrationRemindMeLaterClicked).Result == "TRUE" && IsScheduled("MigrationEventNotification"), 10000);
             Assert.Equal("TRUE", DataStore.GetAppSettingsValueAsync(EAppSetting.IsMigrationRemindMeLaterClicked).Result);
             Assert.True(IsScheduled("MigrationEventNotification"));
 
             // The core marks the reminder due; the scheduler's event then shows it and clears the mark.
             DataStore.SaveAppSettingValueAsync(EAppSetting.IsDMRemindLaterApplicable, "true").Wait();
             DataStore.SaveAppSettingValueAsync(EAppSetting.DataMigrationRemindLaterNotificationSelectionTime, DateTimeOffset.Now.ToUnixTimeSeconds().ToString()).Wait();
-            Assert.True(RaiseWhenRegistered("DataMigrationRemindMeLaterNotification"));
+            Assert.True(_plugin.RaiseWhenRegistered("DataMigrationRemindMeLaterNotification", 10000));
             var notifications = (INotificationManager)HostAgents.Get(typeof(INotificationManager));
             Assert.NotNull(notifications.GetWacNotificationDetailsAsync(ENotificationName.DataMigrationRemindLaterDesktopNotification).Result);
             Assert.Equal("false", DataStore.GetAppSettingsValueAsync(EAppSetting.IsDMRemindLaterApplicable).Result);
@@ -362,13 +351,13 @@ namespace UICore.Tests
         {
             _plugin.Send("MigrationEntitlementUI", "EraseRemindMeLater");
             Assert.NotNull(_plugin.Receive("MigrationEntitlementUI", "EraseRemindMeLater"));
-            WaitFor(() => DataStore.GetAppSettingsValueAsync(EAppSetting.EraseRemindMeLaterClicked).Result == "TRUE" && IsScheduled("EraseEventNotification"));
+            PluginFixture.WaitUntil(() => DataStore.GetAppSettingsValueAsync(EAppSetting.EraseRemindMeLaterClicked).Result == "TRUE" && IsScheduled("EraseEventNotification"), 10000);
             Assert.Equal("TRUE", DataStore.GetAppSettingsValueAsync(EAppSetting.EraseRemindMeLaterClicked).Result);
             Assert.True(IsScheduled("EraseEventNotification"));
 
             DataStore.SaveAppSettingValueAsync(EAppSetting.IsEraseLaterApplicable, "true").Wait();
             DataStore.SaveAppSettingValueAsync(EAppSetting.EraseLaterNotificationSelectionTime, DateTimeOffset.Now.ToUnixTimeSeconds().ToString()).Wait();
-            Assert.True(RaiseWhenRegistered("DataMigrationEraseNotification"));
+            Assert.True(_plugin.RaiseWhenRegistered("DataMigrationEraseNotification", 10000));
             var notifications = (INotificationManager)HostAgents.Get(typeof(INotificationManager));
             Assert.NotNull(notifications.GetWacNotificationDetailsAsync(ENotificationName.DataMigrationEraseLaterDesktopNotification).Result);
             Assert.Equal("false", DataStore.GetAppSettingsValueAsync(EAppSetting.IsEraseLaterApplicable).Result);

@@ -59,10 +59,7 @@ namespace UICore.Tests
         private static string SetUpStatus(string expected)
         {
             var key = EUiAppsetting.OsRecoverySetUpStatus.ToString();
-            for (int i = 0; i < 50 && Data.GetAppSettingValue(key) != expected; i++)
-            {
-                Thread.Sleep(100);
-            }
+            PluginFixture.WaitUntil(() => Data.GetAppSettingValue(key) == expected);
             return Data.GetAppSettingValue(key);
         }
 
@@ -333,15 +330,8 @@ namespace UICore.Tests
 
             _plugin.Send("UIHelper", "UIMinimized", new { type = "Download" });
             _plugin.Send("UIHelper", "UIMinimized", new { type = "Partition" });
-            var shown = Task.Run(async () =>
-            {
-                for (int i = 0; i < 50 && await notifications.GetWacNotificationDetailsAsync(ENotificationName.OSRecoveryInProgress) == null; i++)
-                {
-                    await Task.Delay(100);
-                }
-                return await notifications.GetWacNotificationDetailsAsync(ENotificationName.OSRecoveryInProgress);
-            }).Result;
-            Assert.NotNull(shown);
+            PluginFixture.WaitUntil(() => notifications.GetWacNotificationDetailsAsync(ENotificationName.OSRecoveryInProgress).Result != null);
+            Assert.NotNull(notifications.GetWacNotificationDetailsAsync(ENotificationName.OSRecoveryInProgress).Result);
             notifications.DeleteNotificationAsync(ENotificationName.OSRecoveryInProgress).Wait();
         }
 
@@ -352,10 +342,7 @@ namespace UICore.Tests
             {
                 _plugin.Send("SASettings", "Update", new { Page = "OsRecoverySettings", OsRecovery = new { SystemRepairOption = true, UserOptedSpace = (1L << 30).ToString() } });
                 OsRecoveryDetails kept = null;
-                for (int i = 0; i < 50 && (kept = Data.GetOsRecoverySettings()) == null; i++)
-                {
-                    Thread.Sleep(100);
-                }
+                PluginFixture.WaitUntil(() => (kept = Data.GetOsRecoverySettings()) != null);
                 Assert.NotNull(kept);
                 Assert.True(kept.IsInstantRestoreEnabled);
                 Assert.Equal(1024, kept.UserOptedSpace);

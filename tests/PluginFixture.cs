@@ -111,6 +111,32 @@ namespace UICore.Tests
             return null;
         }
 
+        /// <summary>
+        /// Waits, at most the given time, until the condition holds (for what the plug-in does after it
+        /// answers, or in the background); false when it never did.
+        /// </summary>
+        public static bool WaitUntil(Func<bool> condition, int timeoutMs = 5000)
+        {
+            var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                if (DateTime.UtcNow >= deadline)
+                {
+                    return false;
+                }
+
+                Thread.Sleep(50);
+            }
+
+            return true;
+        }
+
+        /// <summary>Raises the host event once something has registered for it; false when nothing did in time.</summary>
+        public bool RaiseWhenRegistered(string eventName, int timeoutMs = 5000)
+        {
+            return WaitUntil(() => Agent.RaiseEvent(eventName), timeoutMs);
+        }
+
         /// <summary>Drops whatever the plug-in sent so far.</summary>
         public void Clear()
         {

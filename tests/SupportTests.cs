@@ -185,7 +185,7 @@ namespace UICore.Tests
                 Ask("Notifications", "Action", new { QueueID = "7401" }, "UIInstance", "Redirect");
 
                 _plugin.Send("TakeOverNotification", "SetAllAsRemindMeLater");
-                Assert.True(SpinWait.SpinUntil(() => addOn.ActionTaken == EActionTaken.RemindMeLater, 5000));
+                Assert.True(PluginFixture.WaitUntil(() => addOn.ActionTaken == EActionTaken.RemindMeLater, 5000));
                 Assert.Equal(EActionTaken.RemindMeLater, inBuilt.ActionTaken);
             }
             finally
@@ -228,7 +228,7 @@ namespace UICore.Tests
                 Assert.Equal("UI", Text(stop, "Source"));
                 Assert.Equal(EActionTaken.RightTouched, card.Action);
                 // The takeover's action is stored after the stop is sent.
-                SpinWait.SpinUntil(() => takeOver.ActionTaken == EActionTaken.RightTouched, 5000);
+                PluginFixture.WaitUntil(() => takeOver.ActionTaken == EActionTaken.RightTouched, 5000);
                 Assert.Equal(EActionTaken.RightTouched, takeOver.ActionTaken);
 
                 // An action the UI names wrongly changes nothing.
