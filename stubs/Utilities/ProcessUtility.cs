@@ -1,17 +1,16 @@
-// Stand-in for the framework's process helper (Utilities): restarts the machine through shutdown.
-using System.Diagnostics;
+// Stand-in for the framework's process helper (Utilities): logs a restart request instead of restarting this machine.
+using Torritix.DordeTor.Client.Logger;
 using Torritix.DordeTor.Client.Utilities.Contracts;
 
 namespace Torritix.DordeTor.Client.Utilities
 {
     public class ProcessUtility : IProcessUtility
     {
-        /// <summary>Windows' shutdown takes the delay in seconds; the Linux one takes whole minutes, so it is rounded up.</summary>
+        private static readonly ILogger Logger = LogManager.GetLogger(typeof(ProcessUtility));
+
         public void RestartSystem(string delaySeconds)
         {
-            int seconds = int.Parse(delaySeconds);
-            string arguments = OperatingSystem.IsWindows() ? $"/r /t {seconds}" : $"-r +{(seconds + 59) / 60}";
-            Process.Start("shutdown", arguments);
+            Logger.Info($"Restart of the system requested in {int.Parse(delaySeconds)} seconds (logged only; a stand-in never restarts this machine)");
         }
     }
 }
