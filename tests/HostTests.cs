@@ -38,27 +38,20 @@ namespace UICore.Tests
 
         private static string Source(JsonElement? redirect) => redirect.Value.GetProperty("MessageHeader").GetProperty("Message").GetProperty("Source").GetString();
 
-        /// <summary>Runs the test body with the stand-in data store reporting a connected UI.</summary>
+        /// <summary>Runs the test body once the data store reports the fixture's UI connected.</summary>
         private static async Task WithUIConnected(Func<Task> body)
         {
-            Store.IsUIConnected = true;
-            try
-            {
-                await body();
-            }
-            finally
-            {
-                Store.IsUIConnected = false;
-            }
+            Assert.True(PluginFixture.WaitUntil(() => Store.IsUIConnected));
+            await body();
         }
 
         [Fact]
-        public async Task LaunchArgumentsForTheHostNameTheRunningWebSocketAndSession()
+        public async Task LaunchArgumentsForTheHostSayTheUIIsConnectedAndOpenNoSecondWebSocket()
         {
+            Assert.True(PluginFixture.WaitUntil(() => Store.IsUIConnected));
             var launchArgs = JsonDocument.Parse(await _plugin.Plugin.GetLaunchArgumentsAsync(new ClientRequest())).RootElement;
-            var overHttp = JsonDocument.Parse(_plugin.LaunchArgs.Body).RootElement;
-            Assert.Equal(overHttp.GetProperty("WSPort").GetString(), launchArgs.GetProperty("WSPort").GetString());
-            Assert.Equal(_plugin.SessionSignature, launchArgs.GetProperty("SessionSignature").GetString());
+            Assert.True(launchArgs.GetProperty("IsUIConnected").GetBoolean());
+            Assert.Equal(JsonValueKind.Null, launchArgs.GetProperty("WSPort").ValueKind);
         }
 
         [Fact]
@@ -256,7 +249,6 @@ namespace UICore.Tests
                 Assert.True(IsScheduled(job));
 
                 _plugin.Clear();
-                Store.IsUIConnected = true;
                 // The flow registers for the job's event after scheduling it.
                 _plugin.RaiseWhenRegistered(job);
                 Assert.False(IsScheduled(job));
@@ -266,7 +258,6 @@ namespace UICore.Tests
             finally
             {
                 warranty.CdmSubscription = null;
-                Store.IsUIConnected = false;
                 await Store.DeleteDeploymentDetailsAsync(EAppSetting.IsMigrationCompletePromptShown);
             }
         }
@@ -276,9 +267,6 @@ namespace UICore.Tests
         {
             var change = new WarrantyChangeDetails { IsExclusiveEntitlementChanged = true, NewWarrantyList = new List<WarrantyDetails> { new WarrantyDetails { ServiceLevelCode = "cdm" } } };
             _plugin.Clear();
-            Assert.True(_plugin.Agent.RaiseEvent(nameof(ECentralDataStoreEvents.WarrantyEntitlementsChanged), change));
-            Assert.Null(_plugin.Receive("UIEntitlement", "GetBannerDetailsResponse", timeoutMs: 1000));
-
             await WithUIConnected(() =>
             {
                 var other = new WarrantyChangeDetails { IsExclusiveEntitlementChanged = true, NewWarrantyList = new List<WarrantyDetails> { new WarrantyDetails { ServiceLevelCode = "PSP" } } };

@@ -37,7 +37,6 @@ namespace UICore.Tests
             Data.SaveOsRecoverySettings(null);
             Data.SaveAppSettingValue(EUiAppsetting.NeedOsRecoveryInstall.ToString(), "false");
             Agent.Details.IsValidServiceVersion = validService;
-            Store.IsUIConnected = true;
             _plugin.Clear();
             try
             {
@@ -45,7 +44,6 @@ namespace UICore.Tests
             }
             finally
             {
-                Store.IsUIConnected = false;
                 Agent.Details.IsValidServiceVersion = false;
                 Agent.Details.BackUpExists = false;
                 Agent.Details.IsInstantRestoreEnabled = false;

@@ -362,7 +362,6 @@ namespace UICore.Tests
         public void IotRemoteActionRedirectsTheConnectedUIToTheCommandPage()
         {
             Iot.PendingCommand = "DriverScan";
-            Store.IsUIConnected = true;
             try
             {
                 Ask("Iot", "TermsAndCondition", new { IsAccepted = "true" }, "UIInstance", "Redirect");
@@ -377,7 +376,6 @@ namespace UICore.Tests
             finally
             {
                 Iot.PendingCommand = null;
-                Store.IsUIConnected = false;
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the host service's agent (IAgent) that loads the plug-in: keeps event handlers and raises them by name.
+// Stand-in for the host service's agent (IAgent) that loads the plug-in: keeps event handlers and raises them by name; the scheduler raises due jobs through it.
 using System.Collections.Concurrent;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
@@ -12,13 +12,18 @@ namespace Torritix.DordeTor.Client.Host
         public StandInAgent(string serviceName)
         {
             ServiceName = serviceName;
+            if (HostAgents.Get(typeof(IScheduler)) is StandInScheduler scheduler)
+            {
+                scheduler.Agent = this;
+            }
         }
 
         public string ServiceName { get; }
 
         public void RegisterForEvent(string eventName, EventManagerHandler handler)
         {
-            _handlers.AddOrUpdate(eventName, handler, (_, existing) => existing + handler);
+            // A handler equal to one already registered for the event is not added again.
+            _handlers.AddOrUpdate(eventName, handler, (_, existing) => existing.GetInvocationList().Contains(handler) ? existing : existing + handler);
         }
 
         /// <summary>

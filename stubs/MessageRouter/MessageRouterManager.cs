@@ -1,7 +1,9 @@
 // Stand-in for the framework's message router (MessageRouter): dispatches messages to the plug-in's handlers.
 using System.Collections.Concurrent;
 using Microsoft.Extensions.DependencyInjection;
+using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.Host;
 using Torritix.DordeTor.Client.Logger;
 
 namespace Torritix.DordeTor.Client.MessageRouter
@@ -149,6 +151,10 @@ namespace Torritix.DordeTor.Client.MessageRouter
         public void UpdateClientConnectionState(bool isConnected, EClientSource source, bool refreshSession)
         {
             _logger.Info($"{source} is {(isConnected ? "connected" : "disconnected")}.");
+            if (source == EClientSource.UI && HostAgents.Get(typeof(ICentralDataStore)) is StandInCentralDataStore centralDataStore)
+            {
+                centralDataStore.IsUIConnected = isConnected;
+            }
             if (refreshSession)
             {
                 _sessions[source] = Guid.NewGuid().ToString();
