@@ -169,7 +169,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
                 // With enough space, only a drop in space is watched for, so no notification is
                 // needed now.
                 UiPluginHelper.SubscribeToDiskSizeChange(SecondaryTriggerCondition.DiskSizeReduced,
-                OsRecoveryServiceStartProcessor.OsRecoveryDiskSpaceReducedJob, EScheulerJobEventName.OSRecoveryDiskSizeReduced, snapshotUsage, PluginResolver);
+                OsRecoveryServiceStartProcessor.OsRecoveryDiskSpaceReducedJob, EScheulerJobEventName.OsRecoveryFreeSpaceReducedJob, snapshotUsage, PluginResolver);
             }
             else
             {
@@ -177,7 +177,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
                 // and pushing the Free Space Notification
                 Logger.Info("Subscribe to Disk Space Increase Job and push Free space notification");
                 UiPluginHelper.SubscribeToDiskSizeChange(SecondaryTriggerCondition.DiskSizeIncreased,
-                OsRecoveryServiceStartProcessor.OsRecoveryDiskSpaceIncreaseJob, EScheulerJobEventName.OSRecoveryDiskSizeIncreased, snapshotUsage, PluginResolver);
+                OsRecoveryServiceStartProcessor.OsRecoveryDiskSpaceIncreaseJob, EScheulerJobEventName.OsRecoveryFreeSpaceIncreaseJob, snapshotUsage, PluginResolver);
 
                 INotificationManager notificationManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
                 // A shortage notifies the user on every successful start until space increases.

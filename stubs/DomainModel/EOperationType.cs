@@ -22,7 +22,6 @@ namespace Torritix.DordeTor.Client.DomainModel
         HardwareScan,
         InternalError,
         OsRecovery,
-        OsRecoveryInstallation,
         OsRecoveryPresetup,
         OsRecoverySchedule,
         SERVICE_ADVISOR,
@@ -37,5 +36,7 @@ namespace Torritix.DordeTor.Client.DomainModel
         Scan = Diagnostics,
         HwDiagnosticsScan = Diagnostics,
         HardwareCheck = Diagnostics,
+        /// <summary>The same value as OsRecoveryPresetup: the OS recovery install is saved as busy under OsRecoveryInstallation and cleared under OsRecoveryPresetup.</summary>
+        OsRecoveryInstallation = OsRecoveryPresetup,
     }
 }

@@ -13,8 +13,6 @@ namespace Torritix.DordeTor.Client.DomainModel
         MigrationEraseNotification,
         MigrationEventNotification,
         MigrationRemindMeLater,
-        OSRecoveryDiskSizeIncreased,
-        OSRecoveryDiskSizeReduced,
         OsRecoveryBackUpJob,
         OsRecoveryFreeSpaceIncreaseJob,
         OsRecoveryFreeSpaceMonthlyJob,

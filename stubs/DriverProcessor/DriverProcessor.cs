@@ -1,4 +1,4 @@
-// Stand-in for the framework's driver processor (DriverProcessor): checks the app state and reads scan results from the data store.
+// Stand-in for the framework's driver processor (DriverProcessor): checks the app state, hands scans and installs to the driver manager and reads scan results from the data store.
 using System.Globalization;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
@@ -43,6 +43,19 @@ namespace Torritix.DordeTor.Client.DriverProcessor
         public EDriverUpdateErrorCode DownloadInstall(DriverInstallRequestParams requestParams, ICentralDataStore centralDataStore, IDriverManager driverManager, bool isSilent = true)
         {
             Logger.Info($"Driver install {requestParams.RequestDetails?.RequestId} handed to the driver manager (silent: {isSilent}).");
+            // The install list is emptied as the install ends: once the driver manager reports every driver of this
+            // request done (before its final message).
+            EventHandler<MessageResponse> onProgress = null;
+            onProgress = (sender, response) =>
+            {
+                var drivers = (response?.ResponseData as DriverUpdateProgressResponse)?.DriverInstallInfo?.AllDriversProgress;
+                if (response.RequestDetails?.FirstOrDefault()?.RequestId == requestParams.RequestDetails?.RequestId && drivers?.All(d => d.PercentCompleted == 100) == true)
+                {
+                    driverManager.DriverProgressChangedEvent -= onProgress;
+                    DriverInstallList = new List<DriverFile>();
+                }
+            };
+            driverManager.DriverProgressChangedEvent += onProgress;
             driverManager.DownloadInstallAsync(requestParams.RequestDetails, requestParams.DriverInstallData, isSilent);
             return default; // no error: progress follows through the driver manager's events
         }

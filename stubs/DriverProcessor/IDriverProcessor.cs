@@ -8,7 +8,7 @@ namespace Torritix.DordeTor.Client.DriverProcessor
 {
     public interface IDriverProcessor
     {
-        /// <summary>The drivers the UI last asked to install.</summary>
+        /// <summary>The drivers the UI last asked to install, until that install ends.</summary>
         List<DriverFile> DriverInstallList { get; set; }
 
         /// <summary>True when no operation holds the service.</summary>

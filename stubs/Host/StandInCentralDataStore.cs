@@ -302,7 +302,9 @@ namespace Torritix.DordeTor.Client.Host
 
         public Task<List<DriverScanDetails>> GetDriverScanDetailsAsync() => Read(() => DriverScanDetails.ToList());
 
-        public Task<List<DriverScanDetails>> GetLastScanDriverDetailsAsync() => Read(() => DriverScanDetails.ToList());
+        /// <summary>The drivers the last driver scan found.</summary>
+        public Task<List<DriverScanDetails>> GetLastScanDriverDetailsAsync() =>
+            Read(() => DriverScanDetails.Where(d => d.DriverScan != null && d.DriverScan.ID == DriverScans.Max(s => s.ID)).ToList());
 
         /// <summary>The last driver scan; before any, an empty record of a scan that did not complete.</summary>
         public Task<DriverScan> GetLastDriverScanInfoDetailsAsync() => Read(() => DriverScans.OrderBy(s => s.ID).LastOrDefault() ?? new DriverScan { Status = EDriverScanStatus.Failed });

@@ -1,24 +1,34 @@
-// Stand-in for the host's OS recovery agent: keeps the recovery settings it is given and answers through OnResponseReceived.
+// Stand-in for the host's OS recovery agent: a valid recovery service sized to this machine's system drive; keeps the recovery settings it is given and answers through OnResponseReceived.
 using System.Text.Json;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.Logger;
 
 namespace Torritix.DordeTor.Client.Host
 {
     public class StandInOsRecovery : IOsRecovery
     {
-        /// <summary>What the agent keeps: its service's version check, the spaces, backup and snapshots (a test may set them).</summary>
-        public OsRecoveryDetails Details { get; } = new OsRecoveryDetails { SnapshotDetails = new List<Dictionary<string, object>>() };
+        private static readonly ILogger Logger = LogManager.GetLogger(typeof(StandInOsRecovery));
+
+        /// <summary>
+        /// What the agent keeps (a test may set it): its service's version check (valid), backup and snapshots (none yet),
+        /// and the spaces in MB, as the plug-in measures free space: the minimum, recommended and maximum a twentieth, a
+        /// tenth and a fifth of the system drive, the recommended one opted for.
+        /// </summary>
+        public OsRecoveryDetails Details { get; } = Sized(new OsRecoveryDetails { IsValidServiceVersion = true, SnapshotDetails = new List<Dictionary<string, object>>() });
 
         public event EventHandler<MessageResponse> OnResponseReceived;
 
         public Task GetOsRecoveryDetailsAsync(string requestId) => Answer(requestId, Snapshot());
 
-        /// <summary>Without the user's consent the missing partition is only reported as needed; with it, partitioning can't run on this machine.</summary>
+        /// <summary>
+        /// Without the user's consent the missing partition is only reported as needed; with it, the partition is made (done)
+        /// when the system drive has the minimum space free, and is unsupported when it has not.
+        /// </summary>
         public Task PreSetupAsync(string requestId, bool isUserConsent)
         {
             var details = Snapshot();
-            details.PreSetupResult = isUserConsent ? "PRESETUP_UNSUPPORTED" : "PRESETUP_NEEDED";
+            details.PreSetupResult = !isUserConsent ? "PRESETUP_NEEDED" : FreeSpace() >= details.MinimumSpace ? "PRESETUP_DONE" : "PRESETUP_UNSUPPORTED";
             return Answer(requestId, details);
         }
 
@@ -32,16 +42,37 @@ namespace Torritix.DordeTor.Client.Host
             return Answer(requestId, details);
         }
 
-        /// <summary>Restoring needs a snapshot: with none kept here, recovery does not happen.</summary>
-        public Task ApplySnapshotAsync(string requestId, int snapshotId) => Answer(requestId, Snapshot(), Unsupported("apply snapshot " + snapshotId));
+        /// <summary>Restores the snapshot with that id when one is kept (the restart that follows is the plug-in's); without it, recovery does not happen.</summary>
+        public Task ApplySnapshotAsync(string requestId, int snapshotId)
+        {
+            var details = Snapshot();
+            details.RecoveryStatus = details.SnapshotDetails.Any(s => s.TryGetValue("SnapshotId", out var id) && Convert.ToString(id) == snapshotId.ToString());
+            Logger.Info($"Apply snapshot {snapshotId}: {(details.RecoveryStatus ? "restored on the next restart" : "no such snapshot")}.");
+            return details.RecoveryStatus ? Answer(requestId, details) : Answer(requestId, details, NotFound("snapshot " + snapshotId));
+        }
 
-        public Task ApplyOSResetAsync(string requestId) => Answer(requestId, Snapshot(), Unsupported("reset the OS"));
+        /// <summary>Resets the OS from the backup when one exists (the restart that follows is the plug-in's); without it, recovery does not happen.</summary>
+        public Task ApplyOSResetAsync(string requestId)
+        {
+            var details = Snapshot();
+            details.RecoveryStatus = details.BackUpExists;
+            Logger.Info($"Reset the OS: {(details.RecoveryStatus ? "reset on the next restart" : "no backup")}.");
+            return details.RecoveryStatus ? Answer(requestId, details) : Answer(requestId, details, NotFound("backup"));
+        }
 
-        /// <summary>Keeps the instant-restore choice and the space the user opted for; a null leaves it as it was.</summary>
+        /// <summary>
+        /// Keeps the instant-restore choice and the space the user opted for; a null leaves it as it was. Turning instant
+        /// restore on takes a snapshot of the system as it is now.
+        /// </summary>
         public Task SaveOsRecoverySettingsAsync(bool? isEnabled, bool? isInstantRestoreEnabled, int? userOptedSpace = null)
         {
             lock (Details)
             {
+                if (isInstantRestoreEnabled == true && !Details.IsInstantRestoreEnabled)
+                {
+                    int snapshotId = Details.SnapshotDetails.Count + 1;
+                    Details.SnapshotDetails.Add(new Dictionary<string, object> { ["SnapshotId"] = snapshotId, ["Name"] = "Snapshot " + snapshotId, ["CreatedTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
+                }
                 Details.IsInstantRestoreEnabled = isInstantRestoreEnabled ?? Details.IsInstantRestoreEnabled;
                 Details.UserOptedSpace = userOptedSpace ?? Details.UserOptedSpace;
                 Details.ModifiedTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
@@ -58,7 +89,22 @@ namespace Torritix.DordeTor.Client.Host
             }
         }
 
-        private static ErrorDetails Unsupported(string action) => new ErrorDetails { Code = 5001, Description = $"OS recovery can't {action} on this machine." };
+        /// <summary>Free space of this machine's system drive, in MB.</summary>
+        private static int FreeSpace() => (int)(SystemDrive().AvailableFreeSpace / (1024 * 1024));
+
+        private static DriveInfo SystemDrive() => new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory) is { Length: > 0 } root ? root : "/");
+
+        private static OsRecoveryDetails Sized(OsRecoveryDetails details)
+        {
+            int total = (int)(SystemDrive().TotalSize / (1024 * 1024));
+            details.MinimumSpace = total / 20;
+            details.RecommendedSpace = total / 10;
+            details.MaximumSpace = total / 5;
+            details.UserOptedSpace = details.RecommendedSpace;
+            return details;
+        }
+
+        private static ErrorDetails NotFound(string what) => new ErrorDetails { Code = 5001, ErrorNumber = "5001", Description = $"OS recovery has no {what} to recover from." };
 
         private Task Answer(string requestId, OsRecoveryDetails details, ErrorDetails error = null)
         {

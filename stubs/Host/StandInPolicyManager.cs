@@ -6,8 +6,8 @@ namespace Torritix.DordeTor.Client.Host
 {
     public class StandInPolicyManager : IPolicyManager
     {
-        /// <summary>Features switched off (or on) by policy; a feature not listed is on.</summary>
-        public Dictionary<EFeatureName, bool> FeatureStates { get; } = new Dictionary<EFeatureName, bool>();
+        /// <summary>Features switched off (or on) by policy; a feature not listed is on. Hiding restore points is a policy an admin turns on.</summary>
+        public Dictionary<EFeatureName, bool> FeatureStates { get; } = new Dictionary<EFeatureName, bool> { [EFeatureName.HIDE_RESTORE_POINT] = false };
         public Dictionary<EFeatureSettingKeys, object> FeatureSettings { get; } = new Dictionary<EFeatureSettingKeys, object>();
         /// <summary>Hardware diagnostics script file per scan name; a scan not listed runs the script of its own name.</summary>
         public Dictionary<string, string> HwDiagnosticScripts { get; } = new Dictionary<string, string>();
