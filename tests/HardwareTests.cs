@@ -21,6 +21,8 @@ namespace UICore.Tests
 
         private static StandInPolicyManager Policy => (StandInPolicyManager)HostAgents.Get(typeof(IPolicyManager));
 
+        private static StandInDriverManager Drivers => (StandInDriverManager)HostAgents.Get(typeof(IDriverManager));
+
         private static JsonElement Message(JsonElement? reply) => reply.Value.GetProperty("MessageHeader").GetProperty("Message");
 
         private static JsonElement Header(JsonElement? reply) => reply.Value.GetProperty("MessageHeader");
@@ -60,12 +62,14 @@ namespace UICore.Tests
         private static Func<JsonElement, bool> AtPercentage(string percentage) =>
             m => Header(m).GetProperty("Progress").TryGetProperty("PercentageCompleted", out var p) && p.ToString() == percentage;
 
+        /// <summary>The driver server offers only the given drivers, none of them installed yet.</summary>
         private static void SeedDrivers(params (string Id, string Level)[] drivers)
         {
             lock (Store.DriverScans)
             {
-                Store.DriverScanDetails.Clear();
-                Store.DriverScanDetails.AddRange(drivers.Select(d => new DriverScanDetails { DriverId = d.Id, DriverTitle = "Driver " + d.Id, DriverImportanceLevel = d.Level, DriverSize = "5242880" }));
+                Store.DriverInstalls.Clear();
+                Drivers.Catalog.Clear();
+                Drivers.Catalog.AddRange(drivers.Select(d => new DriverScanDetails { DriverId = d.Id, DriverTitle = "Driver " + d.Id, DriverImportanceLevel = d.Level, DriverSize = "5242880" }));
             }
         }
 
@@ -296,7 +300,10 @@ namespace UICore.Tests
         [Fact]
         public void DndDetailsListsTheLastScansDriversUnlessPolicyTurnsDriversOff()
         {
+            CloseEarlierScans();
             SeedDrivers(("D7", "Recommended"));
+            SendAndReceive("DriversDownload", "Start", null, "DriversDownload", "ScanStatus", AtPercentage("100"));
+            _plugin.Receive("UIHomePage", "Redirect");
             var reply = SendAndReceive("DriversDownload", "DNDDetails", null, "DriversDownload", "DNDDetails");
             Assert.True(Header(reply).GetProperty("Status").GetBoolean());
             Assert.Equal("D7", Message(reply).GetProperty("DriverDetails")[0].GetProperty("DriverId").GetString());
@@ -321,19 +328,19 @@ namespace UICore.Tests
         }
 
         [Fact]
-        public void InstallReportsDownloadingThenTheFailedInstallOfEachSelectedDriver()
+        public void InstallReportsDownloadingThenTheInstallOfEachSelectedDriver()
         {
             CloseEarlierScans();
             SeedDrivers(("D1", "Urgent"), ("D2", "Optional"));
             _plugin.Clear();
-            _plugin.Send("DriversDownload", "Install", new { driverFiles = "[{\"DriverID\":\"D2\"}]" });
+            _plugin.Send("DriversDownload", "Install", new { driverFiles = "[{\"DriverID\":\"D1\"},{\"DriverID\":\"D2\"}]" });
             var progress = Message(_plugin.Receive("DriversDownload", "DriverInstallStatus"));
             Assert.Equal("DownloadingUpdates", progress.GetProperty("HeaderDetails").GetProperty("CurrentStage").GetString());
-            Assert.Equal("Driver D2", progress.GetProperty("AllFilesProgress")[0].GetProperty("DriverTitle").GetString());
+            Assert.Equal("Driver D1", progress.GetProperty("AllFilesProgress")[0].GetProperty("DriverTitle").GetString());
 
-            // Drivers can't be installed on this machine: each selected one ends in error.
             var final = Message(_plugin.Receive("DriversDownload", "DriverInstallStatus", m => Message(m).GetProperty("IsDownloadCompleted").GetBoolean()));
-            Assert.Equal("FailedToInstallSelUpdates", final.GetProperty("HeaderDetails").GetProperty("CurrentStage").GetString());
+            Assert.Equal("InstallationCompletedSuccessfully", final.GetProperty("HeaderDetails").GetProperty("CurrentStage").GetString());
+            Assert.Equal(new[] { "D1", "D2" }, final.GetProperty("AllFilesProgress").EnumerateArray().Select(d => d.GetProperty("DriverId").GetString()));
         }
 
         [Fact]

@@ -26,6 +26,8 @@ namespace UICore.Tests
 
         private static StandInCentralDataStore Store => (StandInCentralDataStore)HostAgents.Get(typeof(ICentralDataStore));
 
+        private static StandInDriverManager Drivers => (StandInDriverManager)HostAgents.Get(typeof(IDriverManager));
+
         private static IUIDataAccess Data => UIPlugin.DependencyContainer.GetService<IUIDataAccess>();
 
         /// <summary>
@@ -44,7 +46,7 @@ namespace UICore.Tests
             }
             finally
             {
-                Agent.Details.IsValidServiceVersion = false;
+                Agent.Details.IsValidServiceVersion = true;
                 Agent.Details.BackUpExists = false;
                 Agent.Details.IsInstantRestoreEnabled = false;
                 Agent.Details.SnapshotDetails.Clear();
@@ -52,6 +54,42 @@ namespace UICore.Tests
                 Data.SaveAppSettingValue(EUiAppsetting.NeedOsRecoveryInstall.ToString(), "false");
             }
         }
+
+        /// <summary>
+        /// Runs the body with the driver server offering the recovery package (or nothing), not installed; the catalog and
+        /// the installs are put back afterwards.
+        /// </summary>
+        private static void WithPackage(bool offered, Action body)
+        {
+            List<DriverScanDetails> catalog;
+            List<Torritix.DordeTor.Client.DomainModel.DriverUpdate.DriverInstallDetails> installs;
+            lock (Store.DriverScans)
+            {
+                catalog = Drivers.Catalog.ToList();
+                installs = Store.DriverInstalls.ToList();
+                Drivers.Catalog.Clear();
+                if (offered)
+                {
+                    Drivers.Catalog.Add(new DriverScanDetails { DriverId = "OSR1", PluginId = OsRecoveryPluginId.ToUpperInvariant(), DriverSize = "1024", CatalogVersion = "2.1" });
+                }
+            }
+            try
+            {
+                body();
+            }
+            finally
+            {
+                lock (Store.DriverScans)
+                {
+                    Drivers.Catalog.Clear();
+                    Drivers.Catalog.AddRange(catalog);
+                    Store.DriverInstalls.Clear();
+                    Store.DriverInstalls.AddRange(installs);
+                }
+            }
+        }
+
+        private static Func<JsonElement, bool> Ended => m => m.GetProperty("MessageHeader").GetProperty("Message").GetProperty("OperationStatus").GetString() is "Completed" or "Failed";
 
         /// <summary>The set-up status the plug-in keeps, once it is the expected one (it is saved after the UI is told).</summary>
         private static string SetUpStatus(string expected)
@@ -249,10 +287,13 @@ namespace UICore.Tests
         [Fact]
         public void InstallOnAMachineThatCannotBePartitionedFails()
         {
+            int minimumSpace = Agent.Details.MinimumSpace;
             WithRecovery(false, () =>
             {
                 try
                 {
+                    // More space than the drive has free: the partition can't be made.
+                    Agent.Details.MinimumSpace = int.MaxValue;
                     _plugin.Send("OsRecovery", "Install");
                     var reply = Reply("InstallStatus");
                     Assert.False(reply.GetProperty("Status").GetBoolean());
@@ -262,52 +303,54 @@ namespace UICore.Tests
                 }
                 finally
                 {
-                    // The install marks the UI and service busy; nothing in the plug-in clears that state.
-                    Store.RemoveCurrentAppStateAsync(EOperationType.OsRecoveryInstallation, EScanSource.OsRecovery).Wait();
+                    Agent.Details.MinimumSpace = minimumSpace;
                 }
             });
         }
 
         [Fact]
+        public void DriverScanRunsAfterAnInstall()
+        {
+            WithPackage(true, () => WithRecovery(true, () =>
+            {
+                _plugin.Send("OsRecovery", "Install");
+                Assert.Equal("Completed", Text(Reply("InstallStatus", Ended), "OperationStatus"));
+
+                // The install's busy state ends with it (after the UI is told).
+                PluginFixture.WaitUntil(() => !Store.IsServiceBusyAsync().Result);
+                _plugin.Send("DriversDownload", "Start");
+                var scan = _plugin.Receive("DriversDownload", "ScanStatus", m => !m.GetProperty("MessageHeader").GetProperty("Status").GetBoolean()
+                    || m.GetProperty("MessageHeader").GetProperty("Progress").GetProperty("PercentageCompleted").ToString() == "100");
+                Assert.True(scan.Value.GetProperty("MessageHeader").GetProperty("Status").GetBoolean());
+                _plugin.Receive("UIHomePage", "Redirect");
+            }));
+        }
+
+        [Fact]
         public void RetryScansAgainAndFailsWhenTheRecoveryPackageIsNotOffered()
         {
-            WithRecovery(false, () =>
+            WithPackage(false, () => WithRecovery(false, () =>
             {
                 _plugin.Send("OsRecovery", "Retry");
                 Assert.Equal("Scanning", Text(Reply("InstallStatus"), "OperationStage"));
                 var reply = Reply("InstallStatus", m => m.GetProperty("MessageHeader").GetProperty("Message").GetProperty("OperationStatus").GetString() == "Failed");
                 Assert.Equal("H2_1007", Text(reply, "HeaderDetails", "SubTitle1"));
                 Assert.Equal("DriverNotAvailableFailure", SetUpStatus("DriverNotAvailableFailure"));
-            });
+            }));
         }
 
         [Fact]
-        public void RetryDownloadsTheRecoveryPackageWhenOffered()
+        public void RetryDownloadsAndInstallsTheRecoveryPackageWhenOffered()
         {
-            var package = new DriverScanDetails { DriverId = "OSR1", PluginId = OsRecoveryPluginId.ToUpperInvariant(), DriverSize = "1024", CatalogVersion = "2.1" };
-            lock (Store.DriverScans)
+            WithPackage(true, () => WithRecovery(false, () =>
             {
-                Store.DriverScanDetails.Add(package);
-            }
-            try
-            {
-                WithRecovery(false, () =>
-                {
-                    _plugin.Send("OsRecovery", "Retry");
-                    var reply = Reply("InstallStatus", m => m.GetProperty("MessageHeader").GetProperty("Message").GetProperty("OperationStage").GetString() == "Downloading");
-                    Assert.Equal("2.1", Text(reply, "Driver", "Version"));
-                    Assert.Equal("3", Text(reply, "InstallProgress", "CurrentStep"));
-                    // The driver manager can't install here: the last step reports a failure.
-                    Assert.Equal("Failed", Text(Reply("InstallStatus", m => m.GetProperty("MessageHeader").GetProperty("Message").GetProperty("OperationStatus").GetString() == "Failed"), "OperationStage"));
-                });
-            }
-            finally
-            {
-                lock (Store.DriverScans)
-                {
-                    Store.DriverScanDetails.Remove(package);
-                }
-            }
+                _plugin.Send("OsRecovery", "Retry");
+                var reply = Reply("InstallStatus", m => m.GetProperty("MessageHeader").GetProperty("Message").GetProperty("OperationStage").GetString() == "Downloading");
+                Assert.Equal("2.1", Text(reply, "Driver", "Version"));
+                Assert.Equal("3", Text(reply, "InstallProgress", "CurrentStep"));
+                Assert.Equal("Completed", Text(Reply("InstallStatus", Ended), "OperationStage"));
+                Assert.Equal("InstallationSuccess", SetUpStatus("InstallationSuccess"));
+            }));
         }
 
         [Fact]

@@ -17,6 +17,9 @@ namespace Torritix.DordeTor.Client.Host
         /// </summary>
         public OsRecoveryDetails Details { get; } = Sized(new OsRecoveryDetails { IsValidServiceVersion = true, SnapshotDetails = new List<Dictionary<string, object>>() });
 
+        /// <summary>Whether a pre-setup has made the recovery partition, which holds the image an OS reset restores.</summary>
+        private bool _partitioned;
+
         public event EventHandler<MessageResponse> OnResponseReceived;
 
         public Task GetOsRecoveryDetailsAsync(string requestId) => Answer(requestId, Snapshot());
@@ -29,12 +32,13 @@ namespace Torritix.DordeTor.Client.Host
         {
             var details = Snapshot();
             details.PreSetupResult = !isUserConsent ? "PRESETUP_NEEDED" : FreeSpace() >= details.MinimumSpace ? "PRESETUP_DONE" : "PRESETUP_UNSUPPORTED";
+            _partitioned |= details.PreSetupResult == "PRESETUP_DONE";
             return Answer(requestId, details);
         }
 
         public Task GetListOfSnapshotsAsync(string requestId) => Answer(requestId, Snapshot());
 
-        /// <summary>The requested snapshot's details, when one with that id is kept (none are taken here).</summary>
+        /// <summary>The requested snapshot's details, when one with that id is kept.</summary>
         public Task GetSnapshotDetailsAsync(string requestId, int snapshotId)
         {
             var details = Snapshot();
@@ -51,13 +55,16 @@ namespace Torritix.DordeTor.Client.Host
             return details.RecoveryStatus ? Answer(requestId, details) : Answer(requestId, details, NotFound("snapshot " + snapshotId));
         }
 
-        /// <summary>Resets the OS from the backup when one exists (the restart that follows is the plug-in's); without it, recovery does not happen.</summary>
+        /// <summary>
+        /// Resets the OS from the recovery partition's image or the backup when one exists (the restart that follows is the
+        /// plug-in's); without either, recovery does not happen.
+        /// </summary>
         public Task ApplyOSResetAsync(string requestId)
         {
             var details = Snapshot();
-            details.RecoveryStatus = details.BackUpExists;
-            Logger.Info($"Reset the OS: {(details.RecoveryStatus ? "reset on the next restart" : "no backup")}.");
-            return details.RecoveryStatus ? Answer(requestId, details) : Answer(requestId, details, NotFound("backup"));
+            details.RecoveryStatus = _partitioned || details.BackUpExists;
+            Logger.Info($"Reset the OS: {(details.RecoveryStatus ? "reset on the next restart" : "no recovery image")}.");
+            return details.RecoveryStatus ? Answer(requestId, details) : Answer(requestId, details, NotFound("recovery image"));
         }
 
         /// <summary>
