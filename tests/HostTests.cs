@@ -400,6 +400,25 @@ namespace UICore.Tests
         }
 
         [Fact]
+        public async Task OsRecoveryServiceStartJobWatchesTheFreeSpaceUnderTheJobsItsHandlersListenTo()
+        {
+            var osRecovery = (StandInOsRecovery)HostAgents.Get(typeof(IOsRecovery));
+            string job = nameof(EScheulerJobEventName.OsRecoveryServiceStartJob);
+            string reduced = nameof(EScheulerJobEventName.OsRecoveryFreeSpaceReducedJob), increased = nameof(EScheulerJobEventName.OsRecoveryFreeSpaceIncreaseJob);
+            osRecovery.Details.IsValidServiceVersion = true;
+            DataAccess.SaveAppSettingValue(nameof(EUiAppsetting.NeedOsRecoveryInstall), "");
+            await Scheduler.UnRegisterAsync(job);
+            await Scheduler.UnRegisterAsync(reduced);
+            await Scheduler.UnRegisterAsync(increased);
+            await _plugin.Plugin.InitiateUIPluginServiceStartFlowAsync(true);
+            PluginFixture.WaitUntil(() => IsScheduled(job));
+
+            // A valid service's answer watches the free space: for a drop, or (short of the minimum) for a rise.
+            _plugin.RaiseWhenRegistered(job);
+            Assert.True(PluginFixture.WaitUntil(() => IsScheduled(reduced) || IsScheduled(increased)));
+        }
+
+        [Fact]
         public async Task SecurityTokenIsRegisteredWithTheTokenService()
         {
             var helper = (Torritix.DordeTor.Client.Plugin.UICore.Security.ISecurityTokenHelper)UIPlugin.DependencyContainer.GetService(typeof(Torritix.DordeTor.Client.Plugin.UICore.Security.ISecurityTokenHelper));
