@@ -118,7 +118,7 @@ namespace UICore.Tests
             Assert.False(ack.GetProperty("Status").GetBoolean());
         }
 
-        /// <summary>The restore itself (Windows System Restore, then a reboot) can't run here.</summary>
+        /// <summary>Without a restore point nothing is restored.</summary>
         [Fact]
         public void HistoryReStoreWithoutARestorePointAnswersStatusFalse()
         {

@@ -304,7 +304,11 @@ namespace Torritix.DordeTor.Client.Host
 
         /// <summary>The drivers the last driver scan found.</summary>
         public Task<List<DriverScanDetails>> GetLastScanDriverDetailsAsync() =>
-            Read(() => DriverScanDetails.Where(d => d.DriverScan != null && d.DriverScan.ID == DriverScans.Max(s => s.ID)).ToList());
+            Read(() =>
+            {
+                long lastScan = DriverScans.Select(s => s.ID).DefaultIfEmpty().Max();
+                return DriverScanDetails.Where(d => d.DriverScan != null && d.DriverScan.ID == lastScan).ToList();
+            });
 
         /// <summary>The last driver scan; before any, an empty record of a scan that did not complete.</summary>
         public Task<DriverScan> GetLastDriverScanInfoDetailsAsync() => Read(() => DriverScans.OrderBy(s => s.ID).LastOrDefault() ?? new DriverScan { Status = EDriverScanStatus.Failed });
