@@ -1,4 +1,4 @@
-// Stand-in for the framework's auto-update checker (AutoUpdateUtilities): asks the update server for the latest version.
+// Stand-in for the framework's auto-update checker (AutoUpdateUtilities): asks the update feed (a file per project type, or a server) for the latest version.
 using System.Net;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.Logger;
@@ -10,7 +10,7 @@ namespace Torritix.DordeTor.Client.AutoUpdateUtilities
         private static readonly ILogger Logger = LogManager.GetLogger(typeof(AutoUpdate));
 
         /// <summary>
-        /// The server answers GET {FtpServerPath}{projectType} with the latest version ("1.2.3.4");
+        /// The feed answers {FtpServerPath}{projectType} with the latest version ("1.2.3.4");
         /// the installed version is currentVersion, or the registry's when that is empty.
         /// </summary>
         public bool CheckForAutoUpdate(string currentVersion, string projectType, string registryVersion, IWebProxy proxy)
@@ -18,8 +18,7 @@ namespace Torritix.DordeTor.Client.AutoUpdateUtilities
             AutoUpdateConstants.ProductToBeInstalled = null;
             try
             {
-                using var client = CreateClient(proxy);
-                var latest = Version.Parse(client.GetStringAsync(AutoUpdateConstants.FtpServerPath + projectType).GetAwaiter().GetResult().Trim());
+                var latest = Version.Parse(System.Text.Encoding.UTF8.GetString(Fetch(AutoUpdateConstants.FtpServerPath + projectType, proxy)).Trim());
                 var installed = Version.Parse(string.IsNullOrEmpty(currentVersion) ? registryVersion : currentVersion);
                 if (latest <= installed)
                 {
@@ -49,8 +48,7 @@ namespace Torritix.DordeTor.Client.AutoUpdateUtilities
         {
             try
             {
-                using var client = CreateClient(proxy);
-                var bytes = client.GetByteArrayAsync(url).GetAwaiter().GetResult();
+                var bytes = Fetch(url, proxy);
                 var path = Path.Combine(AppContext.BaseDirectory, Path.GetFileName(new Uri(url).LocalPath));
                 File.WriteAllBytes(path, bytes);
                 Logger.Info($"Hash DB saved to {path}.");
@@ -61,9 +59,17 @@ namespace Torritix.DordeTor.Client.AutoUpdateUtilities
             }
         }
 
-        private static HttpClient CreateClient(IWebProxy proxy)
+        /// <summary>Reads a file: address from this machine's disk, any other over HTTP.</summary>
+        private static byte[] Fetch(string url, IWebProxy proxy)
         {
-            return new HttpClient(new HttpClientHandler { Proxy = proxy, UseProxy = proxy != null });
+            var uri = new Uri(url);
+            if (uri.IsFile)
+            {
+                return File.ReadAllBytes(uri.LocalPath);
+            }
+
+            using var client = new HttpClient(new HttpClientHandler { Proxy = proxy, UseProxy = proxy != null });
+            return client.GetByteArrayAsync(uri).GetAwaiter().GetResult();
         }
     }
 }

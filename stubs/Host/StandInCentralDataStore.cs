@@ -83,6 +83,9 @@ namespace Torritix.DordeTor.Client.Host
                 ProgramDataDir = dataDir,
                 ProgramDataSREDir = Path.Combine(dataDir, "SRE"),
             };
+            // Settings the host's install leaves: no privacy consent given yet, no update downloaded yet.
+            _appSettings[EAppSetting.Privacy] = "false";
+            _appSettings[EAppSetting.UpdateAvailable] = "false";
         }
 
         private Task<T> Read<T>(Func<T> read)
