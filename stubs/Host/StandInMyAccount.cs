@@ -1,4 +1,4 @@
-// Stand-in for the host's My Account agent: there is no account server here, so only a code a test issued signs in.
+// Stand-in for the host's My Account agent: the account server's part is played here, so any non-empty code and verifier signs in once; the states come from States.json.
 using System.Text.Json;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
@@ -14,17 +14,25 @@ namespace Torritix.DordeTor.Client.Host
             _dataStore = dataStore;
         }
 
-        /// <summary>Sign-in codes the account server would accept, with the tokens it would issue for each (none unless a test adds one).</summary>
+        /// <summary>Tokens a test wants a code to be exchanged for; any other code gets new tokens.</summary>
         public Dictionary<string, MyAccountDetails> IssuedCodes { get; } = new Dictionary<string, MyAccountDetails>();
 
-        /// <summary>An issued code is exchanged once and signs in (the tokens are stored); any other code gets no tokens.</summary>
+        /// <summary>Codes already exchanged: an authorization code is used once.</summary>
+        private readonly HashSet<string> _usedCodes = new HashSet<string>();
+
+        /// <summary>A non-empty code with a verifier is exchanged once and signs in (the tokens are stored); an empty or used code gets no tokens.</summary>
         public Task<MyAccountDetails> GetTokensAsync(string code, string codeVerifier)
         {
             lock (IssuedCodes)
             {
-                if (code == null || !IssuedCodes.Remove(code, out var tokens))
+                if (string.IsNullOrEmpty(code) || string.IsNullOrEmpty(codeVerifier) || !_usedCodes.Add(code))
                 {
                     return Task.FromResult(new MyAccountDetails());
+                }
+                if (!IssuedCodes.Remove(code, out var tokens))
+                {
+                    string id = Guid.NewGuid().ToString("N");
+                    tokens = new MyAccountDetails { AccessToken = "access-" + id, IdToken = "id-" + id, RefereshToken = "refresh-" + id };
                 }
                 _dataStore.MyAccount = tokens;
                 return Task.FromResult(tokens);
@@ -41,8 +49,14 @@ namespace Torritix.DordeTor.Client.Host
             return !string.IsNullOrEmpty(idToken) && account?.IdToken == idToken ? (await _dataStore.GetContactDetailsAsync()).FirstOrDefault() : null;
         }
 
-        /// <summary>No state list is known without the account server.</summary>
-        public Task<string> GetStatesDetailsAsync(string country, string accessToken) => Task.FromResult<string>(null);
+        /// <summary>The states the account server holds per country (ISO alpha-2 code), read from States.json beside the assembly.</summary>
+        private static readonly Lazy<Dictionary<string, JsonElement>> States = new Lazy<Dictionary<string, JsonElement>>(() =>
+            JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "States.json"))).RootElement.GetProperty("States")
+                .EnumerateObject().ToDictionary(country => country.Name, country => country.Value, StringComparer.OrdinalIgnoreCase));
+
+        /// <summary>The states of the country as JSON; null for a country it does not hold.</summary>
+        public Task<string> GetStatesDetailsAsync(string country, string accessToken) =>
+            Task.FromResult(country != null && States.Value.TryGetValue(country, out var states) ? states.GetRawText() : null);
 
         /// <summary>Nothing to check the address against: it is answered back as given, only to a signed-in caller.</summary>
         public Task<string> ValidateAddressAsync(Address address, string accessToken) =>
