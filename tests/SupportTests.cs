@@ -329,6 +329,7 @@ namespace UICore.Tests
         public void ManualCaseCreateCaseAnswersTheCreateCaseStatus()
         {
             var reply = Ask("ManualCase", "CreateCase", new { Category = "Battery", Description = "Does not charge" }, "ManualCase", "CreateCaseStatus");
+            Store.Cases.RemoveAll(c => c.CaseId == Text(reply, "SRNumber"));
             Assert.Equal("Title_Battery", Text(reply, "Issue"));
             Assert.Equal("SummaryDescription", Text(reply, "Description"));
         }

@@ -9,12 +9,13 @@ namespace Torritix.DordeTor.Client.Host
 {
     /// <summary>
     /// Tables the host's other agents (or a test) fill are public; everything starts empty except one plain
-    /// device record and one install record describing this machine and this build.
+    /// device record and one install record describing this machine and this build (and the installer's privacy setting).
     /// </summary>
     public class StandInCentralDataStore : ICentralDataStore
     {
         private readonly object _sync = new object();
-        private readonly Dictionary<EAppSetting, string> _appSettings = new Dictionary<EAppSetting, string>();
+        /// <summary>Starts with the one setting the installer records: the privacy (EULA) choice, not accepted until the user accepts it in Settings.</summary>
+        private readonly Dictionary<EAppSetting, string> _appSettings = new Dictionary<EAppSetting, string> { [EAppSetting.Privacy] = "False" };
         private readonly List<StateInfo> _appStates = new List<StateInfo>();
         private readonly List<AntiVirusPreferences> _antiVirusPreferences = new List<AntiVirusPreferences>();
         private bool _isAlertSkipped;

@@ -145,14 +145,14 @@ namespace Torritix.DordeTor.Client.Host
             Answer(requestDetails, new RecalculateSpaceInfoData { DriveMappings = driveMappings, DriveSpaceInfo = destinationDriveSpaceInfo });
 
         /// <summary>
-        /// Migrates the selected settings onto this same PC: started, progress, completed; the migration is recorded in the data store
+        /// Migrates the selected settings onto this same PC: started, progress, completed; the migration is recorded as completed in the data store
         /// (with a report file when reporting is enabled) under a new id.
         /// </summary>
         public Task SendMigrationStartMessageAsync(List<UserSettings> userSettings, CdmMigrationCommonFolder commonFileSelectionInfo, List<DriveMapping> driveMappings,
             DriveSpaceInfo destinationDriveSpaceInfo, bool isReportingEnabled, RequestDetails requestDetails, string sessionId)
         {
             var id = Guid.NewGuid();
-            var migration = new CdmDataMigration { Id = id.ToString(), StartDate = DateTime.Now, EndDate = DateTime.Now, SourcePC = Environment.MachineName };
+            var migration = new CdmDataMigration { Id = id.ToString(), MigrationStatus = ECdmReqMsg.completed, StartDate = DateTime.Now, EndDate = DateTime.Now, SourcePC = Environment.MachineName };
             var settings = new DataMigrationSettings
             {
                 DataMigrationId = id, SuccessSettingsCount = userSettings?.Count ?? 0, DataTransferredInBytes = userSettings?.Sum(s => s.DataTransferredInBytes) ?? 0

@@ -1,4 +1,4 @@
-// Stand-in for the host's registration agent: registers only a signed-in caller, keeping the registration and contacts in the data store.
+// Stand-in for the host's registration agent: registers only a signed-in caller, keeping the registration, contacts and remote-assist passcode in the data store.
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 
@@ -56,7 +56,16 @@ namespace Torritix.DordeTor.Client.Host
             return await _dataStore.SaveContactDetailsAsync(null, null);
         }
 
-        /// <summary>A remote-assist passcode comes from the support server; none is issued here.</summary>
-        public Task<TorritixConnectDetails> GetTorritixConnectPasscodeAsync(string accessToken) => Task.FromResult<TorritixConnectDetails>(null);
+        /// <summary>Issues a signed-in caller a new remote-assist passcode, kept in the data store as the remote-assist record; none without a sign-in.</summary>
+        public async Task<TorritixConnectDetails> GetTorritixConnectPasscodeAsync(string accessToken)
+        {
+            if (!await IsSignedIn(accessToken))
+            {
+                return null;
+            }
+            string passcode = Guid.NewGuid().ToString("N").Substring(0, 12).ToUpperInvariant().Insert(8, "-").Insert(4, "-");
+            await _dataStore.SaveTorritixConnectDetailsAsync(new TorritixConnectDetails { Passcode = passcode, Type = nameof(ETorritixConnect.RemoteAssist) });
+            return await _dataStore.GetTorritixConnectDetailsAsync();
+        }
     }
 }
