@@ -56,7 +56,7 @@ namespace Torritix.DordeTor.Client.Host
 
         /// <summary>The states of the country as JSON; null for a country it does not hold.</summary>
         public Task<string> GetStatesDetailsAsync(string country, string accessToken) =>
-            Task.FromResult(country != null && States.Value.TryGetValue(country, out var states) ? states.GetRawText() : null);
+            Task.FromResult(country != null && States.Value.TryGetValue(country, out var states) ? JsonSerializer.Serialize(states) : null);
 
         /// <summary>Nothing to check the address against: it is answered back as given, only to a signed-in caller.</summary>
         public Task<string> ValidateAddressAsync(Address address, string accessToken) =>
