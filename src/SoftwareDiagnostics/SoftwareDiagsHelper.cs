@@ -65,7 +65,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics
                 // path. A null ScanName throws here.
                 if (progressMessage.ScanName.StartsWith("DIY"))
                 {
-                    // Only CleanHardDiskSpace, OptimizeStartup and AntiVirus fill Message; any
+                    // Clean files (DIY13), tune performance (DIY15) and security (DIY6) fill Message; any
                     // other DIY name leaves Message unset and sends only metadata and command.
                     PopulateDIYSummaryData(progressMessage, response);
                     // DIY scans send their own summary in Message, so the percentage block built
@@ -360,7 +360,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics
             {
                 switch (apiMessageId)
                 {
-                    case EApiMessageId.CleanHardDiskSpace:
+                    case EApiMessageId.CleanHardDiskSpace or EApiMessageId.DIY13:
                         response.MessageHeader.Message = new Dictionary<string, object>
                         {
                             { ESreResponseKeys.CURRENTTASK.ToString(), sreResponseData.CurrentTask },
@@ -373,7 +373,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics
                             { ESreResponseKeys.SPACERECOVEREDLIST.ToString(), sreResponseData.SpaceRecoveredList }
                         };
                         break;
-                    case EApiMessageId.OptimizeStartup:
+                    case EApiMessageId.OptimizeStartup or EApiMessageId.DIY15:
                         response.MessageHeader.Message = new Dictionary<string, object>
                         {
                             { ESreResponseKeys.INFO.ToString(), sreResponseData.Info },
@@ -382,7 +382,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics
                             { ESreResponseKeys.OPTIMIZATIONSDONELIST.ToString(), sreResponseData.OptimizationsDoneList }
                         };
                         break;
-                    case EApiMessageId.AntiVirus:
+                    case EApiMessageId.AntiVirus or EApiMessageId.DIY6:
                         response.MessageHeader.Message = new Dictionary<string, object>
                         {
                             { ESreResponseKeys.CURRENTTASK.ToString(), sreResponseData.CurrentTask },

@@ -25,9 +25,7 @@ namespace Torritix.DordeTor.Client.DomainModel
         OsRecoveryStartJob,
         OsRecoveryUninstall,
         OsrecoverySetting,
-        PupScanMessageTimerKey,
         RemindMeLater,
-        SoftwareScanStarted,
         TunePerformance,
 
         // One job's timer goes by several names: registered under one, reset and removed under the others.
@@ -42,5 +40,9 @@ namespace Torritix.DordeTor.Client.DomainModel
         OsRecoveryPartition = OsRecoveryPreSetup,
         OsRecoveryDownload = OsRecoveryScanStart,
         OsRecoveryDriverInstallApi = OsRecoveryScanStart,
+        // A fix of PUP groups is timed under PupScanMessageTimerKey and ended under the key its job (SoftwareScanFixMessage) maps to.
+        PupScanMessageTimerKey = CleanFiles,
+        // A software scan's cancel is timed under CancelScan and ended under SoftwareScanStarted.
+        SoftwareScanStarted = CancelScan,
     }
 }

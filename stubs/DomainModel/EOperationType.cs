@@ -27,7 +27,6 @@ namespace Torritix.DordeTor.Client.DomainModel
         OsRecoverySchedule,
         SERVICE_ADVISOR,
         SoftwareDiagnostics,
-        SoftwareScan,
         /// <summary>The same value as None: the callers use both spellings for "no operation" (IsSystemStateFree saves no state for it).</summary>
         NONE = None,
         /// <summary>
@@ -37,5 +36,7 @@ namespace Torritix.DordeTor.Client.DomainModel
         Scan = Diagnostics,
         HwDiagnosticsScan = Diagnostics,
         HardwareCheck = Diagnostics,
+        /// <summary>The same value as SoftwareDiagnostics: a software scan is saved as busy and cleared under SoftwareDiagnostics, looked for by the cancels and cleared after a cancel under SoftwareScan.</summary>
+        SoftwareScan = SoftwareDiagnostics,
     }
 }
