@@ -5,6 +5,7 @@ using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.Host;
 using Torritix.DordeTor.Client.Plugin.UICore;
 using Torritix.DordeTor.Client.Plugin.UICore.Handlers.RunAll;
+using Torritix.DordeTor.Client.Utilities.Contracts;
 using Xunit;
 
 namespace UICore.Tests
@@ -34,6 +35,8 @@ namespace UICore.Tests
 
         private JsonElement? Error(string messageId, string command) =>
             _plugin.Receive(messageId, command, m => !Header(m).GetProperty("Status").GetBoolean());
+
+        private static IMessageTracker Tracker => UIPlugin.DependencyContainer.GetService<IMessageTracker>();
 
         [Theory]
         [InlineData("CleanFiles", "Start", "CleanFiles", "Scan")]
@@ -218,6 +221,68 @@ namespace UICore.Tests
                 Store.PupGroups.RemoveAll(g => g.Name == "Toolbars" || g.Name == "Miners");
                 Store.RemoveAntiVirusPreferencesAsync(new List<string> { "Toolbars", "Miners" }).Wait();
             }
+        }
+
+        [Fact]
+        public void FixPupEndsWithNoTimeoutLeft()
+        {
+            _plugin.Clear();
+            _plugin.Send("Security", "FixPup", new Dictionary<string, object> { { "fixParameter", "[\"Miners\"]" }, { "scanType", "Pup" } });
+            Assert.NotNull(_plugin.Receive("UIHomePage", "Redirect"));
+            Assert.False(Tracker.IsMessageTrackerKeyRegistered(EMessageTrackerkey.PupScanMessageTimerKey));
+        }
+
+        [Theory]
+        [InlineData("SoftwareScan")]
+        [InlineData("SystemOptimization")]
+        public void CancelDuringAScanEndsItAtTheAgent(string cancelId)
+        {
+            try
+            {
+                _plugin.Clear();
+                _plugin.Send("CleanFiles", "Start", new Dictionary<string, object> { { "Type", "Scan" } });
+                Assert.NotNull(Progress("CleanFiles", "Scan"));
+                _plugin.Send(cancelId, "CancelScan");
+                // The agent ended the scan: its own final answer never comes.
+                Assert.Null(_plugin.Receive("CleanFiles", "Scan", m => !IsAck(m), 2500));
+            }
+            finally
+            {
+                UiPluginHelper.IsRunAllCancelled = false;
+            }
+        }
+
+        [Fact]
+        public void CancelEndsWithNoTimeoutLeft()
+        {
+            try
+            {
+                _plugin.Clear();
+                _plugin.Send("TunePerformance", "Start", new Dictionary<string, object> { { "Type", "Scan" } });
+                Assert.NotNull(Progress("TunePerformance", "Scan"));
+                _plugin.Send("SoftwareScan", "CancelScan");
+                Assert.NotNull(_plugin.Receive("SoftwareScan", "CancelComplete"));
+                Assert.NotNull(_plugin.Receive("UIHomePage", "Redirect"));
+                Assert.False(Tracker.IsMessageTrackerKeyRegistered(EMessageTrackerkey.CancelScan));
+            }
+            finally
+            {
+                UiPluginHelper.IsRunAllCancelled = false;
+            }
+        }
+
+        [Theory]
+        [InlineData("DIY13", "SCANNEDFILES")]
+        [InlineData("DIY15", "OPTIMIZATIONSAVAILABLE")]
+        [InlineData("DIY6", "VIRUSFOUND")]
+        public void DiyScanAnswersTheSummaryOfTheScanItRuns(string messageId, string summaryKey)
+        {
+            _plugin.Clear();
+            _plugin.Send(messageId, "UITroubleshoot", new Dictionary<string, object> { { "Type", "Scan" } });
+            var summary = Header(Progress(messageId, "Scan")).GetProperty("Message");
+            Assert.Equal(JsonValueKind.Object, summary.ValueKind);
+            Assert.True(summary.TryGetProperty(summaryKey, out _));
+            _plugin.Receive("UIHomePage", "Redirect");
         }
 
         private string[] PupNames(bool safelisted)

@@ -13,7 +13,7 @@ namespace Torritix.DordeTor.Client.Host
             [typeof(IPolicyManager)] = new StandInPolicyManager(),
             [typeof(IWarranty)] = new StandInWarranty(DataStore),
             [typeof(IHardwareDiagnostics)] = new StandInHardwareDiagnostics(DataStore),
-            [typeof(ISreDiagnostics)] = new StandInSreDiagnostics(),
+            [typeof(ISreDiagnostics)] = new StandInSreDiagnostics(DataStore),
             [typeof(IDriverManager)] = new StandInDriverManager(DataStore),
             [typeof(IOsRecovery)] = new StandInOsRecovery(),
             [typeof(IDataMigration)] = new StandInDataMigration(DataStore),
