@@ -50,7 +50,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics
 
             // Sent after the status update so the extension message reflects the purchase just
             // recorded.
-            MessageRouter.SendMessageToExternalClient(InitExtensionHelper.ConstructInitExtensionMessage(MessageRouter));
+            BaseModel reply = GetDefaultResponse(message);
+            reply.MessageHeader.Message = InitExtensionHelper.ConstructInitExtensionMessage(MessageRouter).MessageHeader.Message;
+            MessageRouter.SendMessageToExternalClient(reply);
 
             #endregion
         }

@@ -5,11 +5,12 @@ namespace Torritix.DordeTor.Client.DomainModel
     {
         /// <summary>First member: an unset flow type (default value).</summary>
         Default,
-        Category,
-        Component,
         ComprehensiveScan,
         DefaultScan,
         PartialScan,
+        /// <summary>A component (category) run: the plug-in sets it as PartialScan and reads it under these names.</summary>
+        Category = PartialScan,
+        Component = PartialScan,
         RunAllDiags,
     }
 }

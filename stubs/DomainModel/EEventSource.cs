@@ -4,5 +4,7 @@ namespace Torritix.DordeTor.Client.DomainModel
     public enum EEventSource
     {
         SmartAlert,
+        /// <summary>A failed hardware diagnostics test.</summary>
+        HardwareDiagnostics,
     }
 }

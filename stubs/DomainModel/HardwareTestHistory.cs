@@ -3,5 +3,10 @@ namespace Torritix.DordeTor.Client.DomainModel
 {
     public class HardwareTestHistory
     {
+        public string ScanName { get; set; }
+        public string Type { get; set; }
+        public string Triggered { get; set; }
+        public string FinalResult { get; set; }
+        public DateTime Time { get; set; }
     }
 }

@@ -42,7 +42,6 @@ namespace Torritix.DordeTor.Client.Host
         public List<BsodAlertDetails> BsodAlerts { get; } = new List<BsodAlertDetails>();
         public List<CaseDetails> Cases { get; } = new List<CaseDetails>();
         public List<HardwareDiagResults> HardwareDiagResults { get; } = new List<HardwareDiagResults>();
-        public List<HardwareTestHistory> HardwareTestHistory { get; } = new List<HardwareTestHistory>();
         public List<CleanFile> CleanFiles { get; } = new List<CleanFile>();
         public Dictionary<long, List<CleanFileDetails>> CleanFileFixes { get; } = new Dictionary<long, List<CleanFileDetails>>();
         public List<TunePerformance> TunePerformances { get; } = new List<TunePerformance>();
@@ -243,7 +242,11 @@ namespace Torritix.DordeTor.Client.Host
             return true;
         });
 
-        public Task<List<HardwareTestHistory>> GetHardwareTestHistoryDetailsAsync(DateTime startDate, DateTime endDate) => Read(() => HardwareTestHistory.ToList());
+        /// <summary>The hardware tests whose results were saved in the date window, one entry a result.</summary>
+        public Task<List<HardwareTestHistory>> GetHardwareTestHistoryDetailsAsync(DateTime startDate, DateTime endDate) => Read(() => HardwareDiagResults
+            .Where(r => DateTimeOffset.FromUnixTimeSeconds(r.ModifiedTime).LocalDateTime >= startDate && DateTimeOffset.FromUnixTimeSeconds(r.ModifiedTime).LocalDateTime <= endDate)
+            .Select(r => new HardwareTestHistory { ScanName = r.SourceType.ToString(), Type = "SCAN", Triggered = r.ScanSource.ToString(), FinalResult = r.ScriptResult, Time = DateTimeOffset.FromUnixTimeSeconds(r.ModifiedTime).LocalDateTime })
+            .ToList());
 
         public Task<long> GetLastHwScanTimeAsync() => Read(() => LastTime(HardwareDiagResults.Select(r => r.ModifiedTime)));
 

@@ -83,6 +83,15 @@ namespace Torritix.DordeTor.Client.MessageRouter
             { EApiMessageId.scanAndApplyUpdates, "DriverInstallApi" },
         };
 
+        /// <summary>
+        /// The handler of each request (MessageID + Command) that the plug-in sends itself and whose handler is not
+        /// named after it.
+        /// </summary>
+        public static Dictionary<string, string> RequestHandlers { get; } = new Dictionary<string, string>
+        {
+            { nameof(EApiMessageId.HardwareDiagnosticsDownloadAndExecute) + nameof(EApiCommand.Invoke), "HardwareDiagsRunDefaultHandler" },
+        };
+
         private Dictionary<string, IBaseHandler> Handlers
         {
             get
@@ -108,7 +117,8 @@ namespace Torritix.DordeTor.Client.MessageRouter
                 return;
             }
 
-            Dispatch(message.MessageHeader.MessageID + message.MessageHeader.Command + "Handler", handler => handler.Invoke(message));
+            var request = message.MessageHeader.MessageID + message.MessageHeader.Command;
+            Dispatch(RequestHandlers.TryGetValue(request, out var name) ? name : request + "Handler", handler => handler.Invoke(message));
         }
 
         public void ProcessInternalRequest(BaseCommand command)
