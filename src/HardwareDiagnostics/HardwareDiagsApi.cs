@@ -112,12 +112,15 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics
             }
             finally
             {
-                // This runs once per scan, on the 100 percent message or on any stop. The final
-                // message is sent before the event state is flushed.
+                // This runs once per scan, on the 100 percent message or on any stop. The event
+                // state is flushed before the final message (which starts a run-all's next scan),
+                // keeping the scan information that message reads.
                 if (isFinalResponse || hwDiagProceedStatus.Equals(HardwareDiagsUtility.EHwDiagProceedStatus.StopProceedingSendErrorMsgToUi))
                 {
-                    UiPluginHelper.SendFinalMessageToUI(MessageRouter, InitExtensionHelper, PluginResolver, EOperationType.Scan,EScanSource.SAClientUX);
+                    var scanInformation = UIConstants.DiagnosticScanInformation;
                     HardwareDiagsEventProcessor.FlushStateAfterScan();
+                    UIConstants.DiagnosticScanInformation = scanInformation;
+                    UiPluginHelper.SendFinalMessageToUI(MessageRouter, InitExtensionHelper, PluginResolver, EOperationType.Scan,EScanSource.SAClientUX);
                 }
             }
         }

@@ -18,7 +18,7 @@ namespace Torritix.DordeTor.Client.Host
                     number++;
                 }
                 string now = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
-                var created = new CaseDetails { CaseId = "SR-" + number, Status = "Open", CreatedOn = now, LastUpdatedOn = now, ClosedOn = "0", Time = DateTime.Now };
+                var created = new CaseDetails { CaseId = "SR-" + number, Status = "Open", CreatedOn = now, LastUpdatedOn = now, Time = DateTime.Now };
                 cases.Add(created);
                 return Task.FromResult(new List<CaseDetails> { created });
             }
