@@ -42,9 +42,9 @@ namespace UICore.Tests
         }
 
         /// <summary>The scan's result, then its closing redirect (so the next scan starts after this one ended).</summary>
-        private JsonElement FinishScan()
+        private JsonElement FinishScan(string status = "RunDefaultStatus")
         {
-            var result = Message(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(100)));
+            var result = Message(_plugin.Receive("HardwareDiags", status, AtProgress(100)));
             _plugin.Receive("UIHomePage", "Redirect");
             // The scan's state is flushed after the redirect: a scan started before that would lose its job to it.
             PluginFixture.WaitUntil(() => !HandlerUtilities.GetJobDetailsInProgress().ContainsValue(EApiMessageId.Diagnostics), 5000);
@@ -84,7 +84,7 @@ namespace UICore.Tests
         }
 
         [Fact]
-        public void RunDefaultReportsTheRunningScriptThenTheFailedResult()
+        public void RunDefaultReportsTheRunningScriptThenThePassedResult()
         {
             CloseEarlierScans();
             int saved = Store.HardwareDiagResults.Count;
@@ -93,10 +93,10 @@ namespace UICore.Tests
             var progress = _plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(50));
             Assert.Equal("DefaultScan", Message(progress).GetProperty("CurrentRunningDeviceTestStr").GetString());
 
-            // The tests can't run here, so the agent's result is Error: a hardware failure for the alert page.
+            // The default scan tests this machine's devices, which it has: passed, and no hardware issue.
             var result = FinishScan();
-            Assert.True(result.GetProperty("DiagnosticRunInAlertMode").GetBoolean());
-            Assert.Equal("Error", result.GetProperty("FailureErrorCodes")[0].GetString());
+            Assert.Equal("OK", result.GetProperty("HardWareStatus").GetString());
+            Assert.Equal("ScanSuccess", Store.HardwareDiagResults.Skip(saved).Single().ScriptResult);
             Assert.Equal(EDiagnosticFlowType.DefaultScan, Store.HardwareDiagResults.Skip(saved).Single().SourceType);
         }
 
@@ -112,18 +112,20 @@ namespace UICore.Tests
         }
 
         [Fact]
-        public void RunComponentRunsThePolicysScriptForTheComponent()
+        public void RunComponentRunsThePolicysScriptForTheComponentAndAnswersItsResult()
         {
             CloseEarlierScans();
             lock (Policy.HwDiagnosticScripts)
             {
-                Policy.HwDiagnosticScripts["Memory"] = "memory-test.xml";
+                Policy.HwDiagnosticScripts["Processor"] = "processor-test.xml";
             }
             _plugin.Clear();
-            _plugin.Send("HardwareDiags", "RunComponent", new { Script = "Memory", DeviceID = "DIMM0" });
-            var progress = _plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(50));
-            Assert.Equal("memory-test.xml", Message(progress).GetProperty("CurrentRunningDeviceTestStr").GetString());
-            FinishScan();
+            _plugin.Send("HardwareDiags", "RunComponent", new { Script = "Processor", DeviceID = "cpu0" });
+            var progress = _plugin.Receive("HardwareDiags", "RunComponentStatus", AtProgress(50));
+            Assert.Equal("processor-test.xml", Message(progress).GetProperty("CurrentRunningDeviceTestStr").GetString());
+            var result = FinishScan("RunComponentStatus");
+            Assert.Equal("ScanSuccess", result.GetProperty("ComponentScriptResult").GetString());
+            Assert.Equal("ScanSuccess", result.GetProperty("HwResultCategory").GetString());
         }
 
         [Fact]
@@ -133,10 +135,23 @@ namespace UICore.Tests
             await _plugin.Plugin.RunHardwareDiagnosticsAsync("cpu,fan", Guid.NewGuid().ToString());
             _plugin.Clear();
             _plugin.Send("HardwareDiags", "RunComponentFromTtk");
-            var progress = _plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(50));
+            var progress = _plugin.Receive("HardwareDiags", "RunComponentStatus", AtProgress(50));
             var tests = Message(progress).GetProperty("CurrentRunningDeviceTest").GetProperty("Tests");
             Assert.Equal(new[] { "cpu", "fan" }, tests.EnumerateArray().Select(t => t.GetProperty("Name").GetString()));
-            FinishScan();
+            FinishScan("RunComponentStatus");
+        }
+
+        [Fact]
+        public void RunAllRunsTheHardwareTileThenTheDriverTileAndEnds()
+        {
+            CloseEarlierScans();
+            _plugin.Clear();
+            _plugin.Send("SystemOptimization", "ExecuteScan", new { Component = new[] { "PCIDevice", "DriverPack" }, ParentPID = 1, ParentWindowHandle = 0 });
+            Assert.NotNull(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(100)));
+            Assert.NotNull(_plugin.Receive("InitTile", "EnableUI", m => Message(m).GetProperty("TileName").GetString() == "DriverPack"));
+            Assert.NotNull(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(100)));
+            Assert.NotNull(_plugin.Receive("SystemOptimization", "ScanResults"));
+            CloseEarlierScans();
         }
 
         [Fact]
@@ -216,12 +231,15 @@ namespace UICore.Tests
         }
 
         [Fact]
-        public void CreateCaseWithNoCaseFiledAnswersFailure()
+        public void CreateCaseAnswersTheCaseFiled()
         {
-            // The alert management stand-in has no support back end, so no case is filed.
             var reply = SendAndReceive("HwRemediation", "CreateCase", null, "HwRemediation", "CreateCaseStatus");
-            Assert.False(Header(reply).GetProperty("Status").GetBoolean());
-            Assert.False(Message(reply).TryGetProperty("IssueCaseDetails", out _));
+            Assert.True(Header(reply).GetProperty("Status").GetBoolean());
+            var caseId = Message(reply).GetProperty("IssueCaseDetails")[0].GetProperty("SRNumber").GetString();
+            lock (Store.Cases)
+            {
+                Assert.Equal(1, Store.Cases.RemoveAll(c => c.CaseId == caseId));
+            }
         }
 
         [Fact]
@@ -240,6 +258,14 @@ namespace UICore.Tests
             {
                 RemoveAlert(alert);
             }
+        }
+
+        [Fact]
+        public void PurchaseAnswersWithTheHomePagesState()
+        {
+            var reply = SendAndReceive("HwRemediation", "OnProductPurchased", new { AlertId = "IssueTitle_815_1" }, "HwRemediation", "OnProductPurchased",
+                m => m.GetProperty("MetaData").GetProperty("MessageType").GetString() != "ACK");
+            Assert.True(Message(reply).TryGetProperty("HwTileStatus", out _));
         }
 
         [Fact]
