@@ -46,8 +46,6 @@ namespace UICore.Tests
         {
             var result = Message(_plugin.Receive("HardwareDiags", status, AtProgress(100)));
             _plugin.Receive("UIHomePage", "Redirect");
-            // The scan's state is flushed after the redirect: a scan started before that would lose its job to it.
-            PluginFixture.WaitUntil(() => !HandlerUtilities.GetJobDetailsInProgress().ContainsValue(EApiMessageId.Diagnostics), 5000);
             // No ending path releases the busy state the scan took (see CloseEarlierScans): release it for the tests after.
             CloseEarlierScans();
             return result;

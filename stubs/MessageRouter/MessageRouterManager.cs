@@ -7,7 +7,8 @@ using Torritix.DordeTor.Client.Logger;
 namespace Torritix.DordeTor.Client.MessageRouter
 {
     /// <summary>
-    /// A UI message goes to the handler class named MessageID + Command + "Handler", an internal
+    /// A UI message goes to the handler class named MessageID + Command + "Handler" (see
+    /// <see cref="RequestHandlers"/>), an internal
     /// command to MessageId + "Api", and an agent's response to the handler of the job that its
     /// request id was stored under (see <see cref="ApiHandlers"/>).
     /// </summary>
