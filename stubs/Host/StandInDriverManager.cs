@@ -24,9 +24,9 @@ namespace Torritix.DordeTor.Client.Host
 
         public event EventHandler<MessageResponse> DriverProgressChangedEvent;
 
-        /// <summary>What the driver server offers this machine (Host/DriverCatalog.json beside the assembly; a test may change it).</summary>
+        /// <summary>What the driver server offers this machine (Host/DriverCatalog.json, copied beside the assembly; a test may change it).</summary>
         public List<DriverScanDetails> Catalog { get; } =
-            JsonSerializer.Deserialize<List<DriverScanDetails>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Host", "DriverCatalog.json")));
+            JsonSerializer.Deserialize<List<DriverScanDetails>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "DriverCatalog.json")));
 
         /// <summary>How long downloading the drivers of an install takes (the time a cancel has to stop it).</summary>
         public TimeSpan DownloadTime { get; set; } = TimeSpan.FromSeconds(1);

@@ -9,7 +9,8 @@ using Torritix.DordeTor.Client.Logger;
 namespace Torritix.DordeTor.Client.MessageRouter
 {
     /// <summary>
-    /// A UI message goes to the handler class named MessageID + Command + "Handler", an internal
+    /// A UI message goes to the handler class named MessageID + Command + "Handler" (see
+    /// <see cref="RequestHandlers"/>), an internal
     /// command to MessageId + "Api", and an agent's response to the handler of the job that its
     /// request id was stored under (see <see cref="ApiHandlers"/>).
     /// </summary>
@@ -85,6 +86,15 @@ namespace Torritix.DordeTor.Client.MessageRouter
             { EApiMessageId.scanAndApplyUpdates, "DriverInstallApi" },
         };
 
+        /// <summary>
+        /// The handler of each request (MessageID + Command) that the plug-in sends itself and whose handler is not
+        /// named after it.
+        /// </summary>
+        public static Dictionary<string, string> RequestHandlers { get; } = new Dictionary<string, string>
+        {
+            { nameof(EApiMessageId.HardwareDiagnosticsDownloadAndExecute) + nameof(EApiCommand.Invoke), "HardwareDiagsRunDefaultHandler" },
+        };
+
         private Dictionary<string, IBaseHandler> Handlers
         {
             get
@@ -110,7 +120,8 @@ namespace Torritix.DordeTor.Client.MessageRouter
                 return;
             }
 
-            Dispatch(message.MessageHeader.MessageID + message.MessageHeader.Command + "Handler", handler => handler.Invoke(message));
+            var request = message.MessageHeader.MessageID + message.MessageHeader.Command;
+            Dispatch(RequestHandlers.TryGetValue(request, out var name) ? name : request + "Handler", handler => handler.Invoke(message));
         }
 
         public void ProcessInternalRequest(BaseCommand command)
