@@ -7,7 +7,7 @@ namespace Torritix.DordeTor.Client.Host
 {
     /// <summary>
     /// A job is due its interval (plus the delay) after it is registered, and again each interval after it was raised.
-    /// A system-event job watches the free space of this machine's system drive (in GB, as the plug-in measures it)
+    /// A system-event job watches the free space of this machine's system drive (in MB, as the plug-in measures it)
     /// against its disk-space threshold, and is raised each time its condition comes to hold.
     /// </summary>
     public class StandInScheduler : IScheduler
@@ -66,7 +66,7 @@ namespace Torritix.DordeTor.Client.Host
             var due = new List<string>();
             lock (_jobs)
             {
-                double freeSpace = new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory) is { Length: > 0 } root ? root : "/").AvailableFreeSpace / (1024.0 * 1024 * 1024);
+                double freeSpace = new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory) is { Length: > 0 } root ? root : "/").AvailableFreeSpace / (1024.0 * 1024);
                 foreach (var (eventName, job) in _jobs)
                 {
                     if (job.Configuration.PrimaryTriggerCondition == PrimaryTriggerCondition.SystemEvent)
