@@ -233,7 +233,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
             var iScheduler = PluginResolver.GetInternalPlugin(UIAgent, typeof(IScheduler)) as IScheduler;
             // Each check blocks the calling thread until the scheduler answers. This is acceptable
             // only because StartUIPlugin already runs off the plugin start thread.
-            if (iScheduler.IsScheduledCriteriaAvailableAsync(nameof(EScheulerJobEventName.MigrationRemindMeLater)).ConfigureAwait(false).GetAwaiter().GetResult())
+            if (iScheduler.IsScheduledCriteriaAvailableAsync(EScheulerJobEventName.MigrationEventNotification.ToString()).ConfigureAwait(false).GetAwaiter().GetResult())
             {
                 var dcfCommand = new BaseCommand()
                 {
@@ -244,7 +244,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                 MessageRouter.ProcessInternalRequest(dcfCommand);
             }
 
-            if (iScheduler.IsScheduledCriteriaAvailableAsync(nameof(EScheulerJobEventName.MigrationEraseNotification)).ConfigureAwait(false).GetAwaiter().GetResult())
+            if (iScheduler.IsScheduledCriteriaAvailableAsync(EScheulerJobEventName.EraseEventNotification.ToString()).ConfigureAwait(false).GetAwaiter().GetResult())
             {
                 var dcfCommand = new BaseCommand()
                 {

@@ -268,7 +268,7 @@ public static class UiPluginHelper
             // A connected but busy UI is sent to the busy page and does not act on the new action.
             RedirectToUIPage(EPage.UIBusy.ToString(), messageRouterManager);
             // send error message back to IoT in case of IoT source
-            if (source == EScanSource.Iot)
+            if (source == EScanSource.IOT)
             {
                 (UIPlugin.DependencyContainer.GetService<IPluginResolver>().GetInternalPlugin(UIPlugin.UIAgent, typeof(IIotPlugin)) as IIotPlugin)?.SendErrorMessageBackToIot();
             }

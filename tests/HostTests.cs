@@ -289,7 +289,7 @@ namespace UICore.Tests
             await Store.SaveAppSettingValueAsync(EAppSetting.IsDMRemindLaterApplicable, "true");
             await Store.SaveAppSettingValueAsync(EAppSetting.DataMigrationRemindLaterNotificationSelectionTime, DateTime.Now.ToUnixTimeStamp().ToString());
 
-            Assert.True(_plugin.Agent.RaiseEvent(nameof(EScheulerJobEventName.DataMigrationRemindMeLaterNotification)));
+            Assert.True(_plugin.Agent.RaiseEvent(EScheulerJobEventName.DataMigrationRemindMeLaterNotification.ToString()));
             Assert.NotNull(await notifications.GetWacNotificationDetailsAsync(ENotificationName.DataMigrationRemindLaterDesktopNotification));
             Assert.Equal("false", Setting(EAppSetting.IsDMRemindLaterApplicable));
         }
@@ -302,7 +302,7 @@ namespace UICore.Tests
             await Store.SaveAppSettingValueAsync(EAppSetting.IsEraseLaterApplicable, "true");
             await Store.SaveAppSettingValueAsync(EAppSetting.EraseLaterNotificationSelectionTime, DateTime.Now.ToUnixTimeStamp().ToString());
 
-            Assert.True(_plugin.Agent.RaiseEvent(nameof(EScheulerJobEventName.DataMigrationEraseNotification)));
+            Assert.True(_plugin.Agent.RaiseEvent(EScheulerJobEventName.DataMigrationEraseNotification.ToString()));
             Assert.NotNull(await notifications.GetWacNotificationDetailsAsync(ENotificationName.DataMigrationEraseLaterDesktopNotification));
             Assert.Equal("false", Setting(EAppSetting.IsEraseLaterApplicable));
         }

@@ -16,6 +16,8 @@ namespace UICore.Tests
 
         private static readonly StandInDataMigration DataMigration = (StandInDataMigration)HostAgents.Get(typeof(IDataMigration));
 
+        private static readonly INotificationManager Notifications = (INotificationManager)HostAgents.Get(typeof(INotificationManager));
+
         public MigrationTests(PluginFixture plugin)
         {
             _plugin = plugin;
@@ -328,39 +330,41 @@ namespace UICore.Tests
             Assert.Equal("migration", survey.GetProperty("SessionId").GetString());
         }
 
+        /// <summary>Fires the scheduler as its clock would at the job's due time, and returns whether the notification was then shown.</summary>
+        private static bool ShownWhenDue(string job, ENotificationName reminder)
+        {
+            var scheduler = (StandInScheduler)HostAgents.Get(typeof(IScheduler));
+            scheduler.RaiseDueJobs(scheduler.DueTime(job).Value);
+            return PluginFixture.WaitUntil(() => Notifications.GetWacNotificationDetailsAsync(reminder).Result != null);
+        }
+
         [Fact]
         public void RemindMeLaterSchedulesTheReminderThatIsShownOnce()
         {
+            string job = EScheulerJobEventName.MigrationEventNotification.ToString();
+            Notifications.DeleteNotificationAsync(ENotificationName.DataMigrationRemindLaterDesktopNotification).Wait();
             _plugin.Send("MigrationEntitlementUI", "RemindMeLater");
             Assert.NotNull(_plugin.Receive("MigrationEntitlementUI", "RemindMeLater"));
-            PluginFixture.WaitUntil(() => DataStore.GetAppSettingsValueAsync(EAppSetting.IsMigrationRemindMeLaterClicked).Result == "TRUE" && IsScheduled("MigrationEventNotification"), 10000);
-            Assert.Equal("TRUE", DataStore.GetAppSettingsValueAsync(EAppSetting.IsMigrationRemindMeLaterClicked).Result);
-            Assert.True(IsScheduled("MigrationEventNotification"));
+            PluginFixture.WaitUntil(() => DataStore.GetAppSettingsValueAsync(EAppSetting.IsMigrationRemindMeLaterClicked).Result == "TRUE" && IsScheduled(job), 10000);
+            Assert.True(IsScheduled(job));
 
-            // The core marks the reminder due; the scheduler's event then shows it and clears the mark.
-            DataStore.SaveAppSettingValueAsync(EAppSetting.IsDMRemindLaterApplicable, "true").Wait();
-            DataStore.SaveAppSettingValueAsync(EAppSetting.DataMigrationRemindLaterNotificationSelectionTime, DateTimeOffset.Now.ToUnixTimeSeconds().ToString()).Wait();
-            Assert.True(_plugin.RaiseWhenRegistered("DataMigrationRemindMeLaterNotification", 10000));
-            var notifications = (INotificationManager)HostAgents.Get(typeof(INotificationManager));
-            Assert.NotNull(notifications.GetWacNotificationDetailsAsync(ENotificationName.DataMigrationRemindLaterDesktopNotification).Result);
-            Assert.Equal("false", DataStore.GetAppSettingsValueAsync(EAppSetting.IsDMRemindLaterApplicable).Result);
+            // At the job's time the reminder is shown, and its mark cleared so that it is shown once.
+            Assert.True(ShownWhenDue(job, ENotificationName.DataMigrationRemindLaterDesktopNotification));
+            Assert.True(PluginFixture.WaitUntil(() => DataStore.GetAppSettingsValueAsync(EAppSetting.IsMigrationRemindMeLaterClicked).Result == "false"));
         }
 
         [Fact]
         public void EraseRemindMeLaterSchedulesTheEraseReminder()
         {
+            string job = EScheulerJobEventName.EraseEventNotification.ToString();
+            Notifications.DeleteNotificationAsync(ENotificationName.DataMigrationEraseLaterDesktopNotification).Wait();
             _plugin.Send("MigrationEntitlementUI", "EraseRemindMeLater");
             Assert.NotNull(_plugin.Receive("MigrationEntitlementUI", "EraseRemindMeLater"));
-            PluginFixture.WaitUntil(() => DataStore.GetAppSettingsValueAsync(EAppSetting.EraseRemindMeLaterClicked).Result == "TRUE" && IsScheduled("EraseEventNotification"), 10000);
-            Assert.Equal("TRUE", DataStore.GetAppSettingsValueAsync(EAppSetting.EraseRemindMeLaterClicked).Result);
-            Assert.True(IsScheduled("EraseEventNotification"));
+            PluginFixture.WaitUntil(() => DataStore.GetAppSettingsValueAsync(EAppSetting.EraseRemindMeLaterClicked).Result == "TRUE" && IsScheduled(job), 10000);
+            Assert.True(IsScheduled(job));
 
-            DataStore.SaveAppSettingValueAsync(EAppSetting.IsEraseLaterApplicable, "true").Wait();
-            DataStore.SaveAppSettingValueAsync(EAppSetting.EraseLaterNotificationSelectionTime, DateTimeOffset.Now.ToUnixTimeSeconds().ToString()).Wait();
-            Assert.True(_plugin.RaiseWhenRegistered("DataMigrationEraseNotification", 10000));
-            var notifications = (INotificationManager)HostAgents.Get(typeof(INotificationManager));
-            Assert.NotNull(notifications.GetWacNotificationDetailsAsync(ENotificationName.DataMigrationEraseLaterDesktopNotification).Result);
-            Assert.Equal("false", DataStore.GetAppSettingsValueAsync(EAppSetting.IsEraseLaterApplicable).Result);
+            Assert.True(ShownWhenDue(job, ENotificationName.DataMigrationEraseLaterDesktopNotification));
+            Assert.True(PluginFixture.WaitUntil(() => DataStore.GetAppSettingsValueAsync(EAppSetting.EraseRemindMeLaterClicked).Result == "false"));
         }
 
         [Fact]

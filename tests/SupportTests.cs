@@ -379,6 +379,29 @@ namespace UICore.Tests
             }
         }
 
+        [Fact]
+        public void IotRemoteActionWhileTheUIIsBusyTellsTheIotAgent()
+        {
+            Iot.PendingCommand = "DriverScan";
+            var busy = new StateInfo { Context = ELaunchContext.User, OperationType = EOperationType.SoftwareScan, CurrentOwner = EScanSource.DordeTor, IsServiceBusy = true, IsUIBusy = true };
+            try
+            {
+                Ask("Iot", "TermsAndCondition", new { IsAccepted = "true" }, "UIInstance", "Redirect");
+                string requestId = Store.GetAppSettingsValueAsync(EAppSetting.OnDemandRequestId).Result;
+                Store.SaveCurrentAppStateAsync(busy).Wait();
+
+                _plugin.Clear();
+                Iot.Respond(requestId);
+                Assert.Equal("UIBusy", Text(Next("UIInstance", "Redirect"), "Action"));
+                Assert.True(PluginFixture.WaitUntil(() => Iot.RefusedCommands.Contains("DriverScan")));
+            }
+            finally
+            {
+                Store.RemoveCurrentAppStateAsync(EOperationType.SoftwareScan, EScanSource.DordeTor).Wait();
+                Iot.PendingCommand = null;
+            }
+        }
+
         // ---- Run all ----
 
         [Fact]

@@ -13,14 +13,12 @@ namespace Torritix.DordeTor.Client.DomainModel
         CurrentLanguageCode,
         DataMigrationMigrationCancelledDisabled,
         DataMigrationNewMigrationDisabled,
-        DataMigrationRemindLaterNotificationSelectionTime,
         DefaultCultureInfo,
         DevMode,
         DotNetIterator,
         DriverAndSoftwareAutoInstallSetting,
         DssOfferVisibility,
         EnableEncryptTelemetryData,
-        EraseLaterNotificationSelectionTime,
         EraseRemindMeLaterClicked,
         EraseRemindMeLaterClickedTimeStamp,
         EventId,
@@ -35,8 +33,6 @@ namespace Torritix.DordeTor.Client.DomainModel
         IotRequestId,
         IsChinaCountry,
         IsCustomerClicked,
-        IsDMRemindLaterApplicable,
-        IsEraseLaterApplicable,
         IsMicroSurveyDetailsAvailable,
         IsMigrationCompletePromptShown,
         IsMigrationNextClicked,
@@ -75,5 +71,13 @@ namespace Torritix.DordeTor.Client.DomainModel
         UI_Status,
         UpdateAvailable,
         WebSocketPort,
+        /// <summary>
+        /// The same settings as the remind-me-later handlers write (the flag and the time of the click): the reminders read
+        /// them under these names and clear the flag once shown.
+        /// </summary>
+        IsDMRemindLaterApplicable = IsMigrationRemindMeLaterClicked,
+        DataMigrationRemindLaterNotificationSelectionTime = RemindMeLaterClickedTimeStamp,
+        IsEraseLaterApplicable = EraseRemindMeLaterClicked,
+        EraseLaterNotificationSelectionTime = EraseRemindMeLaterClickedTimeStamp,
     }
 }

@@ -8,10 +8,8 @@ namespace Torritix.DordeTor.Client.DomainModel
         DCHClientIOTScan,
         DataMigrationEraseNotification,
         DataMigrationRemindMeLaterNotification,
-        EraseEventNotification,
         HandleForIotRequestIdClean,
         MigrationEraseNotification,
-        MigrationEventNotification,
         MigrationRemindMeLater,
         OSRecoveryDiskSizeIncreased,
         OSRecoveryDiskSizeReduced,
@@ -23,5 +21,11 @@ namespace Torritix.DordeTor.Client.DomainModel
         OsRecoveryServiceStartJob,
         OsRecoverySuccess,
         OsRecoveryTimerRegister,
+        /// <summary>
+        /// The same values as the reminders' events: the remind-me-later handlers schedule the jobs under these names and
+        /// the reminder listeners wait for the events under the DataMigration... names (both by ToString()).
+        /// </summary>
+        MigrationEventNotification = DataMigrationRemindMeLaterNotification,
+        EraseEventNotification = DataMigrationEraseNotification,
     }
 }

@@ -14,6 +14,9 @@ namespace Torritix.DordeTor.Client.Host
         public string PendingCommand { get; set; }
         public List<string> Parameters { get; set; } = new List<string>();
 
+        /// <summary>The remote commands the plug-in reported back as not run (the UI was busy), in turn.</summary>
+        public List<string> RefusedCommands { get; } = new List<string>();
+
         /// <summary>What the agent does when the cloud answers a request the plug-in registered: raises ResponseEvent with its id.</summary>
         public Task Respond(string requestId) => AgentResponder.Respond(this, () => ResponseEvent, new RequestDetails { RequestId = requestId }, null, null);
 
@@ -48,7 +51,15 @@ namespace Torritix.DordeTor.Client.Host
 
         public Task HandleUICloseAsync() => ClearReady();
 
-        public Task SendErrorMessageBackToIot() => ClearReady();
+        /// <summary>The pending command is reported back as not run; its readied scans are given up.</summary>
+        public Task SendErrorMessageBackToIot()
+        {
+            lock (_readyRequestIds)
+            {
+                RefusedCommands.Add(PendingCommand);
+            }
+            return ClearReady();
+        }
 
         public Task SendErrorResponseforUnavailablePupAsync() => ClearReady();
 
