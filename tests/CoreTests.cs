@@ -378,17 +378,18 @@ namespace UICore.Tests
             Assert.False(body.GetProperty("FeaturesAvailable").GetProperty("VirusMalware").GetProperty("EntitlementEnabled").GetBoolean());
         }
 
-        private static bool IsPreCheckConnectionFailure(JsonElement reply) =>
-            Body(reply).TryGetProperty("ErrorKey", out var key) && key.GetString() == "PreCheckConnectionFailed";
+        private static bool IsPreCheckSuccess(JsonElement reply) => !IsAck(reply) && Header(reply).GetProperty("Status").GetBoolean();
 
         [Fact]
         public void MigrationStartIsAcknowledgedAndAnswersThePreCheck()
         {
+            // The pre-checks reach the other PC once paired (here this PC with itself).
+            Ask("PairingUI", "VerificationCodeResponse", new { VerificationCode = "123456" }, "PairingUI", "PairingConfirmation");
             _plugin.Clear();
             _plugin.Send("LaunchCDMUI", "Start");
             Assert.NotNull(_plugin.Receive("LaunchCDMUI", "Start", IsAck));
-            // With no other PC paired here the pre-check's connection fails.
-            Assert.NotNull(_plugin.Receive("PreCheckUI", "PreCheckStatus", IsPreCheckConnectionFailure));
+            Assert.NotNull(_plugin.Receive("NetworkUI", "NetworkNameGet"));
+            Assert.NotNull(_plugin.Receive("PreCheckUI", "PreCheckStatus", IsPreCheckSuccess));
         }
 
         [Theory]
@@ -403,7 +404,8 @@ namespace UICore.Tests
             _plugin.Clear();
             _plugin.Send("PreCheckUI", command, new { CertificateValidationFailure = "Timeout" });
             Assert.NotNull(_plugin.Receive("PreCheckUI", command, IsAck));
-            Assert.NotNull(_plugin.Receive("PreCheckUI", "PreCheckStatus", IsPreCheckConnectionFailure));
+            // The close-applications pre-check answers with the close status of the applications named for the migration.
+            Assert.NotNull(command == "CloseApplications" ? _plugin.Receive("PreCheckUI", "CloseApplicationsResponse", m => !IsAck(m)) : _plugin.Receive("PreCheckUI", "PreCheckStatus", IsPreCheckSuccess));
         }
 
         [Fact]

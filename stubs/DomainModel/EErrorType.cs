@@ -3,6 +3,8 @@ namespace Torritix.DordeTor.Client.DomainModel
 {
     public enum EErrorType
     {
+        /// <summary>No error: the pre-check answers that report a network or the applications' close status carry it.</summary>
+        None = -1,
         Error,
         ValidationFailure,
     }

@@ -1,12 +1,14 @@
-// Stand-in for the host's data migration agent: answers through ResponseEvent from the request, this machine playing both PCs (the pre-check still finds no other PC).
+// Stand-in for the host's data migration agent: answers through ResponseEvent from the request, this machine playing both PCs (the pre-checks pass once it is paired with itself).
 using System.Diagnostics;
 using System.Globalization;
+using System.Net.NetworkInformation;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.DomainModel.DataMigration;
 using Torritix.DordeTor.Client.DomainModel.MigrationReportSummary;
+using Torritix.DordeTor.Client.Logger;
 
 namespace Torritix.DordeTor.Client.Host
 {
@@ -15,9 +17,17 @@ namespace Torritix.DordeTor.Client.Host
         /// <summary>The form of the verification code that pairs the PCs.</summary>
         private const string CodePattern = "^[0-9]{6}$";
 
+        private static readonly ILogger Logger = LogManager.GetLogger(typeof(StandInDataMigration));
+
         private readonly StandInCentralDataStore _dataStore;
 
         private CompatibilityStatusDetails _compatibility;
+
+        /// <summary>Whether a verification code has paired this PC with itself: until then no pre-check can reach the other PC.</summary>
+        private bool _paired;
+
+        /// <summary>The applications the UI last named to be closed before a migration (none until it names some).</summary>
+        private string[] _applications = Array.Empty<string>();
 
         public StandInDataMigration(StandInCentralDataStore dataStore)
         {
@@ -45,13 +55,22 @@ namespace Torritix.DordeTor.Client.Host
         }
 
         /// <summary>
-        /// A pre-check's answer: the connection to another PC fails, as none is paired. It comes after the probe's
-        /// moment, as the real agent's does (its callers subscribe to the answer after they call).
+        /// A pre-check's answers: until paired the connection to the other PC fails; once paired, the given answers, else success.
+        /// They come after the probe's moment, as the real agent's do (its callers subscribe to the answer after they call).
         /// </summary>
-        private Task PreCheckFailed(RequestDetails requestDetails) => Task.Delay(200).ContinueWith(_ => AgentResponder.Respond(this, () => ResponseEvent, requestDetails, null,
-            new PrecheckMigrationResponseData { Success = false, Status = false, ErrorType = EErrorType.Error, ErrorCategory = ECdmErrorCategory.PreCheckConnectionFailed })).Unwrap();
+        private Task PreCheck(RequestDetails requestDetails, params IResponseData[] answers) => Task.Delay(200).ContinueWith(_ => _paired
+            ? Answer(requestDetails, answers.Length > 0 ? answers : new IResponseData[] { new PrecheckMigrationResponseData { Success = true, Status = true, ErrorType = EErrorType.None } })
+            : AgentResponder.Respond(this, () => ResponseEvent, requestDetails, null,
+                new PrecheckMigrationResponseData { Success = false, Status = false, ErrorType = EErrorType.Error, ErrorCategory = ECdmErrorCategory.PreCheckConnectionFailed })).Unwrap();
 
-        public Task InitializeMigrationAsync(RequestDetails requestDetails) => PreCheckFailed(requestDetails);
+        /// <summary>The network the PCs are connected over, then success: both PCs being this one, it is this machine's first network that is up.</summary>
+        public Task InitializeMigrationAsync(RequestDetails requestDetails)
+        {
+            string network = NetworkInterface.GetAllNetworkInterfaces().Where(n => n.OperationalStatus == OperationalStatus.Up || n.NetworkInterfaceType == NetworkInterfaceType.Loopback)
+                .OrderBy(n => n.NetworkInterfaceType == NetworkInterfaceType.Loopback).Select(n => n.Name).FirstOrDefault();
+            return PreCheck(requestDetails, new PrecheckMigrationResponseData { Network = network, ErrorType = EErrorType.None },
+                new PrecheckMigrationResponseData { Success = true, Status = true, ErrorType = EErrorType.None });
+        }
 
         /// <summary>Compares the old PC's profile and locale with this PC's; a locale mismatch is reported before a profile one.</summary>
         public Task InitializeCompatibilityMigrationAsync(RequestDetails requestDetails)
@@ -77,16 +96,34 @@ namespace Torritix.DordeTor.Client.Host
 
         public Task SetNetworkBatteryStatusDetailsAsync() => Task.CompletedTask;
 
-        public Task InitiateTrustNetworkAsync(RequestDetails requestDetails) => PreCheckFailed(requestDetails);
+        public Task InitiateTrustNetworkAsync(RequestDetails requestDetails) => PreCheck(requestDetails);
 
-        public Task SetFirewallRuleRequestToCDMAsync(RequestDetails requestDetails) => PreCheckFailed(requestDetails);
+        /// <summary>Changes no firewall here: it logs the rule asked for.</summary>
+        public Task SetFirewallRuleRequestToCDMAsync(RequestDetails requestDetails)
+        {
+            Logger.Info($"Data migration: a firewall rule for the migration was asked for (request {requestDetails?.RequestId}); this stand-in does not change the firewall.");
+            return PreCheck(requestDetails);
+        }
 
-        public Task InitiateClosingApplicationsAsync(RequestDetails requestDetails) => PreCheckFailed(requestDetails);
+        /// <summary>
+        /// Closes no process here: of the applications the UI last named, those still running are reported as not closed. A close
+        /// status is not the pre-check's end, so it comes without Success; its Status tells whether all are closed.
+        /// </summary>
+        public Task InitiateClosingApplicationsAsync(RequestDetails requestDetails)
+        {
+            var running = _applications.Where(name => Process.GetProcessesByName(name).Length > 0).ToList();
+            return PreCheck(requestDetails, new PrecheckMigrationResponseData
+            {
+                ApplicationsList = running, Status = running.Count == 0, ErrorType = EErrorType.None,
+                ErrorCategory = running.Count > 0 ? ECdmErrorCategory.ApplicationCloseFailure : ECdmErrorCategory.ApplicationCloseStatusSuccess
+            });
+        }
 
         /// <summary>Closes no process here: the named applications still running are reported as not closed.</summary>
         public Task ExtendedInitiateClosingApplicationsAsync(RequestDetails requestDetails, List<UserSettings> userSettings, string[] applications)
         {
-            var running = (applications ?? Array.Empty<string>()).Where(name => Process.GetProcessesByName(name).Length > 0).ToList();
+            _applications = applications ?? Array.Empty<string>();
+            var running = _applications.Where(name => Process.GetProcessesByName(name).Length > 0).ToList();
             return Answer(requestDetails, new ExtendedMigrationPrecheckResponse
             {
                 ApplicationsList = running, Success = running.Count == 0, ErrorCategory = running.Count > 0 ? ECdmErrorStatus.Application.ToString() : null
@@ -97,18 +134,22 @@ namespace Torritix.DordeTor.Client.Host
         public Task InstallApplicationsAsync(RequestDetails requestDetails, List<UserSettings> userSettings) =>
             Answer(requestDetails, new InstallApplicationResponseData { ApplicationsList = new List<string>(), Success = true });
 
-        public Task ContinuePreCheckAsync(RequestDetails requestDetails, string errorSelectedByUser) => PreCheckFailed(requestDetails);
+        public Task ContinuePreCheckAsync(RequestDetails requestDetails, string errorSelectedByUser) => PreCheck(requestDetails);
 
-        public Task CancelPreCheckAsync(RequestDetails requestDetails) => PreCheckFailed(requestDetails);
+        public Task CancelPreCheckAsync(RequestDetails requestDetails) => PreCheck(requestDetails);
 
         public Task CDMVerificationCodeRequestAsync(RequestDetails requestDetails) =>
             Answer(requestDetails, new PairingVerificationCodeRequestData { ValidationRegEx = CodePattern, VerificationCodeLength = 6 });
 
         /// <summary>A code of the asked form pairs this PC with itself; any other is refused.</summary>
-        public Task VerificationCodeResponseAsync(RequestDetails requestDetails, string verificationCode) =>
-            Answer(requestDetails, Regex.IsMatch(verificationCode ?? string.Empty, CodePattern)
+        public Task VerificationCodeResponseAsync(RequestDetails requestDetails, string verificationCode)
+        {
+            bool matches = Regex.IsMatch(verificationCode ?? string.Empty, CodePattern);
+            _paired |= matches;
+            return Answer(requestDetails, matches
                 ? new PairingConfirmationData { NewPC = true, PairingStatus = "Paired", ModelOfPairedPC = _dataStore.Device?.Model, HostnameOfPairedPC = Environment.MachineName }
                 : new PairingConfirmationData { FailureCode = 1, Component = "Pairing", Details = $"'{verificationCode}' does not match {CodePattern}", ErrorCategory = ECdmErrorCategory.General });
+        }
 
         /// <summary>A progress report, then the old PC's (this PC's) user accounts.</summary>
         public Task SendMigrationInfoAsync(RequestDetails requestDetails) => Answer(requestDetails, null, new MigrationInfoDetailsData
