@@ -383,7 +383,8 @@ namespace UICore.Tests
         [Fact]
         public void MigrationStartIsAcknowledgedAndAnswersThePreCheck()
         {
-            // The pre-checks reach the other PC once paired (here this PC with itself).
+            // The pre-checks reach the other PC once paired (here this PC with itself); the first start subscribes to the pairing's answer.
+            Ask("LaunchCDMUI", "Start", null, "PreCheckUI", "PreCheckStatus");
             Ask("PairingUI", "VerificationCodeResponse", new { VerificationCode = "123456" }, "PairingUI", "PairingConfirmation");
             _plugin.Clear();
             _plugin.Send("LaunchCDMUI", "Start");

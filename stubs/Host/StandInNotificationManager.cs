@@ -1,4 +1,6 @@
-// Stand-in for the host's notification manager agent: keeps the notifications, cards and takeovers it is given, in memory.
+// Stand-in for the host's notification manager agent: keeps the notifications, cards and takeovers it is given, in memory; starts with the takeovers the host delivers (TakeOvers.json).
+using System.Text.Json;
+using System.Text.Json.Serialization;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.DomainModel.Notification;
@@ -12,9 +14,27 @@ namespace Torritix.DordeTor.Client.Host
         private readonly List<HistoryInfo> _history = new List<HistoryInfo>();
         private long _lastQueueId;
 
+        /// <summary>The notifications the host shows as action cards on the home page (the others are toasts).</summary>
+        private static readonly HashSet<ENotificationName> CardNotifications = new HashSet<ENotificationName> { ENotificationName.IdleCardAction, ENotificationName.OOBESetupAction };
+
+        /// <summary>Starts with the takeovers the host has delivered (from the data file beside the assembly), each under a queue id of its own.</summary>
         public StandInNotificationManager(ICentralDataStore dataStore)
         {
             _dataStore = dataStore;
+            string file = Path.Combine(AppContext.BaseDirectory, "Host", "TakeOvers.json");
+            var options = new JsonSerializerOptions { ReadCommentHandling = JsonCommentHandling.Skip, Converters = { new JsonStringEnumConverter() } };
+            foreach (var takeOver in File.Exists(file) ? JsonSerializer.Deserialize<List<TakeOverNotificationDetails>>(File.ReadAllText(file), options) : new List<TakeOverNotificationDetails>())
+            {
+                takeOver.QueueId = ++_lastQueueId;
+                takeOver.LastModifiedTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                // The UI sends these back with the user's action.
+                takeOver.Parameters = new Dictionary<string, object>(takeOver.Parameters ?? new Dictionary<string, object>())
+                {
+                    ["QueueId"] = takeOver.QueueId.ToString(), ["NotificationGuid"] = takeOver.NotificationId,
+                    ["TakeOverNotificationCategory"] = takeOver.Category.ToString(), ["NotificationType"] = takeOver.NotificationType.ToString(),
+                };
+                TakeOvers.Add(takeOver);
+            }
         }
 
         public List<CardDetails> Cards { get; } = new List<CardDetails>();
@@ -28,7 +48,10 @@ namespace Torritix.DordeTor.Client.Host
             }
         }
 
-        /// <summary>Shows the notification (once: an existing one is returned) and records it in the history.</summary>
+        /// <summary>
+        /// Shows the notification (once: an existing one is returned) and records it in the history; a card notification
+        /// also adds its action card, under the notification's queue id.
+        /// </summary>
         public Task<NotificationBehavior> ProcessNotificationAsync(ENotificationName notificationName, string data = "") => Read(() =>
         {
             if (!_shown.TryGetValue(notificationName, out var behavior))
@@ -36,11 +59,28 @@ namespace Torritix.DordeTor.Client.Host
                 behavior = new NotificationBehavior { QueueId = ++_lastQueueId, ModifiedDate = DateTime.Now };
                 _shown[notificationName] = behavior;
                 _history.Add(new HistoryInfo { Title = notificationName.ToString(), Status = "Shown", UpdateDate = behavior.ModifiedDate });
+                if (CardNotifications.Contains(notificationName))
+                {
+                    Cards.Add(new CardDetails
+                    {
+                        ID = behavior.QueueId, QueueId = behavior.QueueId, Name = notificationName.ToString(), NotificationType = NotificationType.AppActionCard,
+                        NotificationTypeId = (int)notificationName, LastModifiedTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                    });
+                }
             }
             return behavior;
         });
 
-        public Task<bool> DeleteNotificationAsync(ENotificationName notificationName, string data = "") => Read(() => _shown.Remove(notificationName));
+        /// <summary>Removes the notification and its card.</summary>
+        public Task<bool> DeleteNotificationAsync(ENotificationName notificationName, string data = "") => Read(() =>
+        {
+            bool removed = _shown.Remove(notificationName, out var behavior);
+            if (removed)
+            {
+                Cards.RemoveAll(c => c.QueueId == behavior.QueueId);
+            }
+            return removed;
+        });
 
         public Task<NotificationBehavior> GetWacNotificationDetailsAsync(ENotificationName notificationName) => Read(() => _shown.GetValueOrDefault(notificationName));
 
@@ -77,7 +117,8 @@ namespace Torritix.DordeTor.Client.Host
             return cards.Count > 0;
         }
 
-        public Task<List<TakeOverNotificationDetails>> GetTakeOverNotificationListAsync() => Read(() => TakeOvers.Select(Copy).ToList());
+        /// <summary>The takeovers still pending: those the user has taken no action on.</summary>
+        public Task<List<TakeOverNotificationDetails>> GetTakeOverNotificationListAsync() => Read(() => TakeOvers.Where(t => t.ActionTaken == default).Select(Copy).ToList());
 
         public Task<TakeOverNotificationDetails> GetTakeOverDetailsBasedOnQueueIdAsync(long queueId) => Read(() => Copy(TakeOvers.FirstOrDefault(t => t.QueueId == queueId)));
 
