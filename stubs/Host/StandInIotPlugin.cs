@@ -1,4 +1,4 @@
-// Stand-in for the host's IoT agent: not connected to a cloud; it keeps the remote command a test gives it and the scans readied for it.
+// Stand-in for the host's IoT agent: not connected to a cloud; it keeps the remote command a test gives it and the scans readied for it, and the commands the plug-in reports back as not run.
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 
