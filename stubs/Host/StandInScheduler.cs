@@ -66,14 +66,15 @@ namespace Torritix.DordeTor.Client.Host
             var due = new List<string>();
             lock (_jobs)
             {
-                double freeSpace = new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory) is { Length: > 0 } root ? root : "/").AvailableFreeSpace / (1024.0 * 1024);
+                // Measured only when a system-event job is registered.
+                var freeSpace = new Lazy<double>(() => new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory) is { Length: > 0 } root ? root : "/").AvailableFreeSpace / (1024.0 * 1024));
                 foreach (var (eventName, job) in _jobs)
                 {
                     if (job.Configuration.PrimaryTriggerCondition == PrimaryTriggerCondition.SystemEvent)
                     {
                         bool holds = job.Configuration.SecondaryTriggerConditions?.Any(condition => condition is SecondaryTriggerCondition.DiskSizeReduced or SecondaryTriggerCondition.FreeDiskSpaceLess
-                            ? freeSpace < job.Configuration.DiskSpace
-                            : freeSpace > job.Configuration.DiskSpace) ?? false;
+                            ? freeSpace.Value < job.Configuration.DiskSpace
+                            : freeSpace.Value > job.Configuration.DiskSpace) ?? false;
                         if (holds && !job.Held)
                         {
                             due.Add(eventName);
