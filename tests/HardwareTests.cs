@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.DomainModel.DriverUpdate;
 using Torritix.DordeTor.Client.Host;
 using Torritix.DordeTor.Client.Plugin.UICore;
 using Xunit;
@@ -150,6 +151,21 @@ namespace UICore.Tests
             _plugin.Clear();
             _plugin.Send("SystemOptimization", "ExecuteScan", new { Component = new[] { "PCIDevice", "DriverPack" }, ParentPID = 1, ParentWindowHandle = 0 });
             Assert.NotNull(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(100)));
+            Assert.NotNull(_plugin.Receive("InitTile", "EnableUI", m => Message(m).GetProperty("TileName").GetString() == "DriverPack"));
+            Assert.NotNull(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(100)));
+            Assert.NotNull(_plugin.Receive("SystemOptimization", "ScanResults"));
+            CloseEarlierScans();
+        }
+
+        [Fact]
+        public void RunAllWhoseHardwareTileIsCancelledGoesOnToItsNextTileAndEnds()
+        {
+            CloseEarlierScans();
+            _plugin.Clear();
+            _plugin.Send("SystemOptimization", "ExecuteScan", new { Component = new[] { "PCIDevice", "DriverPack" }, ParentPID = 1, ParentWindowHandle = 0 });
+            Assert.NotNull(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(50)));
+            _plugin.Send("HardwareDiags", "CancelComponentScan");
+            Assert.NotNull(_plugin.Receive("HardwareDiags", "RunDefaultStatus", m => Message(m).TryGetProperty("RunStatus", out var s) && s.GetString() == "CanceledByUser"));
             Assert.NotNull(_plugin.Receive("InitTile", "EnableUI", m => Message(m).GetProperty("TileName").GetString() == "DriverPack"));
             Assert.NotNull(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(100)));
             Assert.NotNull(_plugin.Receive("SystemOptimization", "ScanResults"));
@@ -365,6 +381,19 @@ namespace UICore.Tests
             var final = Message(_plugin.Receive("DriversDownload", "DriverInstallStatus", m => Message(m).GetProperty("IsDownloadCompleted").GetBoolean()));
             Assert.Equal("InstallationCompletedSuccessfully", final.GetProperty("HeaderDetails").GetProperty("CurrentStage").GetString());
             Assert.Equal(new[] { "D1", "D2" }, final.GetProperty("AllFilesProgress").EnumerateArray().Select(d => d.GetProperty("DriverId").GetString()));
+        }
+
+        [Fact]
+        public void SogSummaryCountsDriverUpdatesInstalledInTheLast90Days()
+        {
+            CloseEarlierScans();
+            SeedDrivers(("D1", "Urgent"), ("D2", "Optional"));
+            Store.DriverInstalls.Add(new DriverInstallDetails { InstallationStatus = EDriverInstallationStatus.InstallationCompletedSuccessfully, ModifiedTime = DateTime.Now.AddDays(-120) });
+            _plugin.Clear();
+            _plugin.Send("DriversDownload", "Install", new { driverFiles = "[{\"DriverID\":\"D1\"},{\"DriverID\":\"D2\"}]" });
+            Assert.NotNull(_plugin.Receive("DriversDownload", "DriverInstallStatus", m => Message(m).GetProperty("IsDownloadCompleted").GetBoolean()));
+            var summary = SendAndReceive("UIHomePage", "SogSummary", null, "UIHomePage", "SogSummary", m => m.GetProperty("MetaData").GetProperty("MessageType").GetString() != "ACK");
+            Assert.Equal("2", Message(summary).GetProperty("HistorySummary").GetProperty("UpdatesInstalledCount").GetProperty("Optimized").GetString());
         }
 
         [Fact]

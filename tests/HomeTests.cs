@@ -1,7 +1,6 @@
 using System.Text.Json;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
-using Torritix.DordeTor.Client.DomainModel.DriverUpdate;
 using Torritix.DordeTor.Client.Host;
 using Xunit;
 
@@ -173,27 +172,6 @@ namespace UICore.Tests
             body = Body(Answer("UIHomePage", "InitExtension", new { Action = "notnow" }, replyCommand: "Redirect"));
             Assert.Equal("Home", body.GetProperty("Page").GetString());
             Assert.Equal("PROD", body.GetProperty("Data").GetProperty("EnvironmentType").GetString());
-        }
-
-        [Fact]
-        public void SogSummaryCountsDriverUpdatesInstalledInTheLast90Days()
-        {
-            var installs = new[]
-            {
-                new DriverInstallDetails { InstallationStatus = EDriverInstallationStatus.Success, ModifiedTime = DateTime.Now.AddDays(-1) },
-                new DriverInstallDetails { InstallationStatus = EDriverInstallationStatus.Success, ModifiedTime = DateTime.Now.AddDays(-120) },
-            };
-            Store.DriverInstalls.AddRange(installs);
-            try
-            {
-                var before = Store.DriverInstalls.Count(i => i.InstallationStatus == EDriverInstallationStatus.Success && i.ModifiedTime >= DateTime.Now.AddDays(-90));
-                var summary = Body(Answer("UIHomePage", "SogSummary")).GetProperty("HistorySummary");
-                Assert.Equal(before.ToString(), summary.GetProperty("UpdatesInstalledCount").GetProperty("Optimized").GetString());
-            }
-            finally
-            {
-                Store.DriverInstalls.RemoveAll(installs.Contains);
-            }
         }
 
         [Fact]

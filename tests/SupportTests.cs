@@ -459,15 +459,17 @@ namespace UICore.Tests
         };
 
         [Fact]
-        public void MyAccountLoginSignsInWithAnIssuedCodeAndFillsTheServerContacts()
+        public void MyAccountLoginSignsInWithAnIssuedCodeAndFillsTheContactsRegistered()
         {
             lock (MyAccount.IssuedCodes)
             {
                 MyAccount.IssuedCodes["code-1"] = new MyAccountDetails { AccessToken = "token-1", IdToken = "id-1", RefereshToken = "refresh-1" };
             }
-            Store.Contacts = new List<CustomerContact> { Contact(EContactType.Primary, "Lois"), Contact(EContactType.Secondary, "Sam") };
+            SignIn();
             try
             {
+                var register = new { Country = "US", PrimaryFirstName = "Lois", PrimaryLasName = "Lane", City = "Austin", SecondaryFirstName = "Sam", SecondaryLastName = "Lane" };
+                Assert.True(Ask("Registration", "Register", register, "Registration", "Status").GetProperty("Status").GetBoolean());
                 var reply = Ask("MyAccount", "Login", new { Code = "code-1", CodeVerifier = "verifier" }, "MyAccount", "Status");
                 Assert.True(reply.GetProperty("Status").GetBoolean());
                 Assert.Equal("token-1", Text(reply, "AccessToken"));

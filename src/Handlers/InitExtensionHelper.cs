@@ -993,7 +993,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             List<Torritix.DordeTor.Client.DomainModel.DriverUpdate.DriverInstallDetails> driverInstallDetails = CentralDataStorePlugin.GetDriverInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
 
             // Only successful installs whose ModifiedTime falls inside the window are counted.
-            long driverUpdatesNumber = driverInstallDetails.Count(x => x.ModifiedTime >= startDate && x.ModifiedTime <= endDate && x.InstallationStatus == EDriverInstallationStatus.Success);
+            long driverUpdatesNumber = driverInstallDetails.Count(x => x.ModifiedTime >= startDate && x.ModifiedTime <= endDate && x.InstallationStatus == EDriverInstallationStatus.InstallationCompletedSuccessfully);
 
             var lastScanRecords = GetDnDLastScanRecord();
 

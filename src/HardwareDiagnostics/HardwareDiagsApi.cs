@@ -252,11 +252,14 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics
             if (message.ErrorDetails != null)
             {
                 // Any error on the message is treated as an enumeration failure. The scan is
-                // reported as failed, closed and flushed.
+                // reported as failed, flushed and closed; the flush comes before the final message
+                // (which starts a run-all's next scan), keeping the scan information it reads.
                 Logger.Error("Error occurred while doing enumeration with error code" + message.ErrorDetails.Code + " and description " + message.ErrorDetails.Description);
                 HardwareDiagsEventProcessor.HandleError(message.ErrorDetails);
-                UiPluginHelper.SendFinalMessageToUI(MessageRouter, InitExtensionHelper, PluginResolver, EOperationType.Scan, EScanSource.SAClientUX);
+                var scanInformation = UIConstants.DiagnosticScanInformation;
                 HardwareDiagsEventProcessor.FlushStateAfterScan();
+                UIConstants.DiagnosticScanInformation = scanInformation;
+                UiPluginHelper.SendFinalMessageToUI(MessageRouter, InitExtensionHelper, PluginResolver, EOperationType.Scan, EScanSource.SAClientUX);
                 return true;
             }
             if (message.ResponseData is DomainModel.SystemInformation) //enumeration result

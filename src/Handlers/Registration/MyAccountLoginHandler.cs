@@ -110,14 +110,15 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
         }
         /// <summary>
         /// Copies up to two contacts into the response: index 0 only if its type name contains
-        /// "Primary", index 1 only if it contains "Secondary". Other entries and other orders are
+        /// "Primary", index 1 only if it contains "Secondary", ignoring case (Registration/Register
+        /// stores PRIMARY, Settings/UpdateContact Primary). Other entries and other orders are
         /// ignored.
         /// </summary>
         private BaseModel GetContactDetails(BaseModel response, List<CustomerContact> customerContactDetails)
         {
             if (customerContactDetails.Count > 0)
             {
-                if (customerContactDetails[0].ContactType.ToString().Contains("Primary"))
+                if (customerContactDetails[0].ContactType.ToString().Contains("Primary", StringComparison.OrdinalIgnoreCase))
                 {
                     Logger.Info("Adding primary contact details to response");
                     response.MessageHeader.Message.Add("PrimaryFirstName", customerContactDetails[0].FirstName);
@@ -145,7 +146,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
             }
             if (customerContactDetails.Count > 1)
             {
-                if (customerContactDetails[1].ContactType.ToString().Contains("Secondary"))
+                if (customerContactDetails[1].ContactType.ToString().Contains("Secondary", StringComparison.OrdinalIgnoreCase))
                 {
                     Logger.Info("Adding secondary contact details to response");
 
