@@ -1,4 +1,5 @@
-// Stand-in for the framework's process launcher (Utilities): starts programs for the user.
+// Stand-in for the framework's process launcher (Utilities): starts programs for the user; a
+// request to start the shutdown program is only logged.
 using System.ComponentModel;
 using System.Diagnostics;
 using Torritix.DordeTor.Client.Logger;
@@ -14,6 +15,11 @@ namespace Torritix.DordeTor.Client.Utilities
 
         public int StartProcess(string fileName, string arguments, bool waitForExit = false, string workingDirectory = null, IDictionary<string, string> environment = null)
         {
+            if (string.Equals(Path.GetFileNameWithoutExtension(fileName), "shutdown", StringComparison.OrdinalIgnoreCase))
+            {
+                Logger.Info($"Restart of the system requested ({fileName} {arguments}; logged only; a stand-in never restarts this machine)");
+                return 0;
+            }
             var startInfo = new ProcessStartInfo(fileName, arguments ?? string.Empty) { WorkingDirectory = workingDirectory ?? string.Empty };
             foreach (var variable in environment ?? new Dictionary<string, string>())
             {

@@ -164,8 +164,12 @@ namespace Torritix.DordeTor.Client.WebSocketServer
             finally
             {
                 _clients.TryRemove(socket, out _);
-                _messageRouter.UpdateClientConnectionState(false, _clientSource, false);
-                OnWebSocketDisconnected?.Invoke(this, _clientSource);
+                // A second window closing leaves the first connected.
+                if (_clients.IsEmpty)
+                {
+                    _messageRouter.UpdateClientConnectionState(false, _clientSource, false);
+                    OnWebSocketDisconnected?.Invoke(this, _clientSource);
+                }
             }
         }
 
