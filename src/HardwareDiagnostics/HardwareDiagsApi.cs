@@ -112,17 +112,24 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics
             }
             finally
             {
-                // This runs once per scan, on the 100 percent message or on any stop. The event
-                // state is flushed before the final message (which starts a run-all's next scan),
-                // keeping the scan information that message reads.
+                // This runs once per scan, on the 100 percent message or on any stop.
                 if (isFinalResponse || hwDiagProceedStatus.Equals(HardwareDiagsUtility.EHwDiagProceedStatus.StopProceedingSendErrorMsgToUi))
                 {
-                    var scanInformation = UIConstants.DiagnosticScanInformation;
-                    HardwareDiagsEventProcessor.FlushStateAfterScan();
-                    UIConstants.DiagnosticScanInformation = scanInformation;
-                    UiPluginHelper.SendFinalMessageToUI(MessageRouter, InitExtensionHelper, PluginResolver, EOperationType.Scan,EScanSource.SAClientUX);
+                    FlushStateAndSendFinalMessage();
                 }
             }
+        }
+
+        /// <summary>
+        /// Flushes the event state before the final message (which starts a run-all's next scan),
+        /// keeping the scan information that message reads.
+        /// </summary>
+        private void FlushStateAndSendFinalMessage()
+        {
+            var scanInformation = UIConstants.DiagnosticScanInformation;
+            HardwareDiagsEventProcessor.FlushStateAfterScan();
+            UIConstants.DiagnosticScanInformation = scanInformation;
+            UiPluginHelper.SendFinalMessageToUI(MessageRouter, InitExtensionHelper, PluginResolver, EOperationType.Scan, EScanSource.SAClientUX);
         }
 
         /// <summary>
@@ -252,14 +259,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics
             if (message.ErrorDetails != null)
             {
                 // Any error on the message is treated as an enumeration failure. The scan is
-                // reported as failed, flushed and closed; the flush comes before the final message
-                // (which starts a run-all's next scan), keeping the scan information it reads.
+                // reported as failed, flushed and closed.
                 Logger.Error("Error occurred while doing enumeration with error code" + message.ErrorDetails.Code + " and description " + message.ErrorDetails.Description);
                 HardwareDiagsEventProcessor.HandleError(message.ErrorDetails);
-                var scanInformation = UIConstants.DiagnosticScanInformation;
-                HardwareDiagsEventProcessor.FlushStateAfterScan();
-                UIConstants.DiagnosticScanInformation = scanInformation;
-                UiPluginHelper.SendFinalMessageToUI(MessageRouter, InitExtensionHelper, PluginResolver, EOperationType.Scan, EScanSource.SAClientUX);
+                FlushStateAndSendFinalMessage();
                 return true;
             }
             if (message.ResponseData is DomainModel.SystemInformation) //enumeration result
