@@ -124,8 +124,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.CDM
         /// </summary>
         private static string GetCommodity(ICentralDataStore centralDataStore)
         {
-            // Only alerts with a non-empty commodity are counted, but the single-alert case reads
-            // the first alert's commodity, which may be empty.
+            // Only alerts with a non-empty commodity are counted, and the single-alert case reads
+            // the first alert that has a non-empty commodity.
             var hardwareAlerts = centralDataStore.GetAlertDetailsToBeProcessedAsync(false).GetAsyncResult();
             var alertCount = 0;
             string commodity = null;
@@ -140,7 +140,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.CDM
                 }
                 // Example: alerts with commodities "Battery" and "Fan" give "Multiple"; a single
                 // alert with "Battery" gives "Battery".
-                commodity = alertCount > 1 ? "Multiple" : hardwareAlerts.ElementAt(0).Commodity;
+                commodity = alertCount > 1 ? "Multiple" : (hardwareAlerts.FirstOrDefault(a => !string.IsNullOrEmpty(a.Commodity)) ?? hardwareAlerts.ElementAt(0)).Commodity;
             }
             return commodity;
         }
