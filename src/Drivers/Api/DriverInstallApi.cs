@@ -279,12 +279,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers.Api
                 foreach (var item in DriverProcessor.DriverInstallList)
                 {
                     // The last successful record per driver wins. If a driver has no successful
-                    // record, an empty DriverInstallDetails is used, its scan fields are null, and
-                    // the entry is still added.
-                    DriverInstallDetails installDetails = driverInstallDetails.LastOrDefault(x => x.InstallationStatus == EDriverInstallationStatus.InstallationCompletedSuccessfully && x.DriverScanDetails.DriverId == item.DriverID)
-                        ?? new DriverInstallDetails();
+                    // record, no entry is added for it.
+                    DriverInstallDetails installDetails = driverInstallDetails.LastOrDefault(x => x.InstallationStatus == EDriverInstallationStatus.InstallationCompletedSuccessfully && x.DriverScanDetails.DriverId == item.DriverID);
+                    if (installDetails == null)
+                        continue;
 
-                    // A null DriverSize converts to 0, so a driver with no record reports 0 MB.
+                    // A null DriverSize converts to 0, so such a driver reports 0 MB.
                     // Example: 5,242,880 bytes gives 5 MB.
                     double totalfileSize = Convert.ToDouble(installDetails.DriverScanDetails?.DriverSize, CultureInfo.InvariantCulture);
 
