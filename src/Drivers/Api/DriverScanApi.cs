@@ -157,7 +157,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers.Api
             {
                 Logger.Info($"total drivers is {response.Count}");
                 //Total Scan Driver count
-                totalScan = response.Count(x => x.DriverImportanceLevel == EDriverImportanceLevel.Critical.ToString());
+                totalScan = response.Count;
 
                 //Recommended
                 recommended = response.Count(x => x.DriverImportanceLevel == EDriverImportanceLevel.Recommended.ToString());
