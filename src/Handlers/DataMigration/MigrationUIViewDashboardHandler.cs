@@ -69,9 +69,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.DataMigration
                 // With no history at all a blank migration stands in. When history exists but
                 // holds no matching id, migration is null and the fallbacks below apply.
                 var migration = migHistory != null ? migHistory.FirstOrDefault(x => x.Id == migrationID) : new CdmDataMigration();
-                // TimeElapsedInSeconds is read as milliseconds here, so a stored 5000 yields
-                // 00:00:05.
-                var cdmMigrationDetails = (migration != null) ? TimeSpan.FromMilliseconds(migration.TimeElapsedInSeconds) : TimeSpan.MinValue;
+                // TimeElapsedInSeconds is read as seconds here, so a stored 5000 yields
+                // 01:23:20.
+                var cdmMigrationDetails = (migration != null) ? TimeSpan.FromSeconds(migration.TimeElapsedInSeconds) : TimeSpan.MinValue;
                 // The stored start date is shown as stored, without conversion to local time. A
                 // missing migration shows DateTime.MinValue.
                 var oDateAndTime = SplitDateAndTime((migration != null) ? migration.StartDate.ToString() : DateTime.MinValue.ToString(), false);
