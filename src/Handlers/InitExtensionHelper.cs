@@ -269,7 +269,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 CleanFiles = GetFeatureState(EFeatureName.CleanFiles),
                 TunePerformance = GetFeatureState(EFeatureName.PCTuneUp),
                 OptimizeNetwork = GetFeatureState(EFeatureName.NetworkOptimization),
-                VirusMalware = !GetFeatureState(EFeatureName.AntivirusScan),
+                VirusMalware = GetFeatureState(EFeatureName.AntivirusScan),
                 ComponentScan = GetFeatureState(EFeatureName.HardwareScan) ? UiPluginHelper.IsTempAdminSessionValid(PluginResolver, request,
                 TempAdminAccessPasscodePage.HWTileComponent) ||
                 UiPluginHelper.IsPreferenceAllowedByItAdmin(PluginResolver, EFeatureName.HardwareScan.ToString()) : false,
@@ -429,7 +429,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             }
 
             //Disable manual case in run all status page
-            if (pmButton == EPrimaryButton.RunAll && isRunAll && !UiPluginHelper.IsRunAllCancelled && ShowManualCase() && !featuresBasedOnPrivilege.IsCommercial)
+            if (pmButton == EPrimaryButton.RunAll && isRunAll && !UiPluginHelper.IsRunAllCancelled && ShowManualCase() && !IsCommercial())
                 pmButton = EPrimaryButton.ManualCase;
         }
 
