@@ -208,7 +208,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
         /// <summary>
         /// The three detail methods run concurrently and all add to one Dictionary, which is not
-        /// thread-safe; key sets must stay distinct, because a duplicate key makes Add throw.
+        /// thread-safe, so each adds under a lock on it; key sets must stay distinct, because a
+        /// duplicate key makes Add throw.
         /// </summary>
         private async Task AddRegistrationDetailsAsync(BaseModel response)
         {
@@ -219,12 +220,14 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             bool isRegistered = !string.IsNullOrEmpty(registrationDetails?.RegistrationId)
               && !registrationDetails.IsAnonymousRegistration;
 
-            ((Dictionary<string, object>)response.MessageHeader.Message).Add("IsRegistered", isRegistered.ToString());
+            lock (response.MessageHeader.Message)
+                ((Dictionary<string, object>)response.MessageHeader.Message).Add("IsRegistered", isRegistered.ToString());
             if (isRegistered)
             {
                 List<CustomerContact> customerContactDetails = await CentralDataStorePlugin.GetContactDetailsAsync();
                 // Names come only from the first contact and only when it has a first name;
                 // LastName may still be null.
+                lock (response.MessageHeader.Message)
                 if (customerContactDetails != null && customerContactDetails.Count > 0 && customerContactDetails[0] != null && !string.IsNullOrEmpty(customerContactDetails[0].FirstName))
                 {
                     ((Dictionary<string, object>)response.MessageHeader.Message).Add("Firstname", customerContactDetails[0].FirstName);
@@ -244,6 +247,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             var warrantyDetail = await CentralDataStorePlugin.GetWarrantyAsync();
             var warrantyDetails = await CentralDataStorePlugin.GetWarrantyListAsync();
             var expireDate = await WarrantyPlugin.GetLongestWarrantyExpiryDateAsync(warrantyDetail, warrantyDetails);
+            lock (response.MessageHeader.Message)
             if (warrantyDetail != null)
             {
                 ((Dictionary<string, object>)response.MessageHeader.Message).Add("ExpireDate", expireDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
@@ -260,6 +264,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             // tasks run; a null install record gives a null Version.
             string version = CentralDataStorePlugin.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult()?.Version;
 
+            lock (response.MessageHeader.Message)
             if (deviceDetails != null)
             {
                 ((Dictionary<string, object>)response.MessageHeader.Message).Add("ServiceTag", deviceDetails.ServiceTag);
