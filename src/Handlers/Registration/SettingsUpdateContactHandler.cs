@@ -68,8 +68,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
 
             CustomerContact primaryContact = GetPrimaryCustomerContact(request, device);
 
-            // The secondary keys are checked for null values, unlike most primary keys, where a
-            // null value would throw on ToString.
+            // The secondary keys are checked for null values, as the primary contact keys are.
             string secondaryFirstName = request.MessageHeader.Message.TryGetValue("SecondaryFirstName", out object secondaryFirstNameObj) && secondaryFirstNameObj != null ? secondaryFirstNameObj.ToString() : string.Empty;
             string secondaryLastName = request.MessageHeader.Message.TryGetValue("SecondaryLastName", out object secondaryLastNameObj) && secondaryLastNameObj != null ? secondaryLastNameObj.ToString() : string.Empty;
 
@@ -154,22 +153,21 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
         /// <returns></returns>
         private static CustomerContact GetPrimaryCustomerContact(BaseModel request, DeviceDetails device)
         {
-            // A key that is present with a null value throws NullReferenceException here, which
-            // Invoke turns into an error acknowledgement. The last name is read from the key
-            // "PrimaryLasName" exactly as spelled.
+            // A contact field whose key is present with a null value is read as an empty string.
+            // The last name is read from the key "PrimaryLasName" exactly as spelled.
             return new CustomerContact
             {
                 CompanyName = device.Company,
                 ContactType = EContactType.Primary,
-                FirstName = request.MessageHeader.Message.TryGetValue("PrimaryFirstName", out object firstName) ? firstName.ToString() : string.Empty,
-                LastName = request.MessageHeader.Message.TryGetValue("PrimaryLasName", out object lastName) ? lastName.ToString() : string.Empty,
-                Email = request.MessageHeader.Message.TryGetValue("PrimaryEmail1", out object email) ? email.ToString() : string.Empty,
-                AltrenateEmail = request.MessageHeader.Message.TryGetValue("PrimaryEmail2", out object altEmail) ? altEmail.ToString() : string.Empty,
-                PrimaryNumber = request.MessageHeader.Message.TryGetValue("PrimaryPhone1", out object phone) ? phone.ToString() : string.Empty,
-                AltrenatePhoneNumber = request.MessageHeader.Message.TryGetValue("PrimaryPhone2", out object altPhone) ? altPhone.ToString() : string.Empty,
-                PreferedContactMethod = request.MessageHeader.Message.TryGetValue("PreferredMethod", out object prefMethod) ? prefMethod.ToString() : string.Empty,
-                PreferedContactTimeFrame = request.MessageHeader.Message.TryGetValue("PreferredTime", out object prefTime) ? prefTime.ToString() : string.Empty,
-                PreferedLanguage = request.MessageHeader.Message.TryGetValue("PreferredLanguage", out object prefLang) ? prefLang.ToString() : string.Empty,
+                FirstName = request.MessageHeader.Message.TryGetValue("PrimaryFirstName", out object firstName) && firstName != null ? firstName.ToString() : string.Empty,
+                LastName = request.MessageHeader.Message.TryGetValue("PrimaryLasName", out object lastName) && lastName != null ? lastName.ToString() : string.Empty,
+                Email = request.MessageHeader.Message.TryGetValue("PrimaryEmail1", out object email) && email != null ? email.ToString() : string.Empty,
+                AltrenateEmail = request.MessageHeader.Message.TryGetValue("PrimaryEmail2", out object altEmail) && altEmail != null ? altEmail.ToString() : string.Empty,
+                PrimaryNumber = request.MessageHeader.Message.TryGetValue("PrimaryPhone1", out object phone) && phone != null ? phone.ToString() : string.Empty,
+                AltrenatePhoneNumber = request.MessageHeader.Message.TryGetValue("PrimaryPhone2", out object altPhone) && altPhone != null ? altPhone.ToString() : string.Empty,
+                PreferedContactMethod = request.MessageHeader.Message.TryGetValue("PreferredMethod", out object prefMethod) && prefMethod != null ? prefMethod.ToString() : string.Empty,
+                PreferedContactTimeFrame = request.MessageHeader.Message.TryGetValue("PreferredTime", out object prefTime) && prefTime != null ? prefTime.ToString() : string.Empty,
+                PreferedLanguage = request.MessageHeader.Message.TryGetValue("PreferredLanguage", out object prefLang) && prefLang != null ? prefLang.ToString() : string.Empty,
                 ShippingAddress = GetShippingAddress(request)
             };
         }
@@ -183,14 +181,14 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
         {
             return new Address()
             {
-                AddressLine1 = request.MessageHeader.Message.TryGetValue("Address1", out object address1) ? address1.ToString() : string.Empty,
-                AddressLine2 = request.MessageHeader.Message.TryGetValue("Address2", out object address2) ? address2.ToString() : string.Empty,
-                AddressLine3 = request.MessageHeader.Message.TryGetValue("Address3", out object address3) ? address3.ToString() : string.Empty,
-                Country = request.MessageHeader.Message.TryGetValue("Country", out object country) ? country.ToString() : string.Empty,
-                StateCode = request.MessageHeader.Message.TryGetValue("State", out object stateCode) ? stateCode.ToString() : "NA",
-                StateDecsription = request.MessageHeader.Message.TryGetValue("StateDescription", out object state) ? state.ToString() : string.Empty,
-                City = request.MessageHeader.Message.TryGetValue("City", out object city) ? city.ToString() : string.Empty,
-                ZipOrPostalCode = request.MessageHeader.Message.TryGetValue("Zipcode", out object zipCode) ? zipCode.ToString() : string.Empty,
+                AddressLine1 = request.MessageHeader.Message.TryGetValue("Address1", out object address1) && address1 != null ? address1.ToString() : string.Empty,
+                AddressLine2 = request.MessageHeader.Message.TryGetValue("Address2", out object address2) && address2 != null ? address2.ToString() : string.Empty,
+                AddressLine3 = request.MessageHeader.Message.TryGetValue("Address3", out object address3) && address3 != null ? address3.ToString() : string.Empty,
+                Country = request.MessageHeader.Message.TryGetValue("Country", out object country) && country != null ? country.ToString() : string.Empty,
+                StateCode = request.MessageHeader.Message.TryGetValue("State", out object stateCode) && stateCode != null ? stateCode.ToString() : "NA",
+                StateDecsription = request.MessageHeader.Message.TryGetValue("StateDescription", out object state) && state != null ? state.ToString() : string.Empty,
+                City = request.MessageHeader.Message.TryGetValue("City", out object city) && city != null ? city.ToString() : string.Empty,
+                ZipOrPostalCode = request.MessageHeader.Message.TryGetValue("Zipcode", out object zipCode) && zipCode != null ? zipCode.ToString() : string.Empty,
                 TimeZone = request.MessageHeader.Message.TryGetValue("TimeZone", out object timeZone) && timeZone != null ? timeZone.ToString() : string.Empty
             };
         }
