@@ -153,6 +153,15 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.RunAll
             try
             {
                 var serviceTagResult = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
+                // A run-all already in progress keeps its state; the new request is only refused.
+                if (UiPluginHelper.IsRunAllTriggered)
+                {
+                    SendAckBackToUI(message, false);
+                    logger.Info("DordeTor is busy with the other jobs. So, Unable to start the RunAll scan");
+                    var _busyIotPlugin = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IIotPlugin)) as IIotPlugin;
+                    _busyIotPlugin?.SendErrorMessageBackToIot();
+                    return;
+                }
                 _runAllmessage = message;
                 // Cleared before anything else so a cancel flag left by an earlier run does not
                 // stop this one at its first step.
