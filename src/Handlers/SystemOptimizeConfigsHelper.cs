@@ -567,9 +567,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 // scanned.
                 if (componnetsScanList.Count == 1 && componnetsScanList.Contains("VirusMalware"))
                 {
-                    // The check is whether the count text contains a '0' character anywhere, not
-                    // whether it equals zero. For example "10" also counts as no threats.
-                    if (!InitExtensionHelper.GetLastExecutedScanResults().LastVirusDeletedCount.ToBeOptimized.Contains('0'))
+                    // The check is whether the count text equals "0". Any other count, such as
+                    // "10", counts as threats found.
+                    if (InitExtensionHelper.GetLastExecutedScanResults().LastVirusDeletedCount.ToBeOptimized != "0")
                     {
                         statuscode = EStatusCode.ThreatsFound;
                     }
@@ -592,9 +592,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             {
                 if (componnetsScanList.Count == 1 && componnetsScanList.Contains("DriversUpdate"))
                 {
-                    // Same character test as the virus check: any '0' digit, as in "20", counts as
-                    // no critical update.
-                    if (!InitExtensionHelper.GetLastExecutedScanResults().LastUpdatesInstalledCount.Optimized.Contains('0'))
+                    // Same test as the virus check: only a count of "0" counts as no critical
+                    // update.
+                    if (InitExtensionHelper.GetLastExecutedScanResults().LastUpdatesInstalledCount.Optimized != "0")
                     {
                         statuscode = EStatusCode.UpdateAvailable;
                     }
