@@ -42,13 +42,19 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.TakeOver
 				BaseModel response = GetDefaultResponse(message);
 				MessageRouter.SendMessageToExternalClient(response);
 					
-				// An empty payload is rejected only when an acknowledgement was requested. Without
-				// AckRequired, a null Message throws on the key lookups below.
+				// An empty payload is rejected here only when an acknowledgement was requested. Without
+				// AckRequired, a null Message is rejected below before the key lookups.
 				if (message.MessageHeader.Message == null || message.MessageHeader.Message.Count <= 0)
 				{
 					Logger.Error("All the required plugins are not loaded properly for executing TakeOverNotificationHandler - UI command");
 					return;
 				}
+			}
+
+			if (message.MessageHeader.Message == null)
+			{
+				Logger.Error("Parameters passed from UI are not valid");
+				return;
 			}
 
 			string queueId = message.MessageHeader.Message.ContainsKey(ETakeoverNotificationKeys.QueueId.ToString()) ? Convert.ToString(message.MessageHeader.Message[ETakeoverNotificationKeys.QueueId.ToString()]) : string.Empty;
@@ -58,8 +64,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.TakeOver
 			string notificationtype = message.MessageHeader.Message.ContainsKey(ETakeoverNotificationKeys.NotificationType.ToString()) ? Convert.ToString(message.MessageHeader.Message[ETakeoverNotificationKeys.NotificationType.ToString()]) : string.Empty;
 			
 
-			// The queue id is required and must parse as a long. Otherwise nothing is recorded.
-			if (!long.TryParse(queueId, out long qId))
+			// The queue id must parse as a long, and the type, category and action as their enum
+			// names in any letter case. Otherwise nothing is recorded.
+			if (!long.TryParse(queueId, out long qId)
+				|| !Enum.TryParse(notificationtype, true, out NotificationType parsedNotificationType)
+				|| !Enum.TryParse(takeovernotificationcategory, true, out ETakeOverNotification parsedCategory)
+				|| !Enum.TryParse(actionTaken, true, out EActionTaken parsedActionTaken))
 			{
 				Logger.Error("Parameters passed from UI are not valid");
 				return;
@@ -69,9 +79,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.TakeOver
 			TakeOverNotificationDetails takeOverNotificationDetails = new TakeOverNotificationDetails
 			{
 				NotificationId = notificationid,
-				NotificationType = (NotificationType)Enum.Parse(typeof(NotificationType), notificationtype),
-				Category = (ETakeOverNotification)Enum.Parse(typeof(ETakeOverNotification), takeovernotificationcategory),
-				ActionTaken = (EActionTaken)Enum.Parse(typeof(EActionTaken), actionTaken),
+				NotificationType = parsedNotificationType,
+				Category = parsedCategory,
+				ActionTaken = parsedActionTaken,
 				QueueId = qId
 			};
 
