@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Versioning;
-using System.Text.Json;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.Logger;
@@ -38,7 +37,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 Logger.Debug("Processing OpenMigrationPDF command.");
 
                 var response = GetDefaultResponse(message);
-                var pdfFilePath = JsonSerializer.Serialize(message.MessageHeader.Message[EWindowExternalApi.PdfFilePath.ToString()]);
+                var pdfFilePath = Convert.ToString(message.MessageHeader.Message[EWindowExternalApi.PdfFilePath.ToString()]);
                 pdfFilePath = pdfFilePath.Replace("~~", "\\");
                 OpenPdfUsingAppwire(pdfFilePath);
 
