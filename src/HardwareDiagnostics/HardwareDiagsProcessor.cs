@@ -785,9 +785,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics
                 return false;
             }
 
-            // Any non-blank ClosedOn counts as closed, including "0". GetLatestCaseDetail treats
-            // "0" as open.
-            return !string.IsNullOrWhiteSpace(caseDetail.ClosedOn);
+            // Any non-blank ClosedOn other than "0" counts as closed. GetLatestCaseDetail treats
+            // "0" as open too.
+            return !string.IsNullOrWhiteSpace(caseDetail.ClosedOn) && caseDetail.ClosedOn.Trim() != "0";
         }
         #endregion
     }
