@@ -73,7 +73,7 @@ namespace UICore.Tests
             var cleanFile = new CleanFile { Id = 9101, ScanSource = "SCHEDULER", ScanType = "Fix", Status = "CompleteWithSuccess", ModifiedTime = UnixNow - 3600, ScannedFiles = 40, DeletedFiles = 12 };
             var oldCleanFile = new CleanFile { Id = 9102, ScanSource = "USER_INITIATED", ScanType = "Scan", Status = "Cancelled", ModifiedTime = UnixNow - 10 * 86400 };
             var migrationId = Guid.NewGuid();
-            var migration = new CdmDataMigration { Id = migrationId.ToString(), MigrationStatus = ECdmReqMsg.completed_with_error, StartDate = DateTime.Now.AddHours(-2), EndDate = DateTime.Now.AddHours(-1), TimeElapsedInSeconds = 3723000 };
+            var migration = new CdmDataMigration { Id = migrationId.ToString(), MigrationStatus = ECdmReqMsg.completed_with_error, StartDate = DateTime.Now.AddHours(-2), EndDate = DateTime.Now.AddHours(-1), TimeElapsedInSeconds = 3723 };
             var settings = new DataMigrationSettings { DataMigrationId = migrationId, SuccessSettingsCount = 4, SkippedSettingsCount = 3 };
             var files = new DataMigrationCommonFiles { DataMigrationId = migrationId, SuccessFileCount = 20, SkippedFileCount = 5, DataTransferredInBytes = 1536000 };
             Store.CleanFiles.AddRange(new[] { cleanFile, oldCleanFile });

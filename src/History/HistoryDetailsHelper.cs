@@ -266,7 +266,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
                     // This match is case-sensitive. Any status name containing "Complete" is
                     // reported as COMPLETE, and every other status is upper-cased.
                     var migrationStatus = data.MigrationStatus.ToString().Contains("Complete") ? "COMPLETE" : data.MigrationStatus.ToString().ToUpper();
-                    var timeElapsed = TimeSpan.FromMilliseconds(data.TimeElapsedInSeconds);
+                    var timeElapsed = TimeSpan.FromSeconds(data.TimeElapsedInSeconds);
 
                     // A migration missing either its settings record or its common-file record is
                     // omitted entirely.
@@ -374,7 +374,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
                         Title = string.IsNullOrEmpty(cas.Title) ? string.Empty : Regex.Replace(cas.Title, ApplicationConstants.RegexPattern, ""),
                         ScanName = "SUPPORTREQUEST",
                         Type = "SCAN",
-                        IsFRUMail = !string.IsNullOrEmpty(cas.CaseId) && alertDetails.Where(alert => alert.CaseId == cas.CaseId && cas.CaseId.StartsWith("SR", StringComparison.CurrentCultureIgnoreCase)).Select(a => a.AlertRecommendations.ServiceType == EAlertServiceType.DELIVERY && a.AlertRecommendations.RecommendedServiceType == EAlertServiceType.DELIVERY).Any(),
+                        IsFRUMail = !string.IsNullOrEmpty(cas.CaseId) && alertDetails.Where(alert => alert.CaseId == cas.CaseId && cas.CaseId.StartsWith("SR", StringComparison.CurrentCultureIgnoreCase)).Select(a => a.AlertRecommendations.ServiceType == EAlertServiceType.DELIVERY && a.AlertRecommendations.RecommendedServiceType == EAlertServiceType.DELIVERY).Any(isDelivery => isDelivery),
                         CreatedOn = long.Parse(cas.CreatedOn).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy h:mm:ss tt")
                     }));
                 }

@@ -7,7 +7,6 @@ namespace Torritix.DordeTor.Client.DomainModel
         public ECdmReqMsg MigrationStatus { get; set; }
         public DateTime StartDate { get; set; }
         public DateTime EndDate { get; set; }
-        /// <summary>Despite the name, read by callers as milliseconds.</summary>
         public long TimeElapsedInSeconds { get; set; }
         public string SourcePC { get; set; }
         public string MigrationReportPath { get; set; }
