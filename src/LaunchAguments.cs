@@ -133,8 +133,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                 Logger.Error("Exception occurred while getting Launch Arguments: " + ex.Message);
                 strLaunchArguments = "Error: invalid Request";
             }
-            // The full JSON is logged at debug level, and it includes the session signature.
-            Logger.Debug("GetLaunchArguments value: " + strLaunchArguments);
+            // Only the length is logged at debug level, since the JSON includes the session signature.
+            Logger.Debug("GetLaunchArguments value length: " + strLaunchArguments.Length);
             return strLaunchArguments;
         }
 
