@@ -43,9 +43,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
             Logger.Info("Response received for osRecovery driver install.");
             // A direct cast throws if ResponseData is of another type; a null passes through.
             DriverUpdateProgressResponse response = (DriverUpdateProgressResponse)message.ResponseData;
-            // The error is reported only when a response object is also present; an error with a
-            // null response falls through to normal processing.
-            if (message.ErrorDetails != null && response != null)
+            // The error is reported whenever error details are present, with or without a
+            // response object.
+            if (message.ErrorDetails != null)
             {
                 OsRecoveryInstallProcessor.InstallStatusMessageToUI(EOsRecoveryInstallError.Unhandled, message.ErrorDetails.ErrorNumber);
             }
