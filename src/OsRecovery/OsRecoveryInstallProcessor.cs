@@ -431,7 +431,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
                     {
                         // With no screen connected, a notification is raised in its place so the
                         // outcome is still surfaced.
-                        notificationManagerPlugin.ProcessNotificationAsync(ENotificationName.OsRecoveryError);
+                        notificationManagerPlugin.ProcessNotificationAsync(ENotificationName.OsRecoverySuccess);
                     }
                     // The success state is saved whether or not a screen is connected, and the
                     // pending install flag is cleared.
