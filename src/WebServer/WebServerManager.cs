@@ -48,11 +48,20 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.WebServer
                 // A second call while a host exists does nothing and still returns true.
                 if (_webhost == null)
                 {
-                    _webhost = CreateWebHostBuilder(5700);
+                    var host = CreateWebHostBuilder(5700);
                     // Blocks the calling thread until Kestrel is listening. If binding the port
-                    // fails, _webhost stays set to a host that never started, so later starts are
-                    // skipped until StopServer runs.
-                    _webhost.StartAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                    // fails, the unstarted host is disposed and _webhost stays null, so a later
+                    // start tries again.
+                    try
+                    {
+                        host.StartAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                    }
+                    catch
+                    {
+                        host.Dispose();
+                        throw;
+                    }
+                    _webhost = host;
                 }
                 else
                 {
