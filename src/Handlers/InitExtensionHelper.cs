@@ -729,9 +729,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                     }
                 }
                 // Only alerts with a commodity are counted. With more than one, "Multiple" is
-                // sent. Otherwise the first alert's commodity is sent, which may be empty when
-                // only a later alert has one.
-                commodity = count > 1 ? "Multiple" : alerts.ElementAt(0).Commodity;
+                // sent. Otherwise the commodity of the first alert that has one is sent.
+                commodity = count > 1 ? "Multiple" : (alerts.FirstOrDefault(a => !string.IsNullOrEmpty(a.Commodity)) ?? alerts.ElementAt(0)).Commodity;
             }
 
             response.MessageHeader.Message.Add("Commodity", commodity);

@@ -233,9 +233,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                     }
                 }
                 // Two or more alerts that have a commodity give "Multiple". Otherwise the first
-                // alert's commodity is used, which may be null or empty even when a later alert
-                // has one.
-                dataelement = toggle > 1 ? "Multiple" : alerts.ElementAt(0).Commodity;
+                // alert that has a commodity gives it.
+                dataelement = toggle > 1 ? "Multiple" : (alerts.FirstOrDefault(a => !string.IsNullOrEmpty(a.Commodity)) ?? alerts.ElementAt(0)).Commodity;
             }
             return dataelement;
         }
