@@ -677,7 +677,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                     ServiceTag = device.ServiceTag,
                     Rating = rating,
                     Feedback = feedback,
-                    Date_UTC = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
+                    Date_UTC = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
                     SurveyType = "SAActivity",
                     SurveySource = "MicroSurvey"
                 };
