@@ -511,7 +511,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                 // The diagnostic mode value is not used. Only the launch arguments are serialized.
                 uILaunchArgs = UiPluginHelper.GetUILaunchArgs(string.Empty, true, null, out diagMode);
                 
-                Logger.Debug($"GetLaunchArguments response : {JsonSerializer.Serialize(uILaunchArgs)}");
+                Logger.Debug($"GetLaunchArguments response length : {JsonSerializer.Serialize(uILaunchArgs).Length}");
                 return Task.FromResult(JsonSerializer.Serialize(uILaunchArgs));
             }
             catch (Exception ex)

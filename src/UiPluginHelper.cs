@@ -775,7 +775,7 @@ public static class UiPluginHelper
                     }
                 }, isBrowserSupported);
 
-                Logger.Info($"Response from GetLaunchArguments {resp}");
+                Logger.Info($"Response from GetLaunchArguments, length {resp?.Length}");
                 // GetLaunchArguments returns error strings instead of throwing. These two values
                 // are passed back to the caller through errorType, and the other values are
                 // deserialized as JSON.
