@@ -150,6 +150,10 @@ namespace UICore.Tests
             CloseEarlierScans();
             _plugin.Clear();
             _plugin.Send("SystemOptimization", "ExecuteScan", new { Component = new[] { "PCIDevice", "DriverPack" }, ParentPID = 1, ParentWindowHandle = 0 });
+            Assert.NotNull(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(50)));
+            // A second run-all while this one runs is refused and leaves this one going.
+            _plugin.Send("SystemOptimization", "ExecuteScan", new { Component = new[] { "PCIDevice", "DriverPack" }, ParentPID = 1, ParentWindowHandle = 0 });
+            Assert.False(Header(_plugin.Receive("SystemOptimization", "ExecuteScan")).GetProperty("Status").GetBoolean());
             Assert.NotNull(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(100)));
             Assert.NotNull(_plugin.Receive("InitTile", "EnableUI", m => Message(m).GetProperty("TileName").GetString() == "DriverPack"));
             Assert.NotNull(_plugin.Receive("HardwareDiags", "RunDefaultStatus", AtProgress(100)));
@@ -306,6 +310,7 @@ namespace UICore.Tests
             var final = _plugin.Receive("DriversDownload", "ScanStatus", AtPercentage("100"));
             Assert.Equal(2, Message(final).GetProperty("Urgent").GetInt32());
             Assert.Equal(1, Message(final).GetProperty("Optional").GetInt32());
+            Assert.Equal(3, Message(final).GetProperty("TotalScanDrivers").GetInt32());
             Assert.NotNull(_plugin.Receive("UIHomePage", "Redirect"));
         }
 

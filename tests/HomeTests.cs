@@ -168,6 +168,7 @@ namespace UICore.Tests
             var body = Body(Answer("UIHomePage", "InitExtension"));
             Assert.Equal("PROD", body.GetProperty("EnvironmentType").GetString());
             Assert.Equal(JsonValueKind.Null, body.GetProperty("Page").ValueKind);
+            Assert.True(body.GetProperty("FeaturesBasedOnPrivilege").GetProperty("VirusMalware").GetBoolean());
 
             body = Body(Answer("UIHomePage", "InitExtension", new { Action = "notnow" }, replyCommand: "Redirect"));
             Assert.Equal("Home", body.GetProperty("Page").GetString());

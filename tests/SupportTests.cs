@@ -549,7 +549,7 @@ namespace UICore.Tests
             Store.Contacts = new List<CustomerContact> { Contact(EContactType.Primary, "Lois") };
             try
             {
-                var reply = Ask("Settings", "UpdateContact", new { PrimaryFirstName = "Lana", PrimaryLasName = "Lang", Country = "US", SecondaryFirstName = "Sam" }, "Settings", "UpdateContactStatus");
+                var reply = Ask("Settings", "UpdateContact", new { PrimaryFirstName = "Lana", PrimaryLasName = "Lang", PrimaryEmail2 = (string)null, Address2 = (string)null, Country = "US", SecondaryFirstName = "Sam" }, "Settings", "UpdateContactStatus");
                 Assert.True(reply.GetProperty("Status").GetBoolean());
                 var contact = Assert.Single(Store.Contacts);
                 Assert.Equal(("Lana", "Lang"), (contact.FirstName, contact.LastName));
