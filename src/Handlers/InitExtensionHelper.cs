@@ -269,7 +269,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 CleanFiles = GetFeatureState(EFeatureName.CleanFiles),
                 TunePerformance = GetFeatureState(EFeatureName.PCTuneUp),
                 OptimizeNetwork = GetFeatureState(EFeatureName.NetworkOptimization),
-                VirusMalware = !GetFeatureState(EFeatureName.AntivirusScan),
+                VirusMalware = GetFeatureState(EFeatureName.AntivirusScan),
                 ComponentScan = GetFeatureState(EFeatureName.HardwareScan) ? UiPluginHelper.IsTempAdminSessionValid(PluginResolver, request,
                 TempAdminAccessPasscodePage.HWTileComponent) ||
                 UiPluginHelper.IsPreferenceAllowedByItAdmin(PluginResolver, EFeatureName.HardwareScan.ToString()) : false,
@@ -429,7 +429,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             }
 
             //Disable manual case in run all status page
-            if (pmButton == EPrimaryButton.RunAll && isRunAll && !UiPluginHelper.IsRunAllCancelled && ShowManualCase() && !featuresBasedOnPrivilege.IsCommercial)
+            if (pmButton == EPrimaryButton.RunAll && isRunAll && !UiPluginHelper.IsRunAllCancelled && ShowManualCase() && !IsCommercial())
                 pmButton = EPrimaryButton.ManualCase;
         }
 
@@ -729,9 +729,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                     }
                 }
                 // Only alerts with a commodity are counted. With more than one, "Multiple" is
-                // sent. Otherwise the first alert's commodity is sent, which may be empty when
-                // only a later alert has one.
-                commodity = count > 1 ? "Multiple" : alerts.ElementAt(0).Commodity;
+                // sent. Otherwise the commodity of the first alert that has one is sent.
+                commodity = count > 1 ? "Multiple" : (alerts.FirstOrDefault(a => !string.IsNullOrEmpty(a.Commodity)) ?? alerts.ElementAt(0)).Commodity;
             }
 
             response.MessageHeader.Message.Add("Commodity", commodity);
