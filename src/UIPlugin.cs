@@ -736,11 +736,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
             {
                 try
                 {
-                    // The casts rely on GetBaseModel always creating Message as a
-                    // Dictionary<string, object>. Adding either key a second time would throw.
+                    // Adding either key a second time would throw.
                     var baseCommand = this.GetBaseModel("Terminate", "RestartUI");
-                    ((Dictionary<string, object>)baseCommand.MessageHeader.Message).Add("Mode", "Normal");
-                    ((Dictionary<string, object>)baseCommand.MessageHeader.Message).Add("SessionId", ApplicationConstants.SessionId);
+                    baseCommand.MessageHeader.Message.Add("Mode", "Normal");
+                    baseCommand.MessageHeader.Message.Add("SessionId", ApplicationConstants.SessionId);
                     MessageRouter.ProcessExternalRequest(baseCommand);
                 }
                 catch (Exception ex)

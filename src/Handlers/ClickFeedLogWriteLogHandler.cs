@@ -47,11 +47,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 Logger.Info($"Request received from client: {message.MetaData.Source} for : {message.MessageHeader.MessageID}-{message.MessageHeader.Command}");
                 string stringData;
                 // A missing Log entry writes an empty string instead of failing.
-                var isData = ((Dictionary<string, object>)message.MessageHeader.Message).TryGetValue("Log", out var extractedData);
+                var isData = message.MessageHeader.Message.TryGetValue("Log", out var extractedData);
                 stringData = isData ? extractedData.ToString() : string.Empty;
                 // A missing flag defaults to False; a present value must parse as a boolean or
                 // Convert throws and an error ack is sent.
-                string IsApplicationClose = ((Dictionary<string, object>)message.MessageHeader.Message).ContainsKey("IsApplicationClose") ? ((Dictionary<string, object>)message.MessageHeader.Message)["IsApplicationClose"].ToString() : "False";
+                string IsApplicationClose = message.MessageHeader.Message.ContainsKey("IsApplicationClose") ? message.MessageHeader.Message["IsApplicationClose"].ToString() : "False";
                 // The application-close flag is passed to the writer as its page-view argument.
                 bool isPageView = Convert.ToBoolean(IsApplicationClose);
                 ICentralDataStore centralDataStore = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;

@@ -133,9 +133,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
         /// </summary>
         private void InitializeTakeoverNotification(BaseModel request)
         {
-            // The request's Message must be a Dictionary<string, object>; any other type throws an
-            // InvalidCastException here on a background task, where nothing catches it.
-            string notificationQueueId = ((Dictionary<string, object>)request.MessageHeader.Message)
+            // A request without a Message throws here on a background task, where nothing
+            // catches it.
+            string notificationQueueId = request.MessageHeader.Message
               .TryGetValue("NotificationQueueId", out object value)
               && value != null ? value.ToString() : string.Empty;
             Logger.Debug("Processing TakeOverNotification from InitUIHandler for notificationQueueId : " + notificationQueueId);
@@ -203,7 +203,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 { "MyAccountRedirectUrl", EncryptionDecryption.DecryptString(UIServiceContainer.EndPointConfiguration["MyAccountRedirectUrl"],GetAccessProviderKey())},
                 { "ESupportUrl", EncryptionDecryption.DecryptString(UIServiceContainer.EndPointConfiguration["ESupportUrl"],GetAccessProviderKey())},
               };
-            ((Dictionary<string, object>)response.MessageHeader.Message).Add("EndPoint", otServiceEndPointDetails);
+            response.MessageHeader.Message.Add("EndPoint", otServiceEndPointDetails);
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
               && !registrationDetails.IsAnonymousRegistration;
 
             lock (response.MessageHeader.Message)
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("IsRegistered", isRegistered.ToString());
+                response.MessageHeader.Message.Add("IsRegistered", isRegistered.ToString());
             if (isRegistered)
             {
                 List<CustomerContact> customerContactDetails = await CentralDataStorePlugin.GetContactDetailsAsync();
@@ -230,8 +230,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 lock (response.MessageHeader.Message)
                 if (customerContactDetails != null && customerContactDetails.Count > 0 && customerContactDetails[0] != null && !string.IsNullOrEmpty(customerContactDetails[0].FirstName))
                 {
-                    ((Dictionary<string, object>)response.MessageHeader.Message).Add("Firstname", customerContactDetails[0].FirstName);
-                    ((Dictionary<string, object>)response.MessageHeader.Message).Add("Lastname", customerContactDetails[0].LastName);
+                    response.MessageHeader.Message.Add("Firstname", customerContactDetails[0].FirstName);
+                    response.MessageHeader.Message.Add("Lastname", customerContactDetails[0].LastName);
                 }
             }
         }
@@ -250,9 +250,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             lock (response.MessageHeader.Message)
             if (warrantyDetail != null)
             {
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("ExpireDate", expireDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("Entitlement", warrantyDetail.Status.ToString());
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("WarrantyDisplayName", warrantyDetail.DisplayName.ToString());
+                response.MessageHeader.Message.Add("ExpireDate", expireDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
+                response.MessageHeader.Message.Add("Entitlement", warrantyDetail.Status.ToString());
+                response.MessageHeader.Message.Add("WarrantyDisplayName", warrantyDetail.DisplayName.ToString());
             }
         }
 
@@ -267,19 +267,19 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             lock (response.MessageHeader.Message)
             if (deviceDetails != null)
             {
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("ServiceTag", deviceDetails.ServiceTag);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("OS", deviceDetails.OperatingSystem);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("ModelNumber", deviceDetails.Model);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("ServiceCode", deviceDetails.ExpressServiceCode);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("DeviceType", deviceDetails.SystemType);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("Platform", deviceDetails.Platform);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("Memory", deviceDetails.SystemRam);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("SystemId", deviceDetails.SystemId);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("Processor", deviceDetails.Processor);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("Version", version);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("ServicePack", deviceDetails.ServicePack);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("OSType", $"{deviceDetails.EditionID} {deviceDetails.OSArchitecture}");
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("LOB", HandlerUtilities.GetLOBDetails(deviceDetails.Model).ToString());
+                response.MessageHeader.Message.Add("ServiceTag", deviceDetails.ServiceTag);
+                response.MessageHeader.Message.Add("OS", deviceDetails.OperatingSystem);
+                response.MessageHeader.Message.Add("ModelNumber", deviceDetails.Model);
+                response.MessageHeader.Message.Add("ServiceCode", deviceDetails.ExpressServiceCode);
+                response.MessageHeader.Message.Add("DeviceType", deviceDetails.SystemType);
+                response.MessageHeader.Message.Add("Platform", deviceDetails.Platform);
+                response.MessageHeader.Message.Add("Memory", deviceDetails.SystemRam);
+                response.MessageHeader.Message.Add("SystemId", deviceDetails.SystemId);
+                response.MessageHeader.Message.Add("Processor", deviceDetails.Processor);
+                response.MessageHeader.Message.Add("Version", version);
+                response.MessageHeader.Message.Add("ServicePack", deviceDetails.ServicePack);
+                response.MessageHeader.Message.Add("OSType", $"{deviceDetails.EditionID} {deviceDetails.OSArchitecture}");
+                response.MessageHeader.Message.Add("LOB", HandlerUtilities.GetLOBDetails(deviceDetails.Model).ToString());
             }
         }
 

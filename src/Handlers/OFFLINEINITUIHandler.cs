@@ -66,11 +66,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             DeviceDetails deviceDetails = CentralDataStore.GetDeviceDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
             if (deviceDetails != null)
             {
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("ServiceTag", deviceDetails.ServiceTag);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("Platform", deviceDetails.Platform);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("OS", deviceDetails.OperatingSystem);
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("OSType", $"{deviceDetails.EditionID} {deviceDetails.OSArchitecture}");
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("ServicePack", deviceDetails.ServicePack);
+                response.MessageHeader.Message.Add("ServiceTag", deviceDetails.ServiceTag);
+                response.MessageHeader.Message.Add("Platform", deviceDetails.Platform);
+                response.MessageHeader.Message.Add("OS", deviceDetails.OperatingSystem);
+                response.MessageHeader.Message.Add("OSType", $"{deviceDetails.EditionID} {deviceDetails.OSArchitecture}");
+                response.MessageHeader.Message.Add("ServicePack", deviceDetails.ServicePack);
             }
 
             WarrantyDetails warrantyDetail = CentralDataStore.GetWarrantyAsync().ConfigureAwait(false).GetAwaiter().GetResult();
@@ -78,17 +78,17 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             var expireDate = WarrantyPlugin.GetLongestWarrantyExpiryDateAsync(warrantyDetail, warrantyDetails).ConfigureAwait(false).GetAwaiter().GetResult();
             if (warrantyDetail != null)
             {
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("ExpireDate", expireDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
-                ((Dictionary<string, object>)response.MessageHeader.Message).Add("Entitlement", warrantyDetail.Status.ToString());
+                response.MessageHeader.Message.Add("ExpireDate", expireDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
+                response.MessageHeader.Message.Add("Entitlement", warrantyDetail.Status.ToString());
             }
             // Version is always present in the reply and is null when there is no install record.
             string version = CentralDataStore.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult()?.Version;
-            ((Dictionary<string, object>)response.MessageHeader.Message).Add("Version", version);
+            response.MessageHeader.Message.Add("Version", version);
             // Only the presence of a non-blank InstallVersion matters; its value is not sent.
             string MyTorritixAppInstalled = _registryUtility.GetPropertyValue("InstallVersion", "SOFTWARE\\Torritix\\MyTorritix\\Components");
-            ((Dictionary<string, object>)response.MessageHeader.Message).Add("MyTorritixAppInstalled", !string.IsNullOrWhiteSpace(MyTorritixAppInstalled));
-            ((Dictionary<string, object>)response.MessageHeader.Message).Add("Language", CentralDataStore.GetAppSettingsValueAsync(EAppSetting.Locale).ConfigureAwait(false).GetAwaiter().GetResult());
-            ((Dictionary<string, object>)response.MessageHeader.Message).Add("OnlineUrl", WebServerHelper.GetSANextGenUrl);
+            response.MessageHeader.Message.Add("MyTorritixAppInstalled", !string.IsNullOrWhiteSpace(MyTorritixAppInstalled));
+            response.MessageHeader.Message.Add("Language", CentralDataStore.GetAppSettingsValueAsync(EAppSetting.Locale).ConfigureAwait(false).GetAwaiter().GetResult());
+            response.MessageHeader.Message.Add("OnlineUrl", WebServerHelper.GetSANextGenUrl);
             return response;
         }
     }

@@ -61,7 +61,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 };
                 // The verification code must be present under its key in a string-keyed
                 // dictionary, or the lookup throws and the error model is sent.
-                string verificationCode = ((System.Collections.Generic.Dictionary<string, object>)message.MessageHeader.Message)[ECdmRequestMessage.VerificationCode.ToString()].ToString();
+                string verificationCode = message.MessageHeader.Message[ECdmRequestMessage.VerificationCode.ToString()].ToString();
 
                 // The call is not awaited; a failed validation inside the plugin does not reach
                 // this catch.

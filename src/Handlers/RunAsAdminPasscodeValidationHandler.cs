@@ -40,7 +40,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 bool isValidPasscode = false;
                 // A missing or null PassCode is reported as invalid; the ack is sent only when the
                 // sender asked for one.
-                if (!((Dictionary<string, object>)message.MessageHeader.Message).TryGetValue("PassCode", out object passCode) || passCode == null)
+                if (!message.MessageHeader.Message.TryGetValue("PassCode", out object passCode) || passCode == null)
                 {
                     _logger.Error($"PassCode not present in the MessageHeader.");
                     SendAckMessage(message, isValidPasscode);
@@ -123,8 +123,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                     Progress = new Dictionary<string, object>()
                 }
             };
-            ((Dictionary<string, object>)responsePacket.MessageHeader.Message).Add("Status", isValidPasscode ? "CODE200" : "CODE201");
-            ((Dictionary<string, object>)responsePacket.MessageHeader.Message).Add("Timeout", totpValidityinHours);
+            responsePacket.MessageHeader.Message.Add("Status", isValidPasscode ? "CODE200" : "CODE201");
+            responsePacket.MessageHeader.Message.Add("Timeout", totpValidityinHours);
             // Source and Target are swapped so the reply returns to the sender, and the sequence
             // number and session signature are echoed so the reply can be matched to its request.
             return responsePacket;

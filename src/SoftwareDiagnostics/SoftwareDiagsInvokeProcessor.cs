@@ -125,7 +125,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics
                     {
                         RequestDetails = new RequestDetails() { RequestId = requestId.ToString(), LaunchContext = ELaunchContext.AppUI },
                         ScanID = GetScanID(message.MessageHeader.MessageID, message.MessageHeader.Command),
-                        Type = DictionaryUtility.GetDictionaryKeyValue((Dictionary<string, object>)message.MessageHeader.Message, ESreResponseKeys.Type.ToString()),
+                        Type = DictionaryUtility.GetDictionaryKeyValue(message.MessageHeader.Message, ESreResponseKeys.Type.ToString()),
                         TriggerSourceSessionId = ApplicationConstants.SessionId
                     };
                     // The scan source must be set before SetIotScanReadiness, which reads it to

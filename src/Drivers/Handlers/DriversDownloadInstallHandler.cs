@@ -63,7 +63,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers.Handlers
                 // The front end sends the selected drivers as a JSON string under the driverFiles
                 // key; a missing key or non-dictionary payload throws and falls to the catch
                 // below.
-                string driverInstallData = ((Dictionary<string, object>)message.MessageHeader.Message)[nameof(EDriversDownload.driverFiles)].ToString();
+                string driverInstallData = message.MessageHeader.Message[nameof(EDriversDownload.driverFiles)].ToString();
                 ICentralDataStore centralDataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
                 // Both checks run before the payload is parsed, so a busy agent still gets its
                 // install list replaced on the next line.

@@ -60,13 +60,13 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
                 Command = UIAgentCommandMapping.ManualCaseCreateCaseStatusHandler.Command
             };
             BaseModel manualCaseCreationResponse = UiPluginHelper.FormBaseModelReponseToUI(commandMapping, request.MessageHeader.MessageID, request.MessageHeader.Command);
-            string category = ((Dictionary<string, object>)request.MessageHeader.Message).TryGetValue("Category", out object outVal) ? outVal.ToString() : null;
-            string description = ((Dictionary<string, object>)request.MessageHeader.Message).TryGetValue("Description", out object outValue) ? outValue.ToString() : null;
+            string category = request.MessageHeader.Message.TryGetValue("Category", out object outVal) ? outVal.ToString() : null;
+            string description = request.MessageHeader.Message.TryGetValue("Description", out object outValue) ? outValue.ToString() : null;
             IAlertManagement alertManagement = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IAlertManagement)) as IAlertManagement;
             var result = alertManagement.ManualCaseCreationAsync(category, description).ConfigureAwait(false).GetAwaiter().GetResult();
-            ((Dictionary<string, object>)manualCaseCreationResponse.MessageHeader.Message).Add("SRNumber", result);
-            ((Dictionary<string, object>)manualCaseCreationResponse.MessageHeader.Message).Add("Issue", "Title_" + category);
-            ((Dictionary<string, object>)manualCaseCreationResponse.MessageHeader.Message).Add("Description", "SummaryDescription");
+            manualCaseCreationResponse.MessageHeader.Message.Add("SRNumber", result);
+            manualCaseCreationResponse.MessageHeader.Message.Add("Issue", "Title_" + category);
+            manualCaseCreationResponse.MessageHeader.Message.Add("Description", "SummaryDescription");
             Logger.Info(string.Format("Forming message for MessageID-{0} and Command-{1}", request.MessageHeader.MessageID, request.MessageHeader.Command));
             return manualCaseCreationResponse;
         }

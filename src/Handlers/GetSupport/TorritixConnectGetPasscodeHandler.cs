@@ -54,10 +54,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
                 TorritixConnectDetails dcDetails=regMgr.GetTorritixConnectPasscodeAsync(accessToken).ConfigureAwait(false).GetAwaiter().GetResult();
                 bool launchDcCode = (dcDetails!=null && dcDetails.TorritixConnectStatus.HasValue) ? dcDetails.TorritixConnectStatus.Value : false;
                 // Set the passcode to response model
-                ((Dictionary<string, object>)getPasscodeResponse.MessageHeader.Message).Add("Passcode",dcDetails?.Passcode);
+                getPasscodeResponse.MessageHeader.Message.Add("Passcode",dcDetails?.Passcode);
                 Logger.Info("IsEulaAccpeted: " + isEulaAccpeted.ToString());
-                ((Dictionary<string, object>)getPasscodeResponse.MessageHeader.Message).Add("PcDrEula", isEulaAccpeted);
-                ((Dictionary<string, object>)getPasscodeResponse.MessageHeader.Message).Add("IsOpenCase", launchDcCode);
+                getPasscodeResponse.MessageHeader.Message.Add("PcDrEula", isEulaAccpeted);
+                getPasscodeResponse.MessageHeader.Message.Add("IsOpenCase", launchDcCode);
                 // Send the message 
                 MessageRouter.SendMessageToExternalClient(getPasscodeResponse);
             }

@@ -25,7 +25,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.History
                     Logger.Error("Drive size cannot be a negative value");
                 }
                 int i = 0;
-                decimal dValue = (decimal)value;
+                decimal dValue = value;
                 // The loop compares against 1000, not 1024, so values stay within three digits.
                 // For example, 1,536,000 bytes gives 1500 KB, then 1.46 MB.
                 while (Math.Round(dValue, decimalPlaces) >= 1000)

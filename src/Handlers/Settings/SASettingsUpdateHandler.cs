@@ -85,7 +85,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
         private void UpdateSettings(BaseModel request)
         {
             Logger.Info("Forming message for MessageID: " + request.MessageHeader.MessageID + " and Command: " + request.MessageHeader.Command);
-            switch (((Dictionary<string,object>)request.MessageHeader.Message)["Page"].ToString())
+            switch (request.MessageHeader.Message["Page"].ToString())
             {
                 case "ScheduledScanSettings":
 
@@ -115,7 +115,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
 
                 default:
 
-                    Logger.Error("No Setting available for " +((Dictionary<string, object>)request.MessageHeader.Message)["Page"]?.ToString());
+                    Logger.Error("No Setting available for " +request.MessageHeader.Message["Page"]?.ToString());
                     break;
             }
         }
@@ -144,10 +144,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
         private void UpdateProxyConnectionSettings(BaseModel request)
         {
             Logger.Info("Inside UpdateProxyConnectionSettings");
-            if (((Dictionary<string, object>)request.MessageHeader.Message).ContainsKey(EDordeTorSettings.WinHTTPProxySettings.ToString()))
+            if (request.MessageHeader.Message.ContainsKey(EDordeTorSettings.WinHTTPProxySettings.ToString()))
             {
                 ICentralDataStore dataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
-                var proxyConnDetails = JsonSerializer.Deserialize<Proxy>(JsonSerializer.Serialize(((Dictionary<string, object>)request.MessageHeader.Message)[EDordeTorSettings.WinHTTPProxySettings.ToString()], (JsonSerializerOptions)null), JsonSerializerOptionsUtility.JsonSerializeOverLoadedConverterOptions());
+                var proxyConnDetails = JsonSerializer.Deserialize<Proxy>(JsonSerializer.Serialize(request.MessageHeader.Message[EDordeTorSettings.WinHTTPProxySettings.ToString()], (JsonSerializerOptions)null), JsonSerializerOptionsUtility.JsonSerializeOverLoadedConverterOptions());
 
                 Logger.Info("Validating the fields");
                 ValidateFields(proxyConnDetails);
@@ -164,7 +164,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
 
         private void UpdatePrivacyAndBitlockerSettings(BaseModel request)
         {
-            var deserializedRequestMessage = JsonSerializer.Deserialize<Dictionary<string, object>>(JsonSerializer.Serialize(((Dictionary<string, object>)request.MessageHeader.Message)[EDordeTorSettings.PrivacyAndBitlockerSettings.ToString()], (JsonSerializerOptions)null), (JsonSerializerOptions)null);
+            var deserializedRequestMessage = JsonSerializer.Deserialize<Dictionary<string, object>>(JsonSerializer.Serialize(request.MessageHeader.Message[EDordeTorSettings.PrivacyAndBitlockerSettings.ToString()], (JsonSerializerOptions)null), (JsonSerializerOptions)null);
             // Update only if request is created in proper format
             if (deserializedRequestMessage.Count > 0)
             {
@@ -209,7 +209,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
 
         private void UpdateNotificationSettings(BaseModel request)
         {
-            var deserializedMessage = JsonSerializer.Deserialize<Dictionary<string, object>>(JsonSerializer.Serialize(((Dictionary<string, object>)request.MessageHeader.Message)[EDordeTorSettings.NotificationSettings.ToString()], (JsonSerializerOptions)null), (JsonSerializerOptions)null);
+            var deserializedMessage = JsonSerializer.Deserialize<Dictionary<string, object>>(JsonSerializer.Serialize(request.MessageHeader.Message[EDordeTorSettings.NotificationSettings.ToString()], (JsonSerializerOptions)null), (JsonSerializerOptions)null);
             INotificationManager dataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
             if (deserializedMessage.Count > 0)
             {
@@ -257,7 +257,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
 
         private void UpdateOsRecovery(BaseModel request)
         {
-            if (((Dictionary<string, object>)request.MessageHeader.Message).ContainsKey(EDordeTorSettings.OsRecovery.ToString()))
+            if (request.MessageHeader.Message.ContainsKey(EDordeTorSettings.OsRecovery.ToString()))
             {
                 bool? SystemRepairOption = null;
                 int UserOptedSpace = 0;
@@ -265,10 +265,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
                 ICentralDataStore dataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
                 bool? privacy = dataStore.GetAppSettingsValueAsync(EAppSetting.Privacy).ConfigureAwait(false).GetAwaiter().GetResult().GetBoolValueFromString(false);
 
-                if (((Dictionary<string, object>)request.MessageHeader.Message).ContainsKey(EDordeTorSettings.OsRecovery.ToString()))
+                if (request.MessageHeader.Message.ContainsKey(EDordeTorSettings.OsRecovery.ToString()))
                 {
                     bool triggerBMR=false;
-                    var deserializedMessage = JsonSerializer.Deserialize<OsRecoveryUserSelectedSettings>(((Dictionary<string, object>)request.MessageHeader.Message)[EDordeTorSettings.OsRecovery.ToString()].ToString());
+                    var deserializedMessage = JsonSerializer.Deserialize<OsRecoveryUserSelectedSettings>(request.MessageHeader.Message[EDordeTorSettings.OsRecovery.ToString()].ToString());
 
                     OsRecoveryDetails osRecoveryDetails = DataAccess.GetOsRecoverySettings();
 

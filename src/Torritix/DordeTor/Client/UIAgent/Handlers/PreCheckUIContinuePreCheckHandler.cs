@@ -56,12 +56,11 @@ namespace Torritix.DordeTor.Client.UIAgent.Handlers
                     RequestId = requestId,
                     ScanSource = EScanSource.module
                 };
-                // The message body must be a Dictionary<string, object> holding a key named after
-                // EErrorDetails.CertificateValidationFailure; a different body type throws
-                // InvalidCastException, a missing key throws KeyNotFoundException, and a null
-                // value throws NullReferenceException, all ending in the catch after the ack and
-                // job registration have already happened.
-                string errorSelectedByUser = ((Dictionary<string, object>)message.MessageHeader.Message)[EErrorDetails.CertificateValidationFailure.ToString()].ToString();
+                // The message body must hold a key named after
+                // EErrorDetails.CertificateValidationFailure; a missing key throws
+                // KeyNotFoundException and a null value throws NullReferenceException, both ending
+                // in the catch after the ack and job registration have already happened.
+                string errorSelectedByUser = message.MessageHeader.Message[EErrorDetails.CertificateValidationFailure.ToString()].ToString();
                 // A null from the "as" cast fails only at the method call and is reported through
                 // the catch.
                 var task = (PluginResolver.GetExternalPlugin(
