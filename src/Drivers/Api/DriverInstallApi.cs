@@ -145,7 +145,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers.Api
                 // This counts drivers that finished, whether or not they need a restart. It is
                 // passed as installedCount, so the sub-header compares it with the total to decide
                 // the stage is complete.
-                int restartRequiredDriverCount = downloadProgress.DriverInstallInfo.AllDriversProgress.Count(x => x.Status == EDriverInstallationStatus.RestartRequired || x.Status == EDriverInstallationStatus.InstallationCompletedSuccessfully);
+                int installedDriverCount = downloadProgress.DriverInstallInfo.AllDriversProgress.Count(x => x.Status == EDriverInstallationStatus.RestartRequired || x.Status == EDriverInstallationStatus.InstallationCompletedSuccessfully);
                 int restartDriverCount = downloadProgress.DriverInstallInfo.AllDriversProgress.Count(x => x.Status == EDriverInstallationStatus.RestartRequired);
                 int errorCount = downloadProgress.DriverInstallInfo.AllDriversProgress.Count(x => x.Status == EDriverInstallationStatus.ErrorDriverInstallation);
                 if (downloadProgress.IsFinalResponse)
@@ -162,7 +162,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers.Api
                 bool IsCancelAllClicked = downloadProgress.IsCancelled || DriverHelper.IsCancelledClicked;
                 downloadProgress = ConstructDriverHeader2details(downloadProgress, IsCancelAllClicked);
                 downloadProgress = ConstructDriverHeader1details(driversTotalCount, IsCancelAllClicked, downloadProgress);
-                downloadProgress = ConstructDriverSubHeaderDetails(downloadProgress, IsCancelAllClicked, driversTotalCount, restartDriverCount, errorCount, restartRequiredDriverCount);
+                downloadProgress = ConstructDriverSubHeaderDetails(downloadProgress, IsCancelAllClicked, driversTotalCount, restartDriverCount, errorCount, installedDriverCount);
             }
             catch (Exception ex)
             {
