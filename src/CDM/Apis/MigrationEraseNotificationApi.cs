@@ -44,11 +44,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.CDM.Apis
         {
             try
             {
-                ICentralDataStore ds = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
+                ICentralDataStore centralDataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
                 // A null data store makes both values null, so the method returns below without
                 // doing anything.
-                string remindLaterSetting = ds?.GetAppSettingsValueAsync(EAppSetting.IsEraseLaterApplicable).ConfigureAwait(false).GetAwaiter().GetResult();
-                string eraseTimeStamp = ds?.GetAppSettingsValueAsync(EAppSetting.EraseLaterNotificationSelectionTime).ConfigureAwait(false).GetAwaiter().GetResult();
+                string remindLaterSetting = centralDataStore?.GetAppSettingsValueAsync(EAppSetting.IsEraseLaterApplicable).ConfigureAwait(false).GetAwaiter().GetResult();
+                string eraseTimeStamp = centralDataStore?.GetAppSettingsValueAsync(EAppSetting.EraseLaterNotificationSelectionTime).ConfigureAwait(false).GetAwaiter().GetResult();
 
                 // Either setting missing or empty means no reminder is pending.
                 if (string.IsNullOrEmpty(remindLaterSetting))
@@ -65,8 +65,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.CDM.Apis
                 {
                     // The stored time is a Unix timestamp, parsed as Int64; it is only logged and
                     // does not delay the reminder.
-                    DateTime eraseTimer = SystemConvert.ToInt64(eraseTimeStamp).ConvertToSystemDateTimeFromUnixTimeStamp();
-                    Logger.Debug($"Erase later timestamp: {eraseTimer}");
+                    DateTime eraseLaterTime = SystemConvert.ToInt64(eraseTimeStamp).ConvertToSystemDateTimeFromUnixTimeStamp();
+                    Logger.Debug($"Erase later timestamp: {eraseLaterTime}");
                     INotificationManager notificationManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
                     // Waits for the notification to finish, so the flag below is cleared only
                     // after it is sent.
@@ -74,7 +74,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.CDM.Apis
 
                     // Clearing the flag makes later scheduler events return early, so the reminder
                     // is shown once.
-                    ds?.SaveAppSettingValueAsync(EAppSetting.IsEraseLaterApplicable, "false", false).ConfigureAwait(false).GetAwaiter().GetResult();
+                    centralDataStore?.SaveAppSettingValueAsync(EAppSetting.IsEraseLaterApplicable, "false", false).ConfigureAwait(false).GetAwaiter().GetResult();
                     Logger.Info("Pushing Erase later Notification");
                 }
             }
