@@ -24,11 +24,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
         /// Records a job sent under the given request id; a job recorded earlier under the same id
         /// is replaced.
         /// </summary>
-        public static void AddJobDetails(string requestId, EApiMessageId m_eAPIID)
+        public static void AddJobDetails(string requestId, EApiMessageId apiMessageId)
         {
             lock (_syncObject)
             {
-                _jobDetails[requestId] = m_eAPIID;
+                _jobDetails[requestId] = apiMessageId;
             }
         }
 

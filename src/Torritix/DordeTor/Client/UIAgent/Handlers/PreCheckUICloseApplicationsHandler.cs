@@ -51,7 +51,7 @@ namespace Torritix.DordeTor.Client.UIAgent.Handlers
                     _logger.Info(string.Format("Acknowledge send for Message for UI: {0} and Command: {1}", message.MessageHeader.MessageID, message.MessageHeader.Command));
                     // A new GUID per request keeps each close-applications job separately tracked.
                     string requestId = Guid.NewGuid().ToString();
-                    HandlerUtilities.AddJobDetails(requestId, m_eAPIID: EApiMessageId.CloseApplicationForDataMigration);
+                    HandlerUtilities.AddJobDetails(requestId, apiMessageId: EApiMessageId.CloseApplicationForDataMigration);
                     RequestDetails requestDetails = new RequestDetails
                     {
                         RequestId = requestId,

@@ -50,7 +50,7 @@ namespace Torritix.DordeTor.Client.UIAgent.Handlers
                 // The job is registered under the close-applications API id, the same id used by
                 // the close-applications and firewall handlers.
                 string requestId = Guid.NewGuid().ToString();
-                HandlerUtilities.AddJobDetails(requestId, m_eAPIID: EApiMessageId.CloseApplicationForDataMigration);
+                HandlerUtilities.AddJobDetails(requestId, apiMessageId: EApiMessageId.CloseApplicationForDataMigration);
                 RequestDetails requestDetails = new RequestDetails
                 {
                     RequestId = requestId,

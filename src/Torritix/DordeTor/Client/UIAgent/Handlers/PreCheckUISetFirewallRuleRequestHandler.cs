@@ -45,7 +45,7 @@ namespace Torritix.DordeTor.Client.UIAgent.Handlers
                 string requestId = Guid.NewGuid().ToString();
                 // The job is recorded under the close-applications API id rather than a
                 // firewall-specific one.
-                HandlerUtilities.AddJobDetails(requestId, m_eAPIID: EApiMessageId.CloseApplicationForDataMigration);
+                HandlerUtilities.AddJobDetails(requestId, apiMessageId: EApiMessageId.CloseApplicationForDataMigration);
                 RequestDetails requestDetails = new RequestDetails
                 {
                     RequestId = requestId,

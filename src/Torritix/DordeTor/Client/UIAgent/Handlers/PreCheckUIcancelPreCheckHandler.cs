@@ -58,7 +58,7 @@ namespace Torritix.DordeTor.Client.UIAgent.Handlers
                 string requestId = Guid.NewGuid().ToString();
                 // The job is registered before the plugin call, so it stays recorded even when
                 // resolving the plugin or starting the call throws.
-                HandlerUtilities.AddJobDetails(requestId, m_eAPIID: EApiMessageId.CancelPreCheckForDataMigration);
+                HandlerUtilities.AddJobDetails(requestId, apiMessageId: EApiMessageId.CancelPreCheckForDataMigration);
                 RequestDetails requestDetails = new RequestDetails
                 {
                     RequestId = requestId,
