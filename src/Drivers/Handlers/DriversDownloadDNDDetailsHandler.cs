@@ -146,25 +146,24 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers.Handlers
         private List<string> GetDriverDetailsForIot(List<DriverScanDetails> driverDetails)
         {
             var iotplugin = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IIotPlugin)) as IIotPlugin;
-            List<string> driverIdList = iotplugin.GetParmsDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+            List<string> requestedDriverIds = iotplugin.GetParmsDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
             try
             {
                 // An empty list from the IoT plugin means no filter, so every scanned driver id
                 // counts as valid.
-                if (driverIdList.Count == 0)
+                if (requestedDriverIds.Count == 0)
                 {
                     FilteredDriverList.ValidDriverList = driverDetails.Select(x => x.DriverId).ToList();
                     return FilteredDriverList.ValidDriverList;
                 }
                 else
                 {
-                    FilteredDriverList.ValidDriverList = driverIdList;
-                    var driverIdList2 = driverDetails.Select(x => x.DriverId).ToList();
-                    var valid = FilteredDriverList.ValidDriverList;
+                    FilteredDriverList.ValidDriverList = requestedDriverIds;
+                    var scannedDriverIds = driverDetails.Select(x => x.DriverId).ToList();
                     // For example, requested ids {A, B} and scanned ids {B, C} give valid {B} and
                     // invalid {A}.
-                    var matchingDrivers = valid.Intersect(driverIdList2).ToList();
-                    var missingDrivers = valid.Except(driverIdList2).ToList();
+                    var matchingDrivers = requestedDriverIds.Intersect(scannedDriverIds).ToList();
+                    var missingDrivers = requestedDriverIds.Except(scannedDriverIds).ToList();
                     FilteredDriverList.ValidDriverList = matchingDrivers;
                     FilteredDriverList.InValidDriverList = missingDrivers;
                     if (matchingDrivers.Count == 0 && missingDrivers.Count > 0)
