@@ -45,10 +45,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             try
             {
                 Logger.Info($"Request received from client: {message.MetaData.Source} for : {message.MessageHeader.MessageID}-{message.MessageHeader.Command}");
-                string stringData;
+                string logText;
                 // A missing Log entry writes an empty string instead of failing.
-                var isData = message.MessageHeader.Message.TryGetValue("Log", out var extractedData);
-                stringData = isData ? extractedData.ToString() : string.Empty;
+                var hasLog = message.MessageHeader.Message.TryGetValue("Log", out var logValue);
+                logText = hasLog ? logValue.ToString() : string.Empty;
                 // A missing flag defaults to False; a present value must parse as a boolean or
                 // Convert throws and an error ack is sent.
                 string IsApplicationClose = message.MessageHeader.Message.ContainsKey("IsApplicationClose") ? message.MessageHeader.Message["IsApplicationClose"].ToString() : "False";
@@ -59,7 +59,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 // Click data is written under the data folder derived from the install's program
                 // data directory.
                 string folderPath = FolderPath.GetFolderPath(EFeaurePath.SADataPath, installDetails.ProgramDataDir);
-                _clickFeedUtility.WriteCoreClickFeedData(stringData.ToString(), folderPath, isPageView);
+                _clickFeedUtility.WriteCoreClickFeedData(logText.ToString(), folderPath, isPageView);
             }
             catch (Exception ex)
             {
