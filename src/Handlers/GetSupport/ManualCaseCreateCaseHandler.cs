@@ -60,11 +60,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
                 Command = UIAgentCommandMapping.ManualCaseCreateCaseStatusHandler.Command
             };
             BaseModel manualCaseCreationResponse = UiPluginHelper.FormBaseModelReponseToUI(commandMapping, request.MessageHeader.MessageID, request.MessageHeader.Command);
-            string category = request.MessageHeader.Message.TryGetValue("Category", out object outVal) ? outVal.ToString() : null;
-            string description = request.MessageHeader.Message.TryGetValue("Description", out object outValue) ? outValue.ToString() : null;
+            string category = request.MessageHeader.Message.TryGetValue("Category", out object categoryValue) ? categoryValue.ToString() : null;
+            string description = request.MessageHeader.Message.TryGetValue("Description", out object descriptionValue) ? descriptionValue.ToString() : null;
             IAlertManagement alertManagement = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IAlertManagement)) as IAlertManagement;
-            var result = alertManagement.ManualCaseCreationAsync(category, description).ConfigureAwait(false).GetAwaiter().GetResult();
-            manualCaseCreationResponse.MessageHeader.Message.Add("SRNumber", result);
+            var srNumber = alertManagement.ManualCaseCreationAsync(category, description).ConfigureAwait(false).GetAwaiter().GetResult();
+            manualCaseCreationResponse.MessageHeader.Message.Add("SRNumber", srNumber);
             manualCaseCreationResponse.MessageHeader.Message.Add("Issue", "Title_" + category);
             manualCaseCreationResponse.MessageHeader.Message.Add("Description", "SummaryDescription");
             Logger.Info(string.Format("Forming message for MessageID-{0} and Command-{1}", request.MessageHeader.MessageID, request.MessageHeader.Command));
