@@ -60,15 +60,15 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
                 Logger.Debug("Start TorritixConnectLaunch()"); 
 
                 ICentralDataStore dataStore = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
-                TorritixConnectDetails dCDetails = dataStore.GetTorritixConnectDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult(); 
+                TorritixConnectDetails connectDetails = dataStore.GetTorritixConnectDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult(); 
 
-                if (dCDetails.Type != nameof(ETorritixConnect.RemoteAssist))
+                if (connectDetails.Type != nameof(ETorritixConnect.RemoteAssist))
                 {
-                    Logger.Error("Type is " + dCDetails.Type + " and not remote Assist");
+                    Logger.Error("Type is " + connectDetails.Type + " and not remote Assist");
                     return;
                 }
 
-                if (dCDetails.Passcode != null && !dCDetails.Passcode.All(c => char.IsLetterOrDigit(c) || c == '-'))
+                if (connectDetails.Passcode != null && !connectDetails.Passcode.All(c => char.IsLetterOrDigit(c) || c == '-'))
                 {
                     Logger.Error("Passcode contains invalid characters.");
                     return;
@@ -76,7 +76,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
 
                 string InstalledDirectory = dataStore?.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult().InstallDir;
                 _launchProcessArguments.ExePath= Path.Combine(InstalledDirectory, "TorritixRemoteAssist", "TorritixRemoteAssist.exe");
-                _launchProcessArguments.Arguments = " autodelete=false confirmconsent=false code=" + dCDetails.Passcode + " chat=true";
+                _launchProcessArguments.Arguments = " autodelete=false confirmconsent=false code=" + connectDetails.Passcode + " chat=true";
                 _launchProcessArguments.WaitForExit = false;
                 _launchProcessArguments.NoWindow = false;
 
