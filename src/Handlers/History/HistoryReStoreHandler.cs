@@ -60,7 +60,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.History
                     base.SendAckMessageToExternalClient(message);
                 }
 
-                int restoreID = message.MessageHeader.Message.TryGetValue("RestoreID", out object restoreId) && restoreId != null ? Convert.ToInt32(restoreId.ToString()) : 0;
+                int restoreID = message.MessageHeader.Message.TryGetValue("RestoreID", out object restoreIdValue) && restoreIdValue != null ? Convert.ToInt32(restoreIdValue.ToString()) : 0;
                 if (restoreID != 0)
                 {
                     this.ProcessRestore(response,restoreID);
