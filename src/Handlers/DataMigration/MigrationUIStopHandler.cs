@@ -67,11 +67,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.DataMigration
                 RequestDetails requestDetails = new RequestDetails { RequestId = requestId, ScanSource = EScanSource.LocalUI };
 
                 var iDataMigration = (PluginResolver.GetExternalPlugin(UIPlugin.UIAgent, typeof(IDataMigration), EServiceType.Client)) as IDataMigration;
-                var Response = iDataMigration.SendMigrationStopMessageAsync(requestDetails);
+                var stopTask = iDataMigration.SendMigrationStopMessageAsync(requestDetails);
 
                 // IsCompleted is read at once and usually logs false; the log does not confirm
                 // delivery.
-                Logger.Info($"Successfully Send message to data migration plugin {Response.IsCompleted}");
+                Logger.Info($"Successfully Send message to data migration plugin {stopTask.IsCompleted}");
 
             }
             catch (Exception ex)
