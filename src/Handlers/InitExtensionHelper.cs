@@ -139,8 +139,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
         private void AddEnvironmentType(BaseModel response)
         {
-            var systemData = CentralDataStorePlugin.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
-            string environmentType = systemData?.Build;
+            var installDetails = CentralDataStorePlugin.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+            string environmentType = installDetails?.Build;
             response.MessageHeader.Message.Add("EnvironmentType", environmentType);
         }
 
@@ -316,16 +316,16 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             Logger.Info(">> ConstructInitExtensionMessage : AddTilesDetails");
             string currentSubTitle = string.Empty;
             var hwdetails = CentralDataStorePlugin.GetHardWareStatusAndAlertTypeAsync().ConfigureAwait(false).GetAwaiter().GetResult();
-            bool status = _uICoreProcessor.IsFeatureEnabledDuringTemporaryAdminSession(EFeatureName.HardwareScan, ELaunchContext.UI, request, Torritix.DordeTor.Client.DomainModel.TempAdminAccessPasscodePage.HWTileRec);
-            status = IsHardwareScanAllowedByItAdminPreference(status);
+            bool isHardwareScanAllowed = _uICoreProcessor.IsFeatureEnabledDuringTemporaryAdminSession(EFeatureName.HardwareScan, ELaunchContext.UI, request, Torritix.DordeTor.Client.DomainModel.TempAdminAccessPasscodePage.HWTileRec);
+            isHardwareScanAllowed = IsHardwareScanAllowedByItAdminPreference(isHardwareScanAllowed);
             // When hardware scan is neither allowed in the temp-admin session nor by the IT admin
             // preference, the tile is shown as Healthy. In that case there are no alerts, no skip
             // and no case, and the data store is not asked for them.
-            var hwStatus = status ? hwdetails.Item1 : EHardwareStatus.Healthy;
-            var isValidAlertToProcess = status ? hwdetails.Item2 : false;
-            var isAnyBatteryAlert = status ? hwdetails.Item3 : false;
-            var isShowSkip = status ? CentralDataStorePlugin.IsShowSkipAsync().ConfigureAwait(false).GetAwaiter().GetResult() : false;
-            var isCasePresent = status ? CentralDataStorePlugin.IsCaseExistAsync().ConfigureAwait(false).GetAwaiter().GetResult() : false;
+            var hwStatus = isHardwareScanAllowed ? hwdetails.Item1 : EHardwareStatus.Healthy;
+            var isValidAlertToProcess = isHardwareScanAllowed ? hwdetails.Item2 : false;
+            var isAnyBatteryAlert = isHardwareScanAllowed ? hwdetails.Item3 : false;
+            var isShowSkip = isHardwareScanAllowed ? CentralDataStorePlugin.IsShowSkipAsync().ConfigureAwait(false).GetAwaiter().GetResult() : false;
+            var isCasePresent = isHardwareScanAllowed ? CentralDataStorePlugin.IsCaseExistAsync().ConfigureAwait(false).GetAwaiter().GetResult() : false;
             var title = GetTitle(hwStatus, isShowSkip, isValidAlertToProcess, isCasePresent);
 
             // ETitleStatus is parsed from the EHardwareStatus name, so every hardware status name
@@ -673,7 +673,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
         private SoftwareScanLastScanTime GetAntivirusLastScanRecord()
         {
-            SoftwareScanLastScanTime data = new SoftwareScanLastScanTime();
+            SoftwareScanLastScanTime antivirusSummary = new SoftwareScanLastScanTime();
 
             try
             {
@@ -682,23 +682,23 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 var antivirusScanRecord = antivirusScanResult?.Where(x => string.IsNullOrEmpty(x.DIY)).OrderByDescending(x => x.Id).FirstOrDefault();
                 // The PUP count is read before the record check, but it is only used when a scan
                 // record exists. Otherwise all counts stay 0.
-                var isAvPUPFixValid = CentralDataStorePlugin.GetAntiVirusPupDetailsAsync(true).ConfigureAwait(false).GetAwaiter().GetResult()?.Count;
+                var pendingPupCount = CentralDataStorePlugin.GetAntiVirusPupDetailsAsync(true).ConfigureAwait(false).GetAwaiter().GetResult()?.Count;
                 if (antivirusScanRecord != null)
                 {
-                    data.AVFixCount = isAvPUPFixValid ?? default(int);
+                    antivirusSummary.AVFixCount = pendingPupCount ?? default(int);
                     // Outstanding viruses are detected minus deleted. Example: 5 detected and 3
                     // deleted give 2.
-                    data.VirusCount = Convert.ToInt32(antivirusScanRecord.VirusDetected - antivirusScanRecord.VirusDeleted);
+                    antivirusSummary.VirusCount = Convert.ToInt32(antivirusScanRecord.VirusDetected - antivirusScanRecord.VirusDeleted);
                     // A PUP fix is offered only when at least one PUP is pending and the scan
                     // session has not expired.
-                    data.IsPUPFixValid = data.AVFixCount > 0 && !antivirusScanRecord.IsSessionExpired;
+                    antivirusSummary.IsPUPFixValid = antivirusSummary.AVFixCount > 0 && !antivirusScanRecord.IsSessionExpired;
                 }
             }
             catch (Exception ex)
             {
                 Logger.Error("An exception occured during Reading the GetAntivirusLastScanRecord : " + ex.Message);
             }
-            return data;
+            return antivirusSummary;
         }
 
         private void AddHWDetails(BaseModel response)
@@ -777,12 +777,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             // or UpdateAvailable. Otherwise zeros and an empty time are sent.
             if (driversScanInfoDetails.Status == EDriverScanStatus.Complete || driversScanInfoDetails.Status == EDriverScanStatus.UpdateAvailable)
             {
-                var GetLastScanRecord = GetDnDLastScanRecord();
-                driverSecurity = GetLastScanRecord.DriverSecurity;
-                driverRecommended = GetLastScanRecord.DriverRecommended;
-                driverCritical = GetLastScanRecord.DriverCritical;
-                driverOptional = GetLastScanRecord.DriverOptional;
-                lastDriverScanTime = GetLastScanRecord.DriversLastScanTime;
+                var lastScanRecord = GetDnDLastScanRecord();
+                driverSecurity = lastScanRecord.DriverSecurity;
+                driverRecommended = lastScanRecord.DriverRecommended;
+                driverCritical = lastScanRecord.DriverCritical;
+                driverOptional = lastScanRecord.DriverOptional;
+                lastDriverScanTime = lastScanRecord.DriversLastScanTime;
             }
             response.MessageHeader.Message.Add("DriverSecurity", driverSecurity);
             response.MessageHeader.Message.Add("DriverRecommended", driverRecommended);
@@ -873,15 +873,15 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
             try
             {
-                string runscanid_ = CentralDataStorePlugin.GetAppSettingsValueAsync(EAppSetting.BatchId).ConfigureAwait(false).GetAwaiter().GetResult();
+                string batchId = CentralDataStorePlugin.GetAppSettingsValueAsync(EAppSetting.BatchId).ConfigureAwait(false).GetAwaiter().GetResult();
                 var antivirusScanResult = CentralDataStorePlugin.GetAntiVirusScanDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
                 // Only the scan whose BatchId matches the stored BatchId app setting counts. An
                 // absent setting converts to 0.
-                var antivirusResult = antivirusScanResult?.FirstOrDefault(x => x.BatchId == Convert.ToInt64(runscanid_));
+                var antivirusResult = antivirusScanResult?.FirstOrDefault(x => x.BatchId == Convert.ToInt64(batchId));
                 if (antivirusResult != null)
                 {
-                    var isAvPUPFixValid = CentralDataStorePlugin.GetAntiVirusPupDetailsAsync(true).ConfigureAwait(false).GetAwaiter().GetResult()?.Count;
-                    antivirusdetails.ToBeOptimized = isAvPUPFixValid.GetValueOrDefault().ToString();
+                    var pendingPupCount = CentralDataStorePlugin.GetAntiVirusPupDetailsAsync(true).ConfigureAwait(false).GetAwaiter().GetResult()?.Count;
+                    antivirusdetails.ToBeOptimized = pendingPupCount.GetValueOrDefault().ToString();
                     // Deleted viruses and deleted spyware are reported together as one optimized
                     // count.
                     antivirusdetails.Optimized = (antivirusResult.VirusDeleted + antivirusResult.SpywareDeleted).ToString();
@@ -1018,8 +1018,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
         private LastUpdatesInstalledCountDetails GetLastDriversDetails(DriverScan driversScanDetail, bool isPlusUser)
         {
-            string runscanid_ = CentralDataStorePlugin.GetAppSettingsValueAsync(EAppSetting.BatchId).ConfigureAwait(false).GetAwaiter().GetResult();
-            int driverUpdatesNumber = driversScanDetail != null && driversScanDetail.BatchId == Convert.ToInt64(runscanid_) ? driversScanDetail.AvailableDriversForUpdate : 0;
+            string batchId = CentralDataStorePlugin.GetAppSettingsValueAsync(EAppSetting.BatchId).ConfigureAwait(false).GetAwaiter().GetResult();
+            int driverUpdatesNumber = driversScanDetail != null && driversScanDetail.BatchId == Convert.ToInt64(batchId) ? driversScanDetail.AvailableDriversForUpdate : 0;
 
             return isPlusUser || driverUpdatesNumber != 0 || driverUpdatesNumber == 0 ? new LastUpdatesInstalledCountDetails
             { Optimized = driverUpdatesNumber.ToString(), IsOptimized = true } :
@@ -1079,9 +1079,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
         private bool GetCleanFilesOptimizationDetails(SpaceRecoveredDetails cleanFilesSummary, double recoveredTempSize, double potentialTempSize, bool showOptimized)
         {
-            var language = GetCurrentCulture();
-            var recoveredspace = Math.Round(recoveredTempSize, 2).ToString("F2", language) + " GB";
-            var pontentialspace = Math.Round(potentialTempSize, 2).ToString("F2", language) + " GB";
+            var culture = GetCurrentCulture();
+            var recoveredspace = Math.Round(recoveredTempSize, 2).ToString("F2", culture) + " GB";
+            var pontentialspace = Math.Round(potentialTempSize, 2).ToString("F2", culture) + " GB";
 
             // When both sizes round to zero, showOptimized is set, so the summary counts as
             // optimized when there is nothing to do.
@@ -1171,17 +1171,17 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             }
         }
 
-        private OptimizationDetails GetNetworkOptimizedSummary(List<ScanResult> filesOptimized, bool isPlusUser, SoftwareScanLastScanTime lastScanTimes)
+        private OptimizationDetails GetNetworkOptimizedSummary(List<ScanResult> networkResults, bool isPlusUser, SoftwareScanLastScanTime lastScanTimes)
         {
             OptimizationDetails networkoptimizeddetails = new OptimizationDetails { Optimized = "0", ToBeOptimized = "0", IsOptimized = true };
 
             try
             {
                 long OptimizedCount = 0, TobeOptimizedCount = 0;
-                if (filesOptimized != null && filesOptimized.Count > 0)
+                if (networkResults != null && networkResults.Count > 0)
                 {
                     var lastScanTime = string.IsNullOrEmpty(lastScanTimes.OptimizeNetworkLastScanTime) ? DateTime.Parse(DateTime.MinValue.ToString(), System.Globalization.CultureInfo.CurrentCulture) : DateTime.Parse(ConvertUnixTimeToDateTime(Convert.ToInt32(lastScanTimes.OptimizeNetworkLastScanTime)), System.Globalization.CultureInfo.CurrentCulture);
-                    foreach (var file in filesOptimized)
+                    foreach (var file in networkResults)
                     {
                         OptimizedCount += file.OptimizationsDone;
 
