@@ -69,8 +69,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
             DeviceDetails deviceDetails = await centralDataStore.GetDeviceDetailsAsync();
             CustomerContact primaryContact = GetPrimaryContact(request, deviceDetails);
             string country = request.MessageHeader.Message["Country"].ToString();
-            string secondaryFName = request.MessageHeader.Message.TryGetValue("SecondaryFirstName", out object? valueF) && valueF != null ? valueF.ToString() : string.Empty;
-            string secondaryLName = request.MessageHeader.Message.TryGetValue("SecondaryLastName", out object? valueL) && valueL != null ? valueL.ToString() : string.Empty;
+            string secondaryFName = request.MessageHeader.Message.TryGetValue("SecondaryFirstName", out object? secondaryFirstNameValue) && secondaryFirstNameValue != null ? secondaryFirstNameValue.ToString() : string.Empty;
+            string secondaryLName = request.MessageHeader.Message.TryGetValue("SecondaryLastName", out object? secondaryLastNameValue) && secondaryLastNameValue != null ? secondaryLastNameValue.ToString() : string.Empty;
             CustomerContact secondaryContact = new CustomerContact();
 
             if (!string.IsNullOrEmpty(secondaryFName) && !string.IsNullOrEmpty(secondaryLName))
@@ -139,10 +139,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
                 FirstName = secondaryFName,
                 LastName = secondaryLName,
 
-                Email = request.MessageHeader.Message.TryGetValue("SecondaryEmail1", out object? value3) && value3 != null ? value3.ToString() : string.Empty,
-                AltrenateEmail = request.MessageHeader.Message.TryGetValue("SecondaryEmail2", out object? value4) && value4 != null ? value4.ToString() : string.Empty,
-                PrimaryNumber = request.MessageHeader.Message.TryGetValue("SecondaryPhone1", out object? value5) && value5 != null ? value5.ToString() : string.Empty,
-                AltrenatePhoneNumber = request.MessageHeader.Message.TryGetValue("SecondaryPhone2", out object? value6) && value6 != null ? value6.ToString() : string.Empty,
+                Email = request.MessageHeader.Message.TryGetValue("SecondaryEmail1", out object? secondaryEmail1Value) && secondaryEmail1Value != null ? secondaryEmail1Value.ToString() : string.Empty,
+                AltrenateEmail = request.MessageHeader.Message.TryGetValue("SecondaryEmail2", out object? secondaryEmail2Value) && secondaryEmail2Value != null ? secondaryEmail2Value.ToString() : string.Empty,
+                PrimaryNumber = request.MessageHeader.Message.TryGetValue("SecondaryPhone1", out object? secondaryPhone1Value) && secondaryPhone1Value != null ? secondaryPhone1Value.ToString() : string.Empty,
+                AltrenatePhoneNumber = request.MessageHeader.Message.TryGetValue("SecondaryPhone2", out object? secondaryPhone2Value) && secondaryPhone2Value != null ? secondaryPhone2Value.ToString() : string.Empty,
             };
         }
 
@@ -159,8 +159,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
                 PrimaryNumber = GetPrimaryPhone1(request),
                 AltrenatePhoneNumber = GEtPrimaryPhone2(request),
 
-                PreferedContactMethod = request.MessageHeader.Message.TryGetValue("PreferredMethod", out object? value7) && value7 != null ? value7.ToString() : string.Empty,
-                PreferedContactTimeFrame = request.MessageHeader.Message.TryGetValue("PreferredTime", out object? value8) && value8 != null ? value8.ToString() : string.Empty,
+                PreferedContactMethod = request.MessageHeader.Message.TryGetValue("PreferredMethod", out object? preferredMethodValue) && preferredMethodValue != null ? preferredMethodValue.ToString() : string.Empty,
+                PreferedContactTimeFrame = request.MessageHeader.Message.TryGetValue("PreferredTime", out object? preferredTimeValue) && preferredTimeValue != null ? preferredTimeValue.ToString() : string.Empty,
 
                 ShippingAddress = GetShippingAddress(request),
             };
@@ -227,12 +227,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
                 AddressLine1 = GetAddress1(request),
                 AddressLine2 = GetAddress2(request),
                 AddressLine3 = GetAddress3(request),
-                Country = request.MessageHeader.Message.TryGetValue("Country", out object? value9) && value9 != null ? value9.ToString() : string.Empty,
-                StateCode = request.MessageHeader.Message.TryGetValue("State", out object? value10) && value10 != null ? value10.ToString() : "NA",
-                StateDecsription = request.MessageHeader.Message.TryGetValue("StateDescription", out object? value11) && value11 != null ? value11.ToString() : string.Empty,
-                City = request.MessageHeader.Message.TryGetValue("City", out object? value12) && value12 != null ? value12.ToString() : string.Empty,
-                ZipOrPostalCode = request.MessageHeader.Message.TryGetValue("Zipcode", out object? value13) && value13 != null ? value13.ToString() : string.Empty,
-                TimeZone = request.MessageHeader.Message.TryGetValue("TimeZone", out object? value14) && value14 != null ? value14.ToString() : string.Empty,
+                Country = request.MessageHeader.Message.TryGetValue("Country", out object? countryValue) && countryValue != null ? countryValue.ToString() : string.Empty,
+                StateCode = request.MessageHeader.Message.TryGetValue("State", out object? stateValue) && stateValue != null ? stateValue.ToString() : "NA",
+                StateDecsription = request.MessageHeader.Message.TryGetValue("StateDescription", out object? stateDescriptionValue) && stateDescriptionValue != null ? stateDescriptionValue.ToString() : string.Empty,
+                City = request.MessageHeader.Message.TryGetValue("City", out object? cityValue) && cityValue != null ? cityValue.ToString() : string.Empty,
+                ZipOrPostalCode = request.MessageHeader.Message.TryGetValue("Zipcode", out object? zipCodeValue) && zipCodeValue != null ? zipCodeValue.ToString() : string.Empty,
+                TimeZone = request.MessageHeader.Message.TryGetValue("TimeZone", out object? timeZoneValue) && timeZoneValue != null ? timeZoneValue.ToString() : string.Empty,
             };
         }
 
