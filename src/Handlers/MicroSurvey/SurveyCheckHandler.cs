@@ -46,12 +46,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.MicroSurvey
         {
             try
             {
-                var responseForProgressCheck = CreateResponseForSurveyCheck(message);
+                var surveyCheckResponse = CreateResponseForSurveyCheck(message);
 
                 var showMicroSurvey = PreCheckMicroSurveyOnCLose();
 
-                responseForProgressCheck.MessageHeader.Message.Add("ShowSurvey", showMicroSurvey);
-                MessageRouter.SendMessageToExternalClient(responseForProgressCheck);
+                surveyCheckResponse.MessageHeader.Message.Add("ShowSurvey", showMicroSurvey);
+                MessageRouter.SendMessageToExternalClient(surveyCheckResponse);
 
                 Logger.Info("Survey details shown to user" + showMicroSurvey.ToString());
             }
@@ -86,14 +86,14 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.MicroSurvey
 
         private static bool IsTriggeredFromChatBotOrDtc()
         {
-            var checkIfFeedback = false;
+            var isChatbotOrEulaSource = false;
             // A scan whose source is EULA is treated like a chatbot one and also suppresses the
             // survey.
             if (UIConstants.SourceOfScan.Equals(EScanSource.Chatbot) || UIConstants.SourceOfScan.Equals(EScanSource.EULA))
             {
-                checkIfFeedback = true;
+                isChatbotOrEulaSource = true;
             }
-            return checkIfFeedback;
+            return isChatbotOrEulaSource;
         }
 
         /// <summary>
