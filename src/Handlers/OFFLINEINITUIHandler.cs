@@ -85,8 +85,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             string version = CentralDataStore.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult()?.Version;
             response.MessageHeader.Message.Add("Version", version);
             // Only the presence of a non-blank InstallVersion matters; its value is not sent.
-            string MyTorritixAppInstalled = _registryUtility.GetPropertyValue("InstallVersion", "SOFTWARE\\Torritix\\MyTorritix\\Components");
-            response.MessageHeader.Message.Add("MyTorritixAppInstalled", !string.IsNullOrWhiteSpace(MyTorritixAppInstalled));
+            string myTorritixInstallVersion = _registryUtility.GetPropertyValue("InstallVersion", "SOFTWARE\\Torritix\\MyTorritix\\Components");
+            response.MessageHeader.Message.Add("MyTorritixAppInstalled", !string.IsNullOrWhiteSpace(myTorritixInstallVersion));
             response.MessageHeader.Message.Add("Language", CentralDataStore.GetAppSettingsValueAsync(EAppSetting.Locale).ConfigureAwait(false).GetAwaiter().GetResult());
             response.MessageHeader.Message.Add("OnlineUrl", WebServerHelper.GetSANextGenUrl);
             return response;
