@@ -262,15 +262,15 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Notification
         /// </summary>
         private void SendMessagetoUI(CommandMapping command, string pageName = "", string source = "UI")
         {
-            var instanceRediectResponse = UiPluginHelper.FormBaseModelReponseToUI(command, null, null);
+            var uiMessage = UiPluginHelper.FormBaseModelReponseToUI(command, null, null);
             // Blank page names leave out the Action key; Source is always added.
             if (!string.IsNullOrWhiteSpace(pageName))
             {
-                instanceRediectResponse.MessageHeader.Message.Add("Action", pageName);
+                uiMessage.MessageHeader.Message.Add("Action", pageName);
             }
-            instanceRediectResponse.MessageHeader.Message.Add("Source", source);
+            uiMessage.MessageHeader.Message.Add("Source", source);
             
-            MessageRouter.SendMessageToExternalClient(instanceRediectResponse);
+            MessageRouter.SendMessageToExternalClient(uiMessage);
         }
 
         /// <summary>
