@@ -42,23 +42,23 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
             try
             {
                 Logger.Debug("Processing GET SASettings message");
-                var scheduledScanSettings = new Dictionary<string, object>();
+                var pageSettings = new Dictionary<string, object>();
                 switch (message.MessageHeader.Message["Page"].ToString())
                 {
                     case "ScheduledScanSettings":
-                        scheduledScanSettings = UICoreProcessor.GetScheduleScanSettings();
+                        pageSettings = UICoreProcessor.GetScheduleScanSettings();
                         break;
 
                     case "NotificationSettings":
-                        scheduledScanSettings = GetNotificationSettings();
+                        pageSettings = GetNotificationSettings();
                         break;
 
                     case "PrivacySettings":
-                        scheduledScanSettings = GetPrivacySettings();
+                        pageSettings = GetPrivacySettings();
                         break;
 
                     case "ProxyConnectionSettings":
-                        scheduledScanSettings = GetProxyConnectionSettings();
+                        pageSettings = GetProxyConnectionSettings();
                         break;
 
                     default:
@@ -67,7 +67,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
                 }
                 var response = GetDefaultResponse(message);
                 response.MessageHeader.Message = new Dictionary<string, object>();
-                response.MessageHeader.Message.Add(message.MessageHeader.Message["Page"].ToString(), scheduledScanSettings);
+                response.MessageHeader.Message.Add(message.MessageHeader.Message["Page"].ToString(), pageSettings);
                 MessageRouter.SendMessageToExternalClient(response);
                 Logger.Info($"Response sent for MessageID-{message.MessageHeader.MessageID} and Command-{message.MessageHeader.Command}");
             }
