@@ -60,10 +60,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             if (stateInfoList.Any(item => item.OperationType == EOperationType.HardwareScan))
             {
                 Logger.Info("Calling Cancel Job for Hardware Scan");
-                var eiaUi = PluginResolver.GetExternalPlugin(UIPlugin.UIAgent, typeof(IHardwareDiagnostics), EServiceType.DiagsSoftwareService) as IHardwareDiagnostics;
+                var hardwareDiagnostics = PluginResolver.GetExternalPlugin(UIPlugin.UIAgent, typeof(IHardwareDiagnostics), EServiceType.DiagsSoftwareService) as IHardwareDiagnostics;
                 // The hardware diagnostics plugin is used without a null check here, and the
                 // cancel call is not awaited.
-                eiaUi.CancelJobAsync(new RequestDetails
+                hardwareDiagnostics.CancelJobAsync(new RequestDetails
                 {
                     RequestId = HandlerUtilities.GetRequestIdFromJobDetails(EApiMessageId.GetStartScan),
                     LaunchContext = ELaunchContext.UI,
@@ -76,17 +76,17 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 // The processor handles the message before the agent cancel call.
                 _softwareDiagsInvokeProcessor.CancelHandlerInvokeProcessor(message);
                 // If no software agent is resolved, the agent cancel call is skipped.
-                var agent = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IIotPlugin)) as IIotPlugin;
-                if (agent != null)
-                    agent.CancelSoftwareScanAsync();
+                var iotPlugin = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IIotPlugin)) as IIotPlugin;
+                if (iotPlugin != null)
+                    iotPlugin.CancelSoftwareScanAsync();
             }
             else if (stateInfoList.Any(item => item.OperationType == EOperationType.DriverUpdate))
             {
                 Logger.Info("Calling Cancel Job for DriverUpdate Scan");
-                var Driveragent = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IDriverManager)) as IDriverManager;
+                var driverManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IDriverManager)) as IDriverManager;
                 // The driver cancel takes the id of the in-progress driver job along with the
                 // session id.
-                Driveragent.CancelAsync(new RequestDetails
+                driverManager.CancelAsync(new RequestDetails
                 {
                     RequestId = HandlerUtilities.GetMessageIdFromJobDetailsInProgress("Driver").ToString(),
                     ScanSource = EScanSource.Local
