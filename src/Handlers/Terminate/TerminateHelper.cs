@@ -56,16 +56,16 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Terminate
 
                 // The cast yields null if the plugin lacks ICentralDataStore, and the next call
                 // then throws into the catch below, skipping every later step.
-                var uiAgent = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
+                var centralDataStore = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
 
                 //Setting DevX Mode to False
-                uiAgent.SaveAppSettingValueAsync(EAppSetting.DevMode, "false");
+                centralDataStore.SaveAppSettingValueAsync(EAppSetting.DevMode, "false");
                 // These async saves are not awaited, so their failures do not reach the catch
                 // here.
-                uiAgent.SaveAppSettingValueAsync(EAppSetting.ForceLog, "false");
+                centralDataStore.SaveAppSettingValueAsync(EAppSetting.ForceLog, "false");
 
-                uiAgent.RemoveCurrentStateOnAppCloseAsync(false, EScanSource.DordeTorUI);
-                uiAgent.SaveAppSettingValueAsync(EAppSetting.ForceLog, "false");
+                centralDataStore.RemoveCurrentStateOnAppCloseAsync(false, EScanSource.DordeTorUI);
+                centralDataStore.SaveAppSettingValueAsync(EAppSetting.ForceLog, "false");
 
                 // Only registered keys are unregistered, so an empty tracker makes this loop a
                 // no-op.
@@ -88,9 +88,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Terminate
 
                 if (!isMicroSurveyShown)
                 {
-                    var fusAgent = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IFileUpload)) as IFileUpload;
+                    var fileUpload = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IFileUpload)) as IFileUpload;
                     // Fire-and-forget: the UI close does not wait for the click-feed upload.
-                    _ = Task.Run(() => fusAgent.UploadClickFeedAsync(EUploadType.LogFile));
+                    _ = Task.Run(() => fileUpload.UploadClickFeedAsync(EUploadType.LogFile));
                 }
 
                 //Trying to add telemetry related to user activity
