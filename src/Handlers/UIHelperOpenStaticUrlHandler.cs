@@ -18,7 +18,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
     {
         private readonly IPluginResolver PluginResolver;
         //Handle Microsoft Edge browser
-        static string defaultBrowser = "MicrosoftEdge.exe";
+        static string edgeExecutable = "MicrosoftEdge.exe";
         /// <summary>
         /// Logger interface to use for logging
         /// </summary>
@@ -35,9 +35,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             {
                 Logger.Debug("Processing OpenStaticURL command.");
 
-                var value = message.MessageHeader.Message[EWindowExternalApi.TargetPath.ToString()].ToString();
-                Logger.Info("URL received: " + value);
-                OpenStaticURL(value);
+                var relativePagePath = message.MessageHeader.Message[EWindowExternalApi.TargetPath.ToString()].ToString();
+                Logger.Info("URL received: " + relativePagePath);
+                OpenStaticURL(relativePagePath);
 
                 BaseModel response = GetDefaultResponse(message);
                 base.MessageRouter.SendMessageToExternalClient(response);
@@ -56,29 +56,29 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 SendAckMessageOnErrorToExternalClient(message);
             }
         }
-        private void OpenStaticURL(string value)
+        private void OpenStaticURL(string relativePagePath)
         {
             string installBinDir = (PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore)?.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult()?.InstallBinDir;
             Logger.Info("installBinDir is: " + installBinDir);
 
             //Path of the file.
             string resourceDir = Path.GetFullPath(installBinDir + @"\Resource\");
-            string fullPath = Path.GetFullPath(resourceDir + value);
+            string fullPath = Path.GetFullPath(resourceDir + relativePagePath);
             if (!fullPath.StartsWith(resourceDir, StringComparison.OrdinalIgnoreCase))
             {
                 throw new ArgumentException("Requested page is outside the resource folder.");
             }
-            string path2 = fullPath.Replace(" ", "%20");
+            string fileUrlPath = fullPath.Replace(" ", "%20");
             try
             {
                 //Open in Microsoft Edge. 
-                Process.Start(defaultBrowser, "file:///" + path2);
+                Process.Start(edgeExecutable, "file:///" + fileUrlPath);
             }
             catch (Exception ex)
             {
                 Logger.Debug("Microsoft Edge not available, hence launching in default browser" + ex.StackTrace);
                 //Open in Default Browser.
-                Process.Start(new ProcessStartInfo(@"file:///" + path2) 
+                Process.Start(new ProcessStartInfo(@"file:///" + fileUrlPath) 
                 { 
                     UseShellExecute = true 
                 });
