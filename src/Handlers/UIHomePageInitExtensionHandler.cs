@@ -126,9 +126,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             var projectType = centralDataStore.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult().ProjectType;
 
             // Check whether the user allows auto upgrade
-            var userAccept = SharedPlugin.IsAutoUpgradeAllowedAsync().GetAsyncResult();
+            var isAutoUpgradeAllowed = SharedPlugin.IsAutoUpgradeAllowedAsync().GetAsyncResult();
 
-            if(!userAccept)
+            if(!isAutoUpgradeAllowed)
             {
                 Logger.Info("User has not accepted the install update preference so not proceeding with manual upgrade check.");
                 return;
@@ -136,7 +136,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
             try
             {
-                BaseModel initExtensionMessageToBeSent = new BaseModel
+                BaseModel checkForUpdateMessage = new BaseModel
                 {
                     MetaData = new MetaData
                     {
@@ -153,7 +153,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                     }
                 };
                 
-                initExtensionMessageToBeSent.MessageHeader.Message = new Dictionary<string, object>();
+                checkForUpdateMessage.MessageHeader.Message = new Dictionary<string, object>();
 
                 // The busy check comes after the proxy fetch and just before the network check, so
                 // a UI that became busy in the meantime is not sent a second CheckForUpdate.
@@ -167,15 +167,15 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 }
 
                 bool isUpdateAvailable = IsUpdateAvailable(proxy, centralDataStore, out var availableVersion , projectType.ToString());
-                initExtensionMessageToBeSent.MessageHeader.Message.Add("IsUpdateAvailable", isUpdateAvailable);
-                initExtensionMessageToBeSent.MessageHeader.Message.Add("AvailableVersion", availableVersion);
+                checkForUpdateMessage.MessageHeader.Message.Add("IsUpdateAvailable", isUpdateAvailable);
+                checkForUpdateMessage.MessageHeader.Message.Add("AvailableVersion", availableVersion);
                 // The message goes to the UI only when an update exists; a negative result is
                 // logged but never sent.
                 if (isUpdateAvailable)
                 {
-                    messageRouter.SendMessageToExternalClient(initExtensionMessageToBeSent);
+                    messageRouter.SendMessageToExternalClient(checkForUpdateMessage);
                 }
-                Logger.Info($"Response sent for MessageID = {initExtensionMessageToBeSent.MessageHeader.MessageID}, and Command = {initExtensionMessageToBeSent.MessageHeader.Command}");
+                Logger.Info($"Response sent for MessageID = {checkForUpdateMessage.MessageHeader.MessageID}, and Command = {checkForUpdateMessage.MessageHeader.Command}");
             }
             catch (Exception exception)
             {
@@ -260,7 +260,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             }
 
             // A null value under the Action key is treated like an absent key.
-            string? action = request.MessageHeader.Message.TryGetValue(UIConstants.Action, out var result) && result != null ? result.ToString() : string.Empty;
+            string? action = request.MessageHeader.Message.TryGetValue(UIConstants.Action, out var actionValue) && actionValue != null ? actionValue.ToString() : string.Empty;
 
             if (string.IsNullOrEmpty(action))
             {
