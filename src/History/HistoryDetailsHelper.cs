@@ -84,13 +84,13 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
             ICentralDataStore centralDataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
             // The run scan id is read outside the try, so a failure reading the setting reaches
             // the caller instead of returning an empty list.
-            string runscanid_ = centralDataStore.GetAppSettingsValueAsync(EAppSetting.RUNSCANID).ConfigureAwait(false).GetAwaiter().GetResult();
+            string runScanId = centralDataStore.GetAppSettingsValueAsync(EAppSetting.RUNSCANID).ConfigureAwait(false).GetAwaiter().GetResult();
             try
             {
                 // The id is converted per record inside the deferred filter. A non-numeric id
                 // throws during enumeration inside the try, which logs the error and returns an
                 // empty list.
-                var data = centralDataStore.GetCleanFilesAsync().ConfigureAwait(false).GetAwaiter().GetResult().Where(x => x.BatchId == Convert.ToInt64(runscanid_));
+                var data = centralDataStore.GetCleanFilesAsync().ConfigureAwait(false).GetAwaiter().GetResult().Where(x => x.BatchId == Convert.ToInt64(runScanId));
                 softwareScanDetails = GetCleanFileResult(softwareScanDetails, centralDataStore, data);
 
             }
@@ -131,10 +131,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
         {
             List<ScanResult> softwareScanDetails = new List<ScanResult>();
             ICentralDataStore centralDataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
-            string runscanid_ = centralDataStore.GetAppSettingsValueAsync(EAppSetting.RUNSCANID).ConfigureAwait(false).GetAwaiter().GetResult();
+            string runScanId = centralDataStore.GetAppSettingsValueAsync(EAppSetting.RUNSCANID).ConfigureAwait(false).GetAwaiter().GetResult();
             try
             {
-                var data = centralDataStore.GetTunePerformanceAsync().ConfigureAwait(false).GetAwaiter().GetResult().Where(x => x.BatchId == Convert.ToInt64(runscanid_));
+                var data = centralDataStore.GetTunePerformanceAsync().ConfigureAwait(false).GetAwaiter().GetResult().Where(x => x.BatchId == Convert.ToInt64(runScanId));
                 softwareScanDetails = GetTunePerformanceResult(softwareScanDetails, centralDataStore, data);
             }
             catch (Exception ex)
@@ -417,12 +417,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
             List<DomainModel.TakeOverNotifications> addOnNotifications = new List<DomainModel.TakeOverNotifications>();
             try
             {
-                List<HistoryInfo> pcdrData = (PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager).GetHistoryInfosAsync(startDate, endDate).ConfigureAwait(false).GetAwaiter().GetResult();
+                List<HistoryInfo> historyInfos = (PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager).GetHistoryInfosAsync(startDate, endDate).ConfigureAwait(false).GetAwaiter().GetResult();
                 // A null or empty result leaves the empty list in place rather than returning
                 // null.
-                if (pcdrData != null && pcdrData.Count > 0)
+                if (historyInfos != null && historyInfos.Count > 0)
                 {
-                    addOnNotifications = pcdrData.Select(takeoverNotification => new DomainModel.TakeOverNotifications
+                    addOnNotifications = historyInfos.Select(takeoverNotification => new DomainModel.TakeOverNotifications
                     {
                         ScanName = "NOTIFICATION",
                         Type = "SCAN",
@@ -532,10 +532,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
         {
             List<ScanResult> softwareScanDetails = new List<ScanResult>();
             ICentralDataStore centralDataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
-            string runscanid_ = centralDataStore.GetAppSettingsValueAsync(EAppSetting.RUNSCANID).ConfigureAwait(false).GetAwaiter().GetResult();
+            string runScanId = centralDataStore.GetAppSettingsValueAsync(EAppSetting.RUNSCANID).ConfigureAwait(false).GetAwaiter().GetResult();
             try
             {
-                var data = centralDataStore.GetAntiVirusScanDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult().ToList().Where(x => x.BatchId == Convert.ToInt64(runscanid_));
+                var data = centralDataStore.GetAntiVirusScanDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult().ToList().Where(x => x.BatchId == Convert.ToInt64(runScanId));
                 softwareScanDetails = GetAntiVirusScanResult(softwareScanDetails, centralDataStore, data);
 
             }
@@ -562,7 +562,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
                 {
                     // The per-item breakdown is built only for records of scan type "Fix" whose
                     // status is not exactly "Cancelled". The comparison is case-sensitive.
-                    var networkType = networkDetails.Where(x => x.Id == data.Id && x.ScanType == "Fix").ToList();
+                    var networkFixes = networkDetails.Where(x => x.Id == data.Id && x.ScanType == "Fix").ToList();
                     // Fix details are loaded for every record, even those whose breakdown is then
                     // set to null.
                     List<OptimizeNetworkDetails> optimizenetworkdetails = centralDataStore.GetOptimizeNetworkFixDetailsAsync(data.Id).ConfigureAwait(false).GetAwaiter().GetResult();
@@ -575,7 +575,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
                         Time = (data.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp(),
                         OptimizationsAvailable = data.OptimizationsAvailable,
                         OptimizationsDone = data.OptimizationsDone,
-                        ScanIdAndCountList = networkType != null && networkType.Count > 0 && data.Status != "Cancelled" ? optimizenetworkdetails.GroupBy(x => new { x.ID, x.OptimizationsDone }).Select(ScanResult => new ScanIdAndCount { Count = ScanResult.Key.OptimizationsDone, Id = ScanResult.Key.ID }).ToList() : null
+                        ScanIdAndCountList = networkFixes != null && networkFixes.Count > 0 && data.Status != "Cancelled" ? optimizenetworkdetails.GroupBy(x => new { x.ID, x.OptimizationsDone }).Select(group => new ScanIdAndCount { Count = group.Key.OptimizationsDone, Id = group.Key.ID }).ToList() : null
                     };
                     optimizeNetworkScanDetails.Add(optimizeNetwork);
 
@@ -780,7 +780,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
             {
                 // The cleaned-file breakdown follows the same rule as the other scans: only "Fix"
                 // records not marked "Cancelled" get it, and the rest get null.
-                var cleanFilesType = cleanData.Where(x => x.Id == data.Id && x.ScanType == "Fix").ToList();
+                var cleanFilesFixes = cleanData.Where(x => x.Id == data.Id && x.ScanType == "Fix").ToList();
                 // The fix details of each record are fetched synchronously one record at a time,
                 // so the store is called once per history row.
                 List<CleanFileDetails> cleanFileDetails = centralDataStore.GetCleanFileFixDetailsAsync(data.Id).ConfigureAwait(false).GetAwaiter().GetResult();
@@ -795,8 +795,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
                     DeletedFiles = data.DeletedFiles,
                     PotentialRecoveryInMB = data.PotentialRecoveryInMB,
                     RecoveredStorageInMB = data.RecoveredStorageInMB,
-                    DeletedFilesList = cleanFilesType != null && cleanFilesType.Count > 0 && data.Status != "Cancelled" ? cleanFileDetails.GroupBy(x => new { x.ID,x.SuccessCount}).Select(ScanResult => new ScanIdAndCount { Count = ScanResult.Key.SuccessCount, Id = ScanResult.Key.ID }).ToList() : null,
-                    RecoveredStorageInMBList = cleanFilesType != null && cleanFilesType.Count > 0 && data.Status != "Cancelled" ? cleanFileDetails.GroupBy(x => new { x.ID,x.ReclaimedInMB }).Select(ScanResult => new ScanIdAndCount { Count = ScanResult.Key.ReclaimedInMB, Id = ScanResult.Key.ID }).ToList() : null
+                    DeletedFilesList = cleanFilesFixes != null && cleanFilesFixes.Count > 0 && data.Status != "Cancelled" ? cleanFileDetails.GroupBy(x => new { x.ID,x.SuccessCount}).Select(group => new ScanIdAndCount { Count = group.Key.SuccessCount, Id = group.Key.ID }).ToList() : null,
+                    RecoveredStorageInMBList = cleanFilesFixes != null && cleanFilesFixes.Count > 0 && data.Status != "Cancelled" ? cleanFileDetails.GroupBy(x => new { x.ID,x.ReclaimedInMB }).Select(group => new ScanIdAndCount { Count = group.Key.ReclaimedInMB, Id = group.Key.ID }).ToList() : null
                 };
                 softwareScanDetails.Add(cleanup);
             }
@@ -816,7 +816,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
             {
                 // The optimization breakdown is present only for "Fix" records that are not
                 // "Cancelled", and is grouped by ID and count to drop repeated pairs.
-                var tunePerformanceType = tunePerformanceData.Where(x => x.Id == data.Id && x.ScanType == "Fix").ToList();
+                var tunePerformanceFixes = tunePerformanceData.Where(x => x.Id == data.Id && x.ScanType == "Fix").ToList();
                 List<TunePerformanceDetails> tunePerformanceDetails = centralDataStore.GetTunePerformanceFixDetailsAsync(data.Id).ConfigureAwait(false).GetAwaiter().GetResult();
                 ScanResult tunePerformance = new ScanResult
                 {
@@ -827,7 +827,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
                     Time = (data.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp(),
                     OptimizationsAvailable = data.OptimizationsAvailable,
                     OptimizationsDone = data.OptimizationsDone,
-                    ScanIdAndCountList = tunePerformanceType != null && tunePerformanceType.Count > 0 && data.Status != "Cancelled" ? tunePerformanceDetails.GroupBy(x => new { x.ID, x.OptimizationsDone }).Select(ScanResult => new ScanIdAndCount { Count = ScanResult.Key.OptimizationsDone, Id = ScanResult.Key.ID }).ToList() : null
+                    ScanIdAndCountList = tunePerformanceFixes != null && tunePerformanceFixes.Count > 0 && data.Status != "Cancelled" ? tunePerformanceDetails.GroupBy(x => new { x.ID, x.OptimizationsDone }).Select(group => new ScanIdAndCount { Count = group.Key.OptimizationsDone, Id = group.Key.ID }).ToList() : null
                 };
                 softwareScanDetails.Add(tunePerformance);
             }
@@ -847,7 +847,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
             {
                 // The fix and scan descriptions are both built from this check, so they are either
                 // both null or both set.
-                var antiVirusType = antiVirusData.Where(x => x.Id == data.Id && x.ScanType == "Fix").ToList();
+                var antiVirusFixes = antiVirusData.Where(x => x.Id == data.Id && x.ScanType == "Fix").ToList();
                 List<AntiVirusDetails> antiVirusDetails = centralDataStore.GetAntiVirusFixDetailsAsync(data.Id).ConfigureAwait(false).GetAwaiter().GetResult();
                 // Both descriptions list the distinct non-empty group names joined by ", ". For
                 // example, groups A, A and B give "A, B".
@@ -863,8 +863,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
                     VirusDeleted = data.VirusDeleted,
                     SpywareDetected = data.SpywareDetected,
                     SpywareDeleted = data.SpywareDeleted,
-                    FixDescription = antiVirusType != null && antiVirusType.Count > 0 && data.Status != "Cancelled" ? string.Join(", ", antiVirusDetails.GroupBy(x => new { x.Group }).Where(x => !string.IsNullOrEmpty(Convert.ToString(x.Key.Group))).Select(x => x.Key.Group)) : null,
-                    ScanDescription = antiVirusType != null && antiVirusType.Count > 0 && data.Status != "Cancelled" ? string.Join(", ", antiVirusDetails.GroupBy(x => new { x.Group }).Where(x => !string.IsNullOrEmpty(Convert.ToString(x.Key.Group))).Select(x => x.Key.Group)) : null
+                    FixDescription = antiVirusFixes != null && antiVirusFixes.Count > 0 && data.Status != "Cancelled" ? string.Join(", ", antiVirusDetails.GroupBy(x => new { x.Group }).Where(x => !string.IsNullOrEmpty(Convert.ToString(x.Key.Group))).Select(x => x.Key.Group)) : null,
+                    ScanDescription = antiVirusFixes != null && antiVirusFixes.Count > 0 && data.Status != "Cancelled" ? string.Join(", ", antiVirusDetails.GroupBy(x => new { x.Group }).Where(x => !string.IsNullOrEmpty(Convert.ToString(x.Key.Group))).Select(x => x.Key.Group)) : null
                 };
                 softwareScanDetails.Add(antiVirusResult);
             }
