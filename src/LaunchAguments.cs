@@ -29,7 +29,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
         /// This method gets the Local machine information
         /// </summary>
         /// <returns>launch aguments as string</returns>
-        public static string GetLaunchArguments(EClientSource requiredSource, string port, string thmbprnt, string session)
+        public static string GetLaunchArguments(EClientSource requiredSource, string port, string certificateThumbprint, string session)
         {
             // Builds the JSON launch settings for the UI. It returns an "Error: ..." string
             // instead of JSON when the token update fails or any step throws, so callers must
@@ -38,7 +38,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
             string strLaunchArguments;
             try
             {
-                var interPlugin = UIPlugin.DependencyContainer.GetService<IPluginResolver>();
+                var pluginResolver = UIPlugin.DependencyContainer.GetService<IPluginResolver>();
                 // A missing UseSecurityToken setting converts to false, so the session is then
                 // passed through unchanged.
                 var securityTokenFeatureAvailable = Convert.ToBoolean(UIServiceContainer.ApplicationConfiguration["UseSecurityToken"]);
@@ -46,7 +46,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                 LaunchArgs launchArgs = new LaunchArgs
                 {
                     WSPort = port,
-                    CertificatePath = thmbprnt,
+                    CertificatePath = certificateThumbprint,
                     IsUIRunning = false,
                     RequiredAppxVersion = "4.5.0.0",
                     CanShowUserInterface = true,
@@ -78,7 +78,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                 launchArgs.VersionMismatch = false.ToString();
                 // Get central data store (till then service will be initialized)
 
-                var centralDataStore = interPlugin.GetInternalPlugin(
+                var centralDataStore = pluginResolver.GetInternalPlugin(
                                             UIPlugin.UIAgent,
                                             typeof(ICentralDataStore)) as ICentralDataStore;
 
@@ -98,7 +98,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                 launchArgs.Version = installDetails != null ? installDetails.Version : System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
                 // Call GetSubClientTypeAsync() only once and then store it in a variable and use it whenever needed to avoid dependency with ASTA.
-                var getSubClientType = centralDataStore.GetSubClientTypeAsync().GetAsyncResult();
+                var subClientType = centralDataStore.GetSubClientTypeAsync().GetAsyncResult();
 
                 // IsConsumer comes from the install project type, while CanShowUserInterface and
                 // IsScanInProgress use the sub-client type. The two can differ.
@@ -114,11 +114,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                 launchArgs.ClientSource = requiredSource;
                 // Consumer clients always show the UI. Other clients depend on the policy and user
                 // group checks.
-                launchArgs.CanShowUserInterface = getSubClientType == EProjectType.Consumer
+                launchArgs.CanShowUserInterface = subClientType == EProjectType.Consumer
                     || CanShowUserInterface(centralDataStore, UIPlugin.DependencyContainer.GetService<IServiceWindowLauncher>());
 
-                launchArgs.ProjectType = getSubClientType.ToString();
-                launchArgs.IsScanInProgress = getSubClientType != EProjectType.Consumer && GetScanProgressState(centralDataStore);
+                launchArgs.ProjectType = subClientType.ToString();
+                launchArgs.IsScanInProgress = subClientType != EProjectType.Consumer && GetScanProgressState(centralDataStore);
 
                 var registrationDetails = centralDataStore.GetRegistrationDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
                 var optedPolicy = centralDataStore.GetPreferenceValueAsync(EPreference.DordeTorUI).ConfigureAwait(false).GetAwaiter().GetResult();
