@@ -206,10 +206,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
             BaseModel responseObj = OsRecoveryUtilities.FormBaseModelReponseToUI(UIPluginCommandTable.OsRecoveryTroubleShoot.Command);
             responseObj.MessageHeader.Message.Add(EOsRecoveryMessage.SystemRepairOption.ToString(), osRecoveryDetails.IsInstantRestoreEnabled);
             responseObj.MessageHeader.Message.Add(EOsRecoveryMessage.HasBackupExists.ToString(), backup);
-            var cds = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
+            var centralDataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
             // This blocks on the async call. A red hardware status suppresses the space check
             // below.
-            var hardwareStatus = cds.GetHardWareStatusAndAlertTypeAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+            var hardwareStatus = centralDataStore.GetHardWareStatusAndAlertTypeAsync().ConfigureAwait(false).GetAwaiter().GetResult();
             var hardwareFailure = hardwareStatus.Item1 == EHardwareStatus.Red;
             var isSpaceNotAvailable = false;
             double requiredMinSpace = 0;
@@ -240,8 +240,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
             try
             {
                 // A disabled feature policy wins over every local setting.
-                var featureManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IPolicyManager)) as IPolicyManager;
-                if (!featureManager.GetFeatureStateAsync(EFeatureName.OsRecovery, ELaunchContext.UI, null).ConfigureAwait(false).GetAwaiter().GetResult())
+                var policyManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IPolicyManager)) as IPolicyManager;
+                if (!policyManager.GetFeatureStateAsync(EFeatureName.OsRecovery, ELaunchContext.UI, null).ConfigureAwait(false).GetAwaiter().GetResult())
                 {
                     return false;
                 }

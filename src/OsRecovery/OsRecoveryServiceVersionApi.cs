@@ -124,8 +124,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
                         ICentralDataStore centralDataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
                         // The auto-update setting is read synchronously so it can be pushed back
                         // to the service once after the first start.
-                        string odRecoverySettingsAsync = centralDataStore.GetAppSettingsValueAsync(EAppSetting.AutoUpdateOsRecovery).ConfigureAwait(false).GetAwaiter().GetResult();
-                        bool autoUpdateOsRecovery = ExtensionUtility.GetBoolValueFromString(odRecoverySettingsAsync);
+                        string autoUpdateOsRecoverySetting = centralDataStore.GetAppSettingsValueAsync(EAppSetting.AutoUpdateOsRecovery).ConfigureAwait(false).GetAwaiter().GetResult();
+                        bool autoUpdateOsRecovery = ExtensionUtility.GetBoolValueFromString(autoUpdateOsRecoverySetting);
 
                         IOsRecovery osRecovery = PluginResolver.GetExternalPlugin(UIPlugin.UIAgent, typeof(IOsRecovery), EServiceType.OsRecovery) as IOsRecovery;
                         // The save is fire-and-forget; the first-start flag is cleared whether or
@@ -160,16 +160,16 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
         /// </summary>
         private void ProcessOsRecoveryFreeSpace()
         {
-            // snapshotUsage is passed as the threshold to whichever disk-size trigger is
+            // minimumSpace is passed as the threshold to whichever disk-size trigger is
             // subscribed.
-            if (OsRecoveryProcessor.IsMinimumSpaceAvailable(DataAccess, out int snapshotUsage))
+            if (OsRecoveryProcessor.IsMinimumSpaceAvailable(DataAccess, out int minimumSpace))
             {
                 // If Minimum Free Space is available, we need to subscribe to the DiskSpaceReduced Job, which will be triggered when the Free Space is reduced below the Minimum Free Space
                 Logger.Info("Subscribe to Disk Space Reduce Job");
                 // With enough space, only a drop in space is watched for, so no notification is
                 // needed now.
                 UiPluginHelper.SubscribeToDiskSizeChange(SecondaryTriggerCondition.DiskSizeReduced,
-                OsRecoveryServiceStartProcessor.OsRecoveryDiskSpaceReducedJob, EScheulerJobEventName.OsRecoveryFreeSpaceReducedJob, snapshotUsage, PluginResolver);
+                OsRecoveryServiceStartProcessor.OsRecoveryDiskSpaceReducedJob, EScheulerJobEventName.OsRecoveryFreeSpaceReducedJob, minimumSpace, PluginResolver);
             }
             else
             {
@@ -177,7 +177,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
                 // and pushing the Free Space Notification
                 Logger.Info("Subscribe to Disk Space Increase Job and push Free space notification");
                 UiPluginHelper.SubscribeToDiskSizeChange(SecondaryTriggerCondition.DiskSizeIncreased,
-                OsRecoveryServiceStartProcessor.OsRecoveryDiskSpaceIncreaseJob, EScheulerJobEventName.OsRecoveryFreeSpaceIncreaseJob, snapshotUsage, PluginResolver);
+                OsRecoveryServiceStartProcessor.OsRecoveryDiskSpaceIncreaseJob, EScheulerJobEventName.OsRecoveryFreeSpaceIncreaseJob, minimumSpace, PluginResolver);
 
                 INotificationManager notificationManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
                 // A shortage notifies the user on every successful start until space increases.

@@ -258,12 +258,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
             try
             {
                 // Measures the drive holding the Windows system directory, which need not be C:
-                // even though the variable is named cDrive.
+                // so the variable is named systemDrive.
                 string drivename = Path.GetPathRoot(Environment.SystemDirectory);
-                DriveInfo cDrive = new DriveInfo(drivename);
+                DriveInfo systemDrive = new DriveInfo(drivename);
                 // Free bytes are converted to GB by the BytesToSize extension; the unit arguments
                 // it receives are KB and GB.
-                freeSpace = Convert.ToDouble(cDrive.TotalFreeSpace).BytesToSize(ExtensionUtility.SizeUnits.KB, ExtensionUtility.SizeUnits.GB);
+                freeSpace = Convert.ToDouble(systemDrive.TotalFreeSpace).BytesToSize(ExtensionUtility.SizeUnits.KB, ExtensionUtility.SizeUnits.GB);
             }
             catch (Exception ex)
             {
