@@ -167,13 +167,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics
                 {
                     { ESreResponseKeys.INFO.ToString(), progressMessage.Info }
                 };
-                MessageHeader messageHeader1 = serviceMessageContent.MessageHeader;
                 // These three Info codes are sent with the command "Error" so the UI shows the
                 // failure; any other Info keeps the service's command unchanged.
                 string commandKey = progressMessage.Info is "DIY001" or "DIY002" or "DIY1.7"
                     ? "Error"
                     : serviceMessageContent.MessageHeader.Command;
-                messageHeader1.Command = commandKey;
+                messageHeader.Command = commandKey;
                 Logger.Info($"Sending message {serviceMessageContent.MessageHeader.MessageID} -> {progressMessage.Command} to the UI");
                 messageRouter.SendMessageToExternalClient(serviceMessageContent);
             }

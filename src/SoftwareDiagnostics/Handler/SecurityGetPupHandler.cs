@@ -122,8 +122,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics.Handler
         private List<string>? GetPupDetailsFromIot()
         {
             var iotPlugin = (PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IIotPlugin)) as IIotPlugin)!;
-            var pupDetails = iotPlugin.GetParmsDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
-            return pupDetails;
+            return iotPlugin.GetParmsDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
         }
     }
 }
