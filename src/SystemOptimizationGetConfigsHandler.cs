@@ -97,8 +97,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
             Logger.Info("Constructing config message");
             // Only the Hardware scan status decides the header status and the feature
             // availability.
-            var statuslist = new List<string>() { "Hardware" };
-            EStatusCode hardwareScanStatusCode = SystemOptimizeConfigsHelper.GetHardwareScanStatusCode(statuslist);
+            var componentNames = new List<string>() { "Hardware" };
+            EStatusCode hardwareScanStatusCode = SystemOptimizeConfigsHelper.GetHardwareScanStatusCode(componentNames);
 
             var responseModel = GetDefaultResponse(message);  //base response for optimize flow
             // These keys are the payload contract that the UI reads. Renaming one, or changing a
