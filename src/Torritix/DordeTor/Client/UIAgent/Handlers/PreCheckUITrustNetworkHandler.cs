@@ -59,10 +59,10 @@ namespace Torritix.DordeTor.Client.UIAgent.Handlers
                     Logger.Info($"Acknowledge send for Message: {message.MessageHeader.MessageID}" +
                         $" and Command: {message.MessageHeader.Command}");
                     //this will only trigger Migration Plugin , Call Launch UI mode directly for UI Launch  
-                    string messageId = Guid.NewGuid().ToString();
+                    string requestId = Guid.NewGuid().ToString();
                     // The job is recorded under the fresh request id before the plugin call, so
                     // that a response arriving for that id can be matched to the LaunchCDMUI job.
-                    HandlerUtilities.AddJobDetails(messageId, EApiMessageId.LaunchCDMUI);
+                    HandlerUtilities.AddJobDetails(requestId, EApiMessageId.LaunchCDMUI);
 
                     // The task is not awaited, and a failure inside it does not reach the catch
                     // below. If the resolver returns something that is not IDataMigration, the
@@ -72,7 +72,7 @@ namespace Torritix.DordeTor.Client.UIAgent.Handlers
                                    typeof(IDataMigration),
                                     EServiceType.SelfHost) as IDataMigration).InitiateTrustNetworkAsync(new RequestDetails
                                     {
-                                        RequestId = messageId,
+                                        RequestId = requestId,
                                         ScanSource = EScanSource.Startup
                                     });
 
