@@ -90,9 +90,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                 // auto-case checkbox depends on both.
                 var scheduleScanDetails = centralDataStore.GetScheduleScanDetailsAsync().GetAsyncResult();
 
-                var response = centralDataStore.GetRegistrationDetailsAsync().GetAsyncResult();
+                var registrationDetails = centralDataStore.GetRegistrationDetailsAsync().GetAsyncResult();
                 // A registration counts only when it is not anonymous and has a non-blank id.
-                bool isValidRegistration = !response.IsAnonymousRegistration && !string.IsNullOrWhiteSpace(response.RegistrationId);
+                bool isValidRegistration = !registrationDetails.IsAnonymousRegistration && !string.IsNullOrWhiteSpace(registrationDetails.RegistrationId);
 
                 // When there are no schedule rows, the empty dictionary created above is returned.
                 if (scheduleScanDetails != null && scheduleScanDetails.Count > 0)
@@ -189,8 +189,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                 if (currentScanSettings.Count != scheduleScanDetailsList.Count || isScheduleScanChanged)
                 {
                     centralDataStore.SaveScheduleScanDetailsAsync(scheduleScanDetailsList).GetAsyncResult();
-                    var customerPlugin = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IUIPlugin)) as IUIPlugin;
-                    customerPlugin.RaiseScheduleScanSettingsChangedEventAsync(scheduleScanDetailsList);
+                    var uiPlugin = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IUIPlugin)) as IUIPlugin;
+                    uiPlugin.RaiseScheduleScanSettingsChangedEventAsync(scheduleScanDetailsList);
                 }
             }
         }
@@ -199,11 +199,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
         /// To get the Schedule scan settings details from the request data
         /// </summary>
         /// <param name="request"></param>
-        /// <param name="drivers"></param>
-        /// <param name="software"></param>
+        /// <param name="automaticInstallUpdates"></param>
+        /// <param name="automaticSystemOptimization"></param>
         /// <param name="autoCaseCreation"></param>
         /// <returns></returns>
-        private static List<ScheduleScan> GetScheduleScanList(BaseModel request, out bool drivers, out bool software, out bool autoCaseCreation)
+        private static List<ScheduleScan> GetScheduleScanList(BaseModel request, out bool automaticInstallUpdates, out bool automaticSystemOptimization, out bool autoCaseCreation)
         {
             // Serializes the message value back to JSON and reads it again, which turns the
             // loosely typed entry into the settings model. The result is used without a null
@@ -211,8 +211,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
             ScheduledScanSettings? scheduledScanSettingsObj = JsonSerializer.Deserialize<ScheduledScanSettings>(JsonSerializer.Serialize(request.MessageHeader.Message[EDordeTorSettings.Schedule.ToString()])); ;
 
             List<ScheduleScan> scheduleScanDetailsList = new List<ScheduleScan>();
-            drivers = scheduledScanSettingsObj.AutomaticInstallUpdates;
-            software = scheduledScanSettingsObj.AutomaticSystemOptimization;
+            automaticInstallUpdates = scheduledScanSettingsObj.AutomaticInstallUpdates;
+            automaticSystemOptimization = scheduledScanSettingsObj.AutomaticSystemOptimization;
             autoCaseCreation = scheduledScanSettingsObj.AutoCaseCreation;
 
             #region Generating Hardware Scan Details List
@@ -738,12 +738,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
         public OfferStoreStatusDetails CheckOfferStoreFeaturesAvailablity(ICentralDataStore centralDataStore, DeviceDetails device, WarrantyDetails warrantyDetails, List<WarrantyDetails> warrantyList,
             IWarranty Warranty, IPolicyManager PolicyProcessor)
         {
-            OfferStoreStatusDetails OfferStoreDetails = new OfferStoreStatusDetails();
+            OfferStoreStatusDetails offerStoreStatus = new OfferStoreStatusDetails();
             try
             {
                 // This set covers the case where the whole block throws before the assignment
                 // below, so the list is never null.
-                OfferStoreDetails.OfferStoreDetailsList = new OfferDetails();
+                offerStoreStatus.OfferStoreDetailsList = new OfferDetails();
                 OfferDetails offerDetails = new OfferDetails();
 
                 // Each offer builder catches its own errors, so one failing offer leaves only its
@@ -754,13 +754,13 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
                 GetOfferStoreDetailsForTorritixPremiumService(centralDataStore, PolicyProcessor, warrantyDetails, warrantyList, Warranty, offerDetails);
                 GetOfferStoreDetailsForTorritixTradeIn(PolicyProcessor, offerDetails, Warranty, warrantyDetails, device);
                 GetOfferStoreDetailsForPartsAccessories(PolicyProcessor, offerDetails);
-                OfferStoreDetails.OfferStoreDetailsList = offerDetails;
+                offerStoreStatus.OfferStoreDetailsList = offerDetails;
             }
             catch (Exception ex)
             {
                 Logger.Error("An exception has occurred to fetch the details in offer page : " + ex.Message);
             }
-            return OfferStoreDetails;
+            return offerStoreStatus;
         }
 
         #region Offer Store Details For DataMigration
