@@ -348,17 +348,17 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
 
             // The loop body never reads the element, so the count alone matters. For example, two
             // CDM warranties send the banner response twice and one sends it once.
-            foreach (var areCDMCategorys in cdmEntitlement)
+            foreach (var _ in cdmEntitlement)
             {
-                var ICentralDataStore = PluginResolver.GetInternalPlugin(UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
-                var IWarranty = PluginResolver.GetInternalPlugin(UIAgent, typeof(IWarranty)) as IWarranty;
+                var centralDataStore = PluginResolver.GetInternalPlugin(UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
+                var warranty = PluginResolver.GetInternalPlugin(UIAgent, typeof(IWarranty)) as IWarranty;
                 var iPolicy = PluginResolver.GetInternalPlugin(UIAgent, typeof(IPolicyManager)) as IPolicyManager;
 
                 // Form the Banner Details event to send to UI so UI can update the scans accordingly
                 if (iPolicy.GetFeatureStateAsync(EFeatureName.DisplayBannersInUI).ConfigureAwait(false).GetAwaiter().GetResult())
                 {
                     var bannerDetails = UiPluginHelper.FormBaseModelReponseToUI(UIPluginCommandTable.BannerDetailsResponse);
-                    UIEntitlementUtilityHelper.BannerDetailsResponse(bannerDetails, ICentralDataStore, UICoreProcessor, IWarranty, iPolicy, true);
+                    UIEntitlementUtilityHelper.BannerDetailsResponse(bannerDetails, centralDataStore, UICoreProcessor, warranty, iPolicy, true);
                     Logger.Debug("Sending Banner details response to Controller");
                     MessageRouter.SendMessageToExternalClient(bannerDetails);  // to notify banners and support in CDM mode
                 }
@@ -371,9 +371,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
         /// <returns></returns>
         private bool IsUIConnected()
         {
-            var db = PluginResolver.GetInternalPlugin(UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
-            bool isReadytoProcess = db.IsUIConnectedAsync().ConfigureAwait(false).GetAwaiter().GetResult();
-            return isReadytoProcess;
+            var centralDataStore = PluginResolver.GetInternalPlugin(UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
+            return centralDataStore.IsUIConnectedAsync().ConfigureAwait(false).GetAwaiter().GetResult();
         }
 
         public void IotResponseEvent()
