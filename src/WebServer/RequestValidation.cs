@@ -100,8 +100,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.WebServer
             // services.
             ICertificateUtility certificateUtility = UIServiceContainer.InitializeDependencies.GetService<ICertificateUtility>();
 
-            string hostRequest = $"{urlReferrer.Scheme.Trim()}://{urlReferrer.Host.Trim()}";
-            if(certificateUtility.ValidateDomain(hostRequest))
+            string referrerOrigin = $"{urlReferrer.Scheme.Trim()}://{urlReferrer.Host.Trim()}";
+            if(certificateUtility.ValidateDomain(referrerOrigin))
             {
                 if (request.Host.EqualsIgnoreCase("127.0.0.1") || request.Host.EqualsIgnoreCase("localhost"))
                 {
