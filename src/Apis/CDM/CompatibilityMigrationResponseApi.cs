@@ -27,12 +27,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Apis.CDM
             try
             {
                 CommandMapping commandMapping = new CommandMapping();
-                BaseModel modelNew = null;
+                BaseModel statusResponse = null;
                 if (message.ResponseData != null)
                 {
                     commandMapping.MessageID = UIAgentCommandMapping.CompatibilityUIStatusDetails.MessageID;
                     commandMapping.Command = UIAgentCommandMapping.CompatibilityUIStatusDetails.Command;
-                    modelNew = UiPluginHelper.FormBaseModelReponseToUI(commandMapping, null, null);
+                    statusResponse = UiPluginHelper.FormBaseModelReponseToUI(commandMapping, null, null);
                     // The as cast yields null for another payload type, and the property access
                     // then falls into the catch path.
                     DomainModel.DataMigration.CompatibilityMigrationResponseData dataMigrationEvent = message.ResponseData as DomainModel.DataMigration.CompatibilityMigrationResponseData;
@@ -41,24 +41,24 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Apis.CDM
                     // and add both PC profile names.
                     if(dataMigrationEvent.ErrorCategory!=null && dataMigrationEvent.ErrorCategory.Equals("Locale"))
                     {
-                        modelNew.MessageHeader.Message.Add(ECdmReqMsg.key.ToString(), dataMigrationEvent.ErrorType);
-                        modelNew.MessageHeader.Message.Add(EErrorDetails.errcategory.ToString(), dataMigrationEvent.ErrorCategory);
-                        modelNew.MessageHeader.Message.Add(ECdmRequestMessage.displayErrorCode.ToString(), dataMigrationEvent.DisplayErrorCode);
-                        modelNew.MessageHeader.Status = false;
+                        statusResponse.MessageHeader.Message.Add(ECdmReqMsg.key.ToString(), dataMigrationEvent.ErrorType);
+                        statusResponse.MessageHeader.Message.Add(EErrorDetails.errcategory.ToString(), dataMigrationEvent.ErrorCategory);
+                        statusResponse.MessageHeader.Message.Add(ECdmRequestMessage.displayErrorCode.ToString(), dataMigrationEvent.DisplayErrorCode);
+                        statusResponse.MessageHeader.Status = false;
                     }
 
                     // Any other category, or none, is sent without error fields.
                     if (dataMigrationEvent.ErrorCategory != null && dataMigrationEvent.ErrorCategory.Equals("Profile"))
                     {
-                        modelNew.MessageHeader.Message.Add(ECdmReqMsg.key.ToString(), dataMigrationEvent.ErrorType);
-                        modelNew.MessageHeader.Message.Add(EErrorDetails.errcategory.ToString(), dataMigrationEvent.ErrorCategory);
-                        modelNew.MessageHeader.Message.Add(ECdmRequestMessage.displayErrorCode.ToString(), dataMigrationEvent.DisplayErrorCode);
-                        modelNew.MessageHeader.Message.Add(ECdmReqMsg.oldPCProfile.ToString(), dataMigrationEvent.OldPCProfile);
-                        modelNew.MessageHeader.Message.Add(ECdmReqMsg.newPCProfile.ToString(), dataMigrationEvent.NewPCProfile);
+                        statusResponse.MessageHeader.Message.Add(ECdmReqMsg.key.ToString(), dataMigrationEvent.ErrorType);
+                        statusResponse.MessageHeader.Message.Add(EErrorDetails.errcategory.ToString(), dataMigrationEvent.ErrorCategory);
+                        statusResponse.MessageHeader.Message.Add(ECdmRequestMessage.displayErrorCode.ToString(), dataMigrationEvent.DisplayErrorCode);
+                        statusResponse.MessageHeader.Message.Add(ECdmReqMsg.oldPCProfile.ToString(), dataMigrationEvent.OldPCProfile);
+                        statusResponse.MessageHeader.Message.Add(ECdmReqMsg.newPCProfile.ToString(), dataMigrationEvent.NewPCProfile);
                     }
 
                     this.Logger.Info("Sucessfully sent Compatibility Migration message to UI");
-                    this.MessageRouter.SendMessageToExternalClient(modelNew);
+                    this.MessageRouter.SendMessageToExternalClient(statusResponse);
                 }
             }
             catch (Exception ex)
