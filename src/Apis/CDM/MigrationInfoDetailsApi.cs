@@ -58,12 +58,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Apis.CDM
                     response = UiPluginHelper.FormBaseModelReponseToUI(migrationInfoCommand);
                     // The "as" cast yields null for any other payload type, and the next line then
                     // throws into the catch block.
-                    MigrationInfoDetailsData infoEntitlement = message.ResponseData as MigrationInfoDetailsData;
-                    response.MessageHeader.Message.Add(ECdmMigrationDetails.UserSettings.ToString(), infoEntitlement.UserSettings);
-                    response.MessageHeader.Message.Add(ECdmMigrationDetails.UserAccounts.ToString(), infoEntitlement.UserAccounts);
-                    response.MessageHeader.Message.Add(ECdmRequestMessage.LoggedInUserInfo.ToString(), infoEntitlement.LoggedInUserInfo);
-                    response.MessageHeader.Message.Add(ECdmMigrationDetails.DriveMappings.ToString(), infoEntitlement.DriveMappings);
-                    response.MessageHeader.Message.Add(ECdmMigrationDetails.DriveSpaceInfo.ToString(), infoEntitlement.DriveSpaceInfo);
+                    MigrationInfoDetailsData migrationInfo = message.ResponseData as MigrationInfoDetailsData;
+                    response.MessageHeader.Message.Add(ECdmMigrationDetails.UserSettings.ToString(), migrationInfo.UserSettings);
+                    response.MessageHeader.Message.Add(ECdmMigrationDetails.UserAccounts.ToString(), migrationInfo.UserAccounts);
+                    response.MessageHeader.Message.Add(ECdmRequestMessage.LoggedInUserInfo.ToString(), migrationInfo.LoggedInUserInfo);
+                    response.MessageHeader.Message.Add(ECdmMigrationDetails.DriveMappings.ToString(), migrationInfo.DriveMappings);
+                    response.MessageHeader.Message.Add(ECdmMigrationDetails.DriveSpaceInfo.ToString(), migrationInfo.DriveSpaceInfo);
                 }
 
                 // This is logged before the send, so it appears even when the send itself fails.
