@@ -58,7 +58,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Apis.CDM
                     }
                     else
                     {
-                        response = SendFolderTreeDetailsToUI(response, folderTreeDetails);
+                        response = AddFolderTreeDetails(response, folderTreeDetails);
                     }
 
                     // This send happens only when the payload is not null; otherwise nothing
@@ -78,18 +78,18 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Apis.CDM
         }
 
         /// <summary>
-        /// Send folder tree details to UI
+        /// Add folder tree details to the response
         /// </summary>
         /// <param name="response">Response</param>
-        /// <param name="data">FolderTreeDetailsList</param>
+        /// <param name="folderTreeDetails">FolderTreeDetailsList</param>
         /// <returns>BaseModel</returns>
-        private static BaseModel SendFolderTreeDetailsToUI(BaseModel response, FolderTreeDetailsList data)
+        private static BaseModel AddFolderTreeDetails(BaseModel response, FolderTreeDetailsList folderTreeDetails)
         {
             // A null tree is still sent under the same key, as a one-element list holding the
             // NonUserCreatedFolder marker, so the UI always finds the key present.
-            if (data.FolderTreeDetails != null)
+            if (folderTreeDetails.FolderTreeDetails != null)
             {
-                response.MessageHeader.Message.Add(ECdmRequestMessage.FolderTreeDetails.ToString(), data.FolderTreeDetails);
+                response.MessageHeader.Message.Add(ECdmRequestMessage.FolderTreeDetails.ToString(), folderTreeDetails.FolderTreeDetails);
             }
             else
             {
