@@ -34,17 +34,17 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.CDM.API
         public override void Invoke(MessageResponse message)
         {
             // If the payload matches neither type, this empty BaseModel is sent as it is.
-            var warrantyResult = new BaseModel();
+            var pairingResponse = new BaseModel();
             try
             {
                 PairingVerificationCodeRequestData orginalRequestdata = message.ResponseData as PairingVerificationCodeRequestData;
                 // Both casts are tried because the same handler receives either a verification
                 // code request or a pairing confirmation.
-                PairingConfirmationData result = message.ResponseData as PairingConfirmationData;
+                PairingConfirmationData confirmationData = message.ResponseData as PairingConfirmationData;
 
                 if (orginalRequestdata != null)
                 {
-                    warrantyResult = UiPluginHelper.FormBaseModelReponseToUI(new CommandMapping
+                    pairingResponse = UiPluginHelper.FormBaseModelReponseToUI(new CommandMapping
                     {
                         MessageID = UIAgentCommandMapping.PairingUICDMVerificationCodeRequest.MessageID,
                         Command = UIAgentCommandMapping.PairingUICDMVerificationCodeRequest.Command
@@ -52,50 +52,50 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.CDM.API
 
                     // The indexer is used rather than Add, so keys that are already present get
                     // overwritten instead of throwing.
-                    warrantyResult.MessageHeader.Message[ECdmRequestMessage.ValidationRegEx.ToString()] = orginalRequestdata.ValidationRegEx;
-                    warrantyResult.MessageHeader.Message[ECdmRequestMessage.VerificationCodeLength.ToString()] = orginalRequestdata.VerificationCodeLength;
+                    pairingResponse.MessageHeader.Message[ECdmRequestMessage.ValidationRegEx.ToString()] = orginalRequestdata.ValidationRegEx;
+                    pairingResponse.MessageHeader.Message[ECdmRequestMessage.VerificationCodeLength.ToString()] = orginalRequestdata.VerificationCodeLength;
                 }
 
                 // response data validation
-                if (result != null)
+                if (confirmationData != null)
                 {
                     // Any nonzero failure code is answered under the verification code request
                     // command, with the status set to false, rather than under the confirmation
                     // command.
-                    if (result.FailureCode != 0)
+                    if (confirmationData.FailureCode != 0)
                     {
-                        warrantyResult = UiPluginHelper.FormBaseModelReponseToUI(new CommandMapping
+                        pairingResponse = UiPluginHelper.FormBaseModelReponseToUI(new CommandMapping
                         {
                             MessageID = UIAgentCommandMapping.PairingUICDMVerificationCodeRequest.MessageID,
                             Command = UIAgentCommandMapping.PairingUICDMVerificationCodeRequest.Command
                         });
-                        warrantyResult.MessageHeader.Status = false;
-                        warrantyResult.MessageHeader.Message[ECdmRequestMessage.FailureCode.ToString()] = result.FailureCode;
-                        warrantyResult.MessageHeader.Message[ECdmRequestMessage.Component.ToString()] = result.Component;
-                        warrantyResult.MessageHeader.Message[ECdmRequestMessage.Details.ToString()] = result.Details;
+                        pairingResponse.MessageHeader.Status = false;
+                        pairingResponse.MessageHeader.Message[ECdmRequestMessage.FailureCode.ToString()] = confirmationData.FailureCode;
+                        pairingResponse.MessageHeader.Message[ECdmRequestMessage.Component.ToString()] = confirmationData.Component;
+                        pairingResponse.MessageHeader.Message[ECdmRequestMessage.Details.ToString()] = confirmationData.Details;
                         // Add is used here, unlike the indexer writes above, so this throws if the
                         // key is already present and the UI gets the generic error response
                         // instead.
-                        warrantyResult.MessageHeader.Message.Add(EErrorDetails.ErrorCategory.ToString(), result.ErrorCategory);
+                        pairingResponse.MessageHeader.Message.Add(EErrorDetails.ErrorCategory.ToString(), confirmationData.ErrorCategory);
                     }
                     else
                     {
                         // Success is answered under the pairing confirmation command, with the
                         // paired PC's model, hostname and retry delay.
-                        warrantyResult = UiPluginHelper.FormBaseModelReponseToUI(new CommandMapping
+                        pairingResponse = UiPluginHelper.FormBaseModelReponseToUI(new CommandMapping
                         {
                             MessageID = UIAgentCommandMapping.PairingUICDMPairingConfirmationRequest.MessageID,
                             Command = UIAgentCommandMapping.PairingUICDMPairingConfirmationRequest.Command
                         });
-                        warrantyResult.MessageHeader.Message[ECdmRequestMessage.NewPC.ToString()] = result.NewPC;
-                        warrantyResult.MessageHeader.Message[ECdmRequestMessage.PairingStatus.ToString()] = result.PairingStatus;
-                        warrantyResult.MessageHeader.Message[ECdmRequestMessage.RetryDelayInSeconds.ToString()] = result.RetryDelayInSeconds;
-                        warrantyResult.MessageHeader.Message[ECdmRequestMessage.ModelOfPairedPC.ToString()] = result.ModelOfPairedPC;
-                        warrantyResult.MessageHeader.Message[ECdmRequestMessage.HostnameOfPairedPC.ToString()] = result.HostnameOfPairedPC;
+                        pairingResponse.MessageHeader.Message[ECdmRequestMessage.NewPC.ToString()] = confirmationData.NewPC;
+                        pairingResponse.MessageHeader.Message[ECdmRequestMessage.PairingStatus.ToString()] = confirmationData.PairingStatus;
+                        pairingResponse.MessageHeader.Message[ECdmRequestMessage.RetryDelayInSeconds.ToString()] = confirmationData.RetryDelayInSeconds;
+                        pairingResponse.MessageHeader.Message[ECdmRequestMessage.ModelOfPairedPC.ToString()] = confirmationData.ModelOfPairedPC;
+                        pairingResponse.MessageHeader.Message[ECdmRequestMessage.HostnameOfPairedPC.ToString()] = confirmationData.HostnameOfPairedPC;
                     }
                 }
                 // Exactly one message is sent per call, built from whichever payload type matched.
-                MessageRouter.SendMessageToExternalClient(warrantyResult);
+                MessageRouter.SendMessageToExternalClient(pairingResponse);
             }
             catch (Exception exception)
             {
