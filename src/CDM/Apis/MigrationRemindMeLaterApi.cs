@@ -48,9 +48,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.CDM.Apis
             {
                 // A null data store makes both values null, so the method returns below without
                 // doing anything.
-                ICentralDataStore ds = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
-                string remindLaterSetting = ds?.GetAppSettingsValueAsync(EAppSetting.IsDMRemindLaterApplicable).ConfigureAwait(false).GetAwaiter().GetResult();
-                string dmTimeStamp = ds?.GetAppSettingsValueAsync(EAppSetting.DataMigrationRemindLaterNotificationSelectionTime).ConfigureAwait(false).GetAwaiter().GetResult();
+                ICentralDataStore centralDataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
+                string remindLaterSetting = centralDataStore?.GetAppSettingsValueAsync(EAppSetting.IsDMRemindLaterApplicable).ConfigureAwait(false).GetAwaiter().GetResult();
+                string dmTimeStamp = centralDataStore?.GetAppSettingsValueAsync(EAppSetting.DataMigrationRemindLaterNotificationSelectionTime).ConfigureAwait(false).GetAwaiter().GetResult();
 
                 // Either setting missing or empty means no reminder is pending.
                 if (string.IsNullOrEmpty(remindLaterSetting))
@@ -66,8 +66,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.CDM.Apis
                 {
                     // The stored time is a Unix timestamp; it is only logged and does not delay
                     // the reminder.
-                    DateTime dmRemindMLaterTimer = SystemConvert.ToInt64(dmTimeStamp).ConvertToSystemDateTimeFromUnixTimeStamp();
-                    Logger.Debug($"Data Migration Remind me later timestamp: {dmRemindMLaterTimer}");
+                    DateTime remindLaterTime = SystemConvert.ToInt64(dmTimeStamp).ConvertToSystemDateTimeFromUnixTimeStamp();
+                    Logger.Debug($"Data Migration Remind me later timestamp: {remindLaterTime}");
                     INotificationManager notificationManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
                     // Not awaited, so the flag below can be cleared before the notification
                     // completes, and its exceptions do not reach the catch below.
@@ -75,7 +75,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.CDM.Apis
 
                     // Clearing the flag makes later events return early, so the reminder is shown
                     // once.
-                    ds?.SaveAppSettingValueAsync(EAppSetting.IsDMRemindLaterApplicable, "false", false).ConfigureAwait(false).GetAwaiter().GetResult();
+                    centralDataStore?.SaveAppSettingValueAsync(EAppSetting.IsDMRemindLaterApplicable, "false", false).ConfigureAwait(false).GetAwaiter().GetResult();
                     Logger.Info("Pushing Data Migration Remind me later Notification");
                 }
             }
