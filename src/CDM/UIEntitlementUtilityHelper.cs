@@ -195,14 +195,14 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.CDM
             bool showWarrantyBanner = true;
             // Only the whole-day difference is compared, and it is negative once the warranty has
             // expired.
-            var expiryDate = warrantyDetails.ExpiryDate.Date - DateTime.Now.Date;
+            var timeUntilExpiry = warrantyDetails.ExpiryDate.Date - DateTime.Now.Date;
             var remainingDaysInEndOfLife = centralDataStore.GetSystemEndOfLifeRemainingDaysAsync().GetAsyncResult();
 
             Logger.Debug($"Warranty-Details = {warrantyDetails.DisplayName}, \n {warrantyDetails.ExpiryDate}, End of system life in {remainingDaysInEndOfLife}");
             // The banner is hidden when the system has fewer than 30 days of life left or the
             // warranty has more than 60 days to run. Example: an expiry 45 days away with 200 days
             // of life left shows the banner.
-            if (remainingDaysInEndOfLife < 30 || expiryDate.Days > 60)
+            if (remainingDaysInEndOfLife < 30 || timeUntilExpiry.Days > 60)
             {
                 showWarrantyBanner = false;
             }
