@@ -29,17 +29,17 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.DataStore
         /// </summary>
         public string GetAppSettingValue(string appSetting)
         {
-            AppSettings x = null;
+            AppSettings appSettingRow = null;
             string result = string.Empty;
             try
             {
                 UnitOfWork.BeginTransaction();
                 // All rows are read and filtered in memory, not by a query on the key.
-                x = UnitOfWork.Repository<AppSettings>().Read()?.FirstOrDefault(x => x.Key == appSetting);
+                appSettingRow = UnitOfWork.Repository<AppSettings>().Read()?.FirstOrDefault(x => x.Key == appSetting);
                 UnitOfWork.CommitTransaction();
-                if (null != x)
+                if (null != appSettingRow)
                 {
-                    result = x.Value;
+                    result = appSettingRow.Value;
                 }
             }
             catch (Exception ex)
@@ -89,12 +89,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.DataStore
             {
                 UnitOfWork.BeginTransaction();
                 // Only the first row is used; the save path keeps at most one.
-                var request = UnitOfWork.Repository<OsRecoverySettings>().Read()?.FirstOrDefault();
+                var storedSettings = UnitOfWork.Repository<OsRecoverySettings>().Read()?.FirstOrDefault();
                 UnitOfWork.CommitTransaction();
-                if (null != request)
+                if (null != storedSettings)
                 {
                     osRecoveryDetails = new OsRecoveryDetails();
-                    request.CopyTo(osRecoveryDetails);
+                    storedSettings.CopyTo(osRecoveryDetails);
                     return osRecoveryDetails;
                 }
             }
