@@ -149,24 +149,24 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers.Api
         /// Counts drivers by importance level, comparing the level string with the enum name. A
         /// null list yields all zeros but the four keys are still added.
         /// </summary>
-        private BaseModel GetDriverCounts(List<DriverScanDetails> response, BaseModel baseModel)
+        private BaseModel GetDriverCounts(List<DriverScanDetails> drivers, BaseModel baseModel)
         {
             Logger.Info("Getting count of drivers");
             int totalScan = 0, recommended = 0, urgent = 0, optional = 0;
-            if (null != response)
+            if (null != drivers)
             {
-                Logger.Info($"total drivers is {response.Count}");
+                Logger.Info($"total drivers is {drivers.Count}");
                 //Total Scan Driver count
-                totalScan = response.Count;
+                totalScan = drivers.Count;
 
                 //Recommended
-                recommended = response.Count(x => x.DriverImportanceLevel == EDriverImportanceLevel.Recommended.ToString());
+                recommended = drivers.Count(x => x.DriverImportanceLevel == EDriverImportanceLevel.Recommended.ToString());
 
                 //Urgent
-                urgent = response.Count(x => x.DriverImportanceLevel == EDriverImportanceLevel.Urgent.ToString());
+                urgent = drivers.Count(x => x.DriverImportanceLevel == EDriverImportanceLevel.Urgent.ToString());
 
                 //optional
-                optional = response.Count(x => x.DriverImportanceLevel == EDriverImportanceLevel.Optional.ToString());
+                optional = drivers.Count(x => x.DriverImportanceLevel == EDriverImportanceLevel.Optional.ToString());
             }
 
             //Update in Bucket
