@@ -39,7 +39,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 // Throws if the incoming message has no error category entry, which sends the
                 // exception response to the UI.
                 string errorCategory = message.MessageHeader.Message[EErrorDetails.ErrorCategory.ToString()].ToString();
-                CompatibilityStatusDetails compatibilityStatusDetails = InitializeCompatibilityStatusDetails();
+                CompatibilityStatusDetails compatibilityStatusDetails = FetchCompatibilityStatusDetails();
                 // The category the UI has handled is marked Processed before deciding what to send
                 // back.
                 UpdateProcessedMessages(errorCategory, compatibilityStatusDetails);
@@ -62,7 +62,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             }
         }
 
-        private CompatibilityStatusDetails InitializeCompatibilityStatusDetails()
+        private CompatibilityStatusDetails FetchCompatibilityStatusDetails()
         {
             IDataMigration dataMigrationService = PluginResolver.GetExternalPlugin(UIPlugin.UIAgent, typeof(IDataMigration), EServiceType.DataMigration) as IDataMigration;
             // Blocks the handler thread until the plugin returns the status details.
@@ -92,9 +92,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
         /// <returns></returns>        
         private List<KeyValuePair<string, object>> FetchCompatibilityErrorList(CompatibilityStatusDetails _compatibilityStatusDetails, List<KeyValuePair<string, object>> _parameterList)
         {
-            var result = _compatibilityStatusDetails.CompatibilityErrorList;
+            var compatibilityErrors = _compatibilityStatusDetails.CompatibilityErrorList;
             // ToDictionary throws if two errors share a category, or if a category is null.
-            Dictionary<string, CompatibilityErrorList> errorList = result.ToDictionary(x => x.ErrorCategory);
+            Dictionary<string, CompatibilityErrorList> errorList = compatibilityErrors.ToDictionary(x => x.ErrorCategory);
 
             if (errorList != null)
             {
@@ -106,7 +106,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                     UpdateProcessedMessages(errorCategory, _compatibilityStatusDetails);
                 }
             }
-            _parameterList.Add(new KeyValuePair<string, object>("CompatibilityErrorList", result));
+            _parameterList.Add(new KeyValuePair<string, object>("CompatibilityErrorList", compatibilityErrors));
             return _parameterList;
         }
 
