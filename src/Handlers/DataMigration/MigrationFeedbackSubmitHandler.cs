@@ -75,24 +75,24 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.DataMigration
                     typeof(ICentralDataStore)) as ICentralDataStore).GetInstallDetailsAsync().ConfigureAwait(false)
             .GetAwaiter().GetResult();
 
-          var programDataDir = Path.Combine(installDetails.ProgramDataDir, "logs", "Survey");
+          var surveyFolder = Path.Combine(installDetails.ProgramDataDir, "logs", "Survey");
           // Tabs, newlines and carriage returns are stripped so the feedback stays a single line,
           // e.g. "good\r\nfast" becomes "goodfast".
-          var encodedFeedback = FeedbackRegex().Replace(feedback, string.Empty);
-            if (Directory.Exists(programDataDir))
+          var singleLineFeedback = FeedbackRegex().Replace(feedback, string.Empty);
+            if (Directory.Exists(surveyFolder))
             {
-                DirectoryInfo dir = new DirectoryInfo(programDataDir);
+                DirectoryInfo dir = new DirectoryInfo(surveyFolder);
                 // The file with the latest creation time is taken as the current survey; other
                 // files in the folder are left untouched.
                 var latestJsonFile = dir.GetFiles().OrderByDescending(p => p.CreationTime).FirstOrDefault();
                 var contents = File.ReadAllText(latestJsonFile?.FullName);
                 MigrationReportSummary.ViewSummaryInfoDetails viewsummaryinfoTojson = JsonSerializer.Deserialize<MigrationReportSummary.ViewSummaryInfoDetails>(contents);
                     viewsummaryinfoTojson.Rating = rating.ToString();
-                    viewsummaryinfoTojson.Feedback = encodedFeedback.ToString();
+                    viewsummaryinfoTojson.Feedback = singleLineFeedback.ToString();
                     // The file is emptied first so the rewritten content does not leave trailing
                     // bytes from the longer previous content.
                     File.WriteAllText(latestJsonFile.FullName, string.Empty);
-                JsonFileWriter.WriteJsonFileData(Path.Combine(programDataDir, latestJsonFile.Name), viewsummaryinfoTojson);
+                JsonFileWriter.WriteJsonFileData(Path.Combine(surveyFolder, latestJsonFile.Name), viewsummaryinfoTojson);
                    
             }
         }
