@@ -62,11 +62,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.DataMigration
                 var iDataMigration = (PluginResolver.GetExternalPlugin(UIPlugin.UIAgent, typeof(IDataMigration), EServiceType.Client)) as IDataMigration;
                 // The task is kept only for logging and is not awaited; errors after it starts do
                 // not reach the catch.
-                var Response = iDataMigration.CancelMigrationAsync(requestDetails);
+                var cancelTask = iDataMigration.CancelMigrationAsync(requestDetails);
 
                 // IsCompleted is read right after the call, so it usually logs false while the
                 // request is still running; it is not a success flag.
-                Logger.Debug($"Request for Canceling Migration send to CDM: {Response.IsCompleted}");
+                Logger.Debug($"Request for Canceling Migration send to CDM: {cancelTask.IsCompleted}");
             }
             catch (Exception ex)
             {

@@ -89,11 +89,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.DataMigration
                 RequestDetails requestDetails = new RequestDetails { RequestId = requestId, ScanSource = EScanSource.LocalUI };
 
                 var iDataMigration = (PluginResolver.GetExternalPlugin(UIPlugin.UIAgent, typeof(IDataMigration), EServiceType.Client)) as IDataMigration;
-                // Not awaited: Response.IsCompleted below is only a snapshot, and faults after the
+                // Not awaited: startTask.IsCompleted below is only a snapshot, and faults after the
                 // call are not caught here.
-                var Response = iDataMigration.SendMigrationStartMessageAsync(userSettings, commonFileSelectionInfo, driveMappings, destinationDriveSpaceInfo, isReportingEnabled, requestDetails, sessionId);
+                var startTask = iDataMigration.SendMigrationStartMessageAsync(userSettings, commonFileSelectionInfo, driveMappings, destinationDriveSpaceInfo, isReportingEnabled, requestDetails, sessionId);
 
-                Logger.Info($"Successfully Send message to data migration plugin {Response.IsCompleted}");
+                Logger.Info($"Successfully Send message to data migration plugin {startTask.IsCompleted}");
                 var notificationManager = (PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager))) as INotificationManager;
                 // The notification is removed after the start request is issued; this task is also
                 // not awaited.
