@@ -71,10 +71,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.DataMigration
                 var migration = migHistory != null ? migHistory.FirstOrDefault(x => x.Id == migrationID) : new CdmDataMigration();
                 // TimeElapsedInSeconds is read as seconds here, so a stored 5000 yields
                 // 01:23:20.
-                var cdmMigrationDetails = (migration != null) ? TimeSpan.FromSeconds(migration.TimeElapsedInSeconds) : TimeSpan.MinValue;
+                var timeElapsed = (migration != null) ? TimeSpan.FromSeconds(migration.TimeElapsedInSeconds) : TimeSpan.MinValue;
                 // The stored start date is shown as stored, without conversion to local time. A
                 // missing migration shows DateTime.MinValue.
-                var oDateAndTime = SplitDateAndTime((migration != null) ? migration.StartDate.ToString() : DateTime.MinValue.ToString(), false);
+                var startDateAndTime = SplitDateAndTime((migration != null) ? migration.StartDate.ToString() : DateTime.MinValue.ToString(), false);
                 var commonFilesDetails = cdmStore?.GetMigrationCommonFilesByMigrationIdAsync(migrationID).ConfigureAwait(false).GetAwaiter().GetResult();
                 // Missing common-file or settings records become empty objects so the counts below
                 // read as zero rather than failing.
@@ -110,11 +110,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.DataMigration
                 response.MessageHeader.Message.Add(ECdmRequestMessage.cdmStatus.ToString(), false);
                 response.MessageHeader.Message.Add(ECdmRequestMessage.errorDescription.ToString(), string.Empty);
                 response.MessageHeader.Message.Add(ECdmRequestMessage.errorCode.ToString(), string.Empty);
-                response.MessageHeader.Message.Add(ECdmRequestMessage.migrationDate.ToString(), oDateAndTime[0].ToString());
-                response.MessageHeader.Message.Add(ECdmRequestMessage.migrationTime.ToString(), oDateAndTime[1].ToString());
+                response.MessageHeader.Message.Add(ECdmRequestMessage.migrationDate.ToString(), startDateAndTime[0].ToString());
+                response.MessageHeader.Message.Add(ECdmRequestMessage.migrationTime.ToString(), startDateAndTime[1].ToString());
                 // Minutes and seconds are components of the span, while hours is the truncated
                 // total.
-                response.MessageHeader.Message.Add(ECdmRequestMessage.totalTimeTaken.ToString(), string.Format(timeElapsedFormat, (int)cdmMigrationDetails.TotalHours, cdmMigrationDetails.Minutes, cdmMigrationDetails.Seconds));
+                response.MessageHeader.Message.Add(ECdmRequestMessage.totalTimeTaken.ToString(), string.Format(timeElapsedFormat, (int)timeElapsed.TotalHours, timeElapsed.Minutes, timeElapsed.Seconds));
                 response.MessageHeader.Message.Add(ECdmMigrationDetails.userSettings.ToString(), userSettingsData);
                 response.MessageHeader.Message.Add(ECdmRequestMessage.commonFolder.ToString(), commonFilesData);
                 response.MessageHeader.Message.Add(ECdmRequestMessage.sourcePC.ToString(), migration != null ? migration.SourcePC.ToString() : string.Empty);
