@@ -57,12 +57,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
             response.MessageHeader.Message.Add("Status", policyManager.GetFeatureStateAsync(EFeatureName.OptimizeSupport, ELaunchContext.Self).ConfigureAwait(false).GetAwaiter().GetResult());
             // RunAllRequired is false whenever the data store says no manual case is shown;
             // otherwise the scan-freshness check decides.
-            bool isManualCase = (_pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore).ShowManualCaseAsync().ConfigureAwait(false).GetAwaiter().GetResult();
-            if(isManualCase)
+            bool isRunAllRequired = (_pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore).ShowManualCaseAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+            if(isRunAllRequired)
             {
-                isManualCase = CheckManualCaseCreation();
+                isRunAllRequired = IsRunAllRequired();
             }
-            response.MessageHeader.Message.Add("RunAllRequired", isManualCase);
+            response.MessageHeader.Message.Add("RunAllRequired", isRunAllRequired);
             response.MessageHeader.Message.Add("IsOpenChatBotForManualSR", policyManager.GetFeatureStateAsync(EFeatureName.ChatBotForManualCase, ELaunchContext.Self).ConfigureAwait(false).GetAwaiter().GetResult());
             return response;
         }
@@ -71,30 +71,30 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
         /// Returns true when a run-all is needed: the default is true, so a recent hardware scan
         /// with stale software scans, or an exception, both require running everything.
         /// </summary>
-        private bool CheckManualCaseCreation()
+        private bool IsRunAllRequired()
         {
-            bool isManualCase = true;
+            bool isRunAllRequired = true;
             try
             {
-                var setting = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IPolicyManager)) as IPolicyManager;
-                var ipThreatFeatureState = setting.GetFeatureStateAsync(EFeatureName.EvgIpThreatCheckAndPrompt).ConfigureAwait(false);
+                var policyManager = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IPolicyManager)) as IPolicyManager;
+                var ipThreatFeatureState = policyManager.GetFeatureStateAsync(EFeatureName.EvgIpThreatCheckAndPrompt).ConfigureAwait(false);
                 // With the IP-threat prompt feature off, a run-all is never required.
                 if (ipThreatFeatureState.GetAwaiter().GetResult())
                 {
                     Logger.Info("Manual case creation started with checking last hardware scan run");
                     // All times in this check are compared as seconds since the Unix epoch in UTC.
-                    DateTime StartDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                    DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     // The window covers the last three days up to now; e.g. run at noon on day 10,
                     // it spans noon on day 7 to noon on day 10.
-                    var sDate = DateTime.Now.AddDays(-3).ToLocalTime();
+                    var windowStart = DateTime.Now.AddDays(-3).ToLocalTime();
                     // Rebuilding the value drops sub-second precision so the window bounds are
                     // whole seconds.
-                    DateTime startDateLocal = new DateTime(sDate.Year, sDate.Month, sDate.Day, sDate.Hour, sDate.Minute, sDate.Second, DateTimeKind.Local);
-                    double startDateUnix = (startDateLocal.ToUniversalTime() - StartDate).TotalSeconds;
+                    DateTime startDateLocal = new DateTime(windowStart.Year, windowStart.Month, windowStart.Day, windowStart.Hour, windowStart.Minute, windowStart.Second, DateTimeKind.Local);
+                    double startDateUnix = (startDateLocal.ToUniversalTime() - unixEpoch).TotalSeconds;
 
-                    var eDate = DateTime.Now.ToLocalTime();
-                    DateTime endDateLocal = new DateTime(eDate.Year, eDate.Month, eDate.Day, eDate.Hour, eDate.Minute, eDate.Second, DateTimeKind.Local);
-                    double endDateUnix = (endDateLocal.ToUniversalTime() - StartDate).TotalSeconds;
+                    var windowEnd = DateTime.Now.ToLocalTime();
+                    DateTime endDateLocal = new DateTime(windowEnd.Year, windowEnd.Month, windowEnd.Day, windowEnd.Hour, windowEnd.Minute, windowEnd.Second, DateTimeKind.Local);
+                    double endDateUnix = (endDateLocal.ToUniversalTime() - unixEpoch).TotalSeconds;
 
                     var localstore = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
                     string scanTime = localstore.GetLastHwScanTimeAsync().ConfigureAwait(false).GetAwaiter().GetResult().ToString();
@@ -104,7 +104,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
                     DateTime lastScanTime = !string.IsNullOrEmpty(scanTime) ? Convert.ToInt64(scanTime).ConvertToSystemDateTimeFromUnixTimeStamp() : DateTime.MinValue;
                     // The hardware scan is compared against local DateTime values, while software
                     // scans are compared as Unix seconds below.
-                    if (lastScanTime >= sDate && lastScanTime <= eDate)
+                    if (lastScanTime >= windowStart && lastScanTime <= windowEnd)
                     {
                         Logger.Info("Hardware scan was done within last 3 days.");
                         Logger.Info("This system is not Win10s.");
@@ -113,14 +113,14 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
                         // window; otherwise the result stays true.
                         if (ValidareSREScanTimes(startDateUnix, endDateUnix, LastScanTimes))
                         {
-                            isManualCase = ValidateAntiVirusScanTimes(LastScanTimes.AntiVirusLastScanTime, startDateUnix, endDateUnix);
+                            isRunAllRequired = ValidateAntiVirusScanTimes(LastScanTimes.AntiVirusLastScanTime, startDateUnix, endDateUnix);
                         }
 
                     }
                 }
                 else
                 {
-                    isManualCase = false;
+                    isRunAllRequired = false;
                 }
             }
             catch (Exception ex)
@@ -128,7 +128,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
                 Logger.Error($"An Unexpected error occured while checking manual case : {ex.Message}");
             }
             
-            return isManualCase;
+            return isRunAllRequired;
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
         {
             // Returns true only when clean-files, tune-performance, optimize-network and driver
             // scans all fall within the window.
-            bool isManualCase = false;
+            bool allScansInWindow = false;
             Logger.Info("LastScanTimes : " + LastScanTimes.ToString());
             // An empty time maps to the Unix value of DateTime.MinValue, far before any window;
             // the values are formatted and reparsed with the current culture, so the string forms
@@ -161,9 +161,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
                 OptimizeNetworkLastScanTimeUnix >= startDateUnix && OptimizeNetworkLastScanTimeUnix <= endDateUnix &&
                 DriversLastScanTimeUnix >= startDateUnix && DriversLastScanTimeUnix <= endDateUnix)
             {
-                isManualCase = true;
+                allScansInWindow = true;
             }
-            return isManualCase;
+            return allScansInWindow;
         }
 
         /// <summary>
