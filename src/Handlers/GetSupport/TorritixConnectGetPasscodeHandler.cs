@@ -51,13 +51,13 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.GetSupport
                 // Get PcDr EULA value
                 string isEulaAccpeted = dataStore.GetAppSettingsValueAsync(EAppSetting.Privacy).ConfigureAwait(false).GetAwaiter().GetResult().ToString().ToLower();
                 string accessToken = myAccount.GetAccessTokenAsync().ConfigureAwait(false).GetAwaiter().GetResult();
-                TorritixConnectDetails dcDetails=regMgr.GetTorritixConnectPasscodeAsync(accessToken).ConfigureAwait(false).GetAwaiter().GetResult();
-                bool launchDcCode = (dcDetails!=null && dcDetails.TorritixConnectStatus.HasValue) ? dcDetails.TorritixConnectStatus.Value : false;
+                TorritixConnectDetails connectDetails=regMgr.GetTorritixConnectPasscodeAsync(accessToken).ConfigureAwait(false).GetAwaiter().GetResult();
+                bool isOpenCase = (connectDetails!=null && connectDetails.TorritixConnectStatus.HasValue) ? connectDetails.TorritixConnectStatus.Value : false;
                 // Set the passcode to response model
-                getPasscodeResponse.MessageHeader.Message.Add("Passcode",dcDetails?.Passcode);
+                getPasscodeResponse.MessageHeader.Message.Add("Passcode",connectDetails?.Passcode);
                 Logger.Info("IsEulaAccpeted: " + isEulaAccpeted.ToString());
                 getPasscodeResponse.MessageHeader.Message.Add("PcDrEula", isEulaAccpeted);
-                getPasscodeResponse.MessageHeader.Message.Add("IsOpenCase", launchDcCode);
+                getPasscodeResponse.MessageHeader.Message.Add("IsOpenCase", isOpenCase);
                 // Send the message 
                 MessageRouter.SendMessageToExternalClient(getPasscodeResponse);
             }
