@@ -196,14 +196,14 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
         private void AddEndPointDetails(BaseModel response)
         {
             Logger.Debug("Adding end point details to response");
-            var otServiceEndPointDetails = new Dictionary<string, string>()
+            var endPointDetails = new Dictionary<string, string>()
               {
                 { "MyAccountServer", EncryptionDecryption.DecryptString(UIServiceContainer.EndPointConfiguration["MyAccountUrl"],GetAccessProviderKey())},
                 { "MyAccountConnectionId", EncryptionDecryption.DecryptString(UIServiceContainer.EndPointConfiguration["MyAccountClientId"],GetAccessProviderKey())},
                 { "MyAccountRedirectUrl", EncryptionDecryption.DecryptString(UIServiceContainer.EndPointConfiguration["MyAccountRedirectUrl"],GetAccessProviderKey())},
                 { "ESupportUrl", EncryptionDecryption.DecryptString(UIServiceContainer.EndPointConfiguration["ESupportUrl"],GetAccessProviderKey())},
               };
-            response.MessageHeader.Message.Add("EndPoint", otServiceEndPointDetails);
+            response.MessageHeader.Message.Add("EndPoint", endPointDetails);
         }
 
         /// <summary>
