@@ -54,13 +54,13 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 // The message must be a string-keyed dictionary holding the folder tree entry; a
                 // wrong type or missing key throws and the catch returns the error model.
                 string[] foldersCollection = ArrayConverter.Read(message.MessageHeader.Message[ECdmRequestMessage.FolderTreeDetailsMessage.ToString()].ToString());
-                string guid = Guid.NewGuid().ToString();
+                string requestId = Guid.NewGuid().ToString();
                 // The job is recorded under the new id before dispatch, presumably so the
                 // asynchronous reply can be matched back to this message type.
-                HandlerUtilities.AddJobDetails(guid, EApiMessageId.GetFolderTreeDetails);
+                HandlerUtilities.AddJobDetails(requestId, EApiMessageId.GetFolderTreeDetails);
                 RequestDetails requestDetails = new RequestDetails()
                 {
-                    RequestId = guid,
+                    RequestId = requestId,
                     ScanSource = EScanSource.Device
                 };
                 IDataMigration dataMigration = PluginResolver.GetExternalPlugin(UIPlugin.UIAgent, typeof(IDataMigration), EServiceType.Plugin) as IDataMigration;

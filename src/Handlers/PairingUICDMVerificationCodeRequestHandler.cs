@@ -40,11 +40,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             try
             {
                 // No ack is sent by this handler regardless of the AckRequired flag.
-                string guid = Guid.NewGuid().ToString();
-                HandlerUtilities.AddJobDetails(guid, EApiMessageId.CDMVerificationCodeRequest);
+                string requestId = Guid.NewGuid().ToString();
+                HandlerUtilities.AddJobDetails(requestId, EApiMessageId.CDMVerificationCodeRequest);
                 RequestDetails requestDetails = new RequestDetails()
                 {
-                    RequestId = guid,
+                    RequestId = requestId,
                     ScanSource = EScanSource.Device
                 };
                 // The task is not awaited; logging IsCompleted only records whether it had
