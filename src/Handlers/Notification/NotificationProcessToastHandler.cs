@@ -27,10 +27,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Notification
             {
                 Logger.Info(string.Format("Got message for MessageID-{0} and Command-{1} from UI", message.MessageHeader.MessageID, message.MessageHeader.Command));
                 // Calling Plugin
-                INotificationManager centralDataStore = (PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager);
+                INotificationManager notificationManager = (PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager);
                 // The returned task is not awaited, so a failure inside it does not reach the
                 // catch below. Only a synchronous failure, such as a missing plugin, does.
-                centralDataStore.SetNotificationStatusAsCompletedAsync(NotificationProcessor.QueueId);
+                notificationManager.SetNotificationStatusAsCompletedAsync(NotificationProcessor.QueueId);
             }
             catch (Exception ex)
             {
