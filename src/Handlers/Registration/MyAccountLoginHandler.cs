@@ -70,8 +70,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
             ICentralDataStore centralDataStore = this.PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
             // A missing Code or CodeVerifier becomes an empty string and is still passed on, so
             // the token exchange decides how to treat it.
-            string code = request.MessageHeader.Message.TryGetValue("Code", out object tmpCode) ? tmpCode.ToString() : string.Empty;
-            string codeVerifier = request.MessageHeader.Message.TryGetValue("CodeVerifier", out object tmpValue) ? tmpValue.ToString() : string.Empty;
+            string code = request.MessageHeader.Message.TryGetValue("Code", out object codeValue) ? codeValue.ToString() : string.Empty;
+            string codeVerifier = request.MessageHeader.Message.TryGetValue("CodeVerifier", out object codeVerifierValue) ? codeVerifierValue.ToString() : string.Empty;
             MyAccountDetails myAccountToken = await myAccountPlugin.GetTokensAsync(code, codeVerifier);
 
             // All three tokens must be present; if any one is null or empty the reply carries
@@ -84,8 +84,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
             }
 
             response.MessageHeader.Message.Add("AccessToken", myAccountToken.AccessToken);
-            var tmpfilterstate = await policyManagerPlugin.GetFeatureStateAsync(EFeatureName.RegistrationEdit, ELaunchContext.PluginLaunch);
-            response.MessageHeader.Message.Add("showPreferredContact", tmpfilterstate);
+            var isRegistrationEditEnabled = await policyManagerPlugin.GetFeatureStateAsync(EFeatureName.RegistrationEdit, ELaunchContext.PluginLaunch);
+            response.MessageHeader.Message.Add("showPreferredContact", isRegistrationEditEnabled);
             // The signed-in flag is saved before the contact lookups, so it stays set even if a
             // later step throws.
             centralDataStore.SaveAppSettingValueAsync(EAppSetting.IsMyAccountLoggedIn, "true", false).ConfigureAwait(false).GetAwaiter().GetResult();
