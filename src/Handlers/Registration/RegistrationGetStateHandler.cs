@@ -69,8 +69,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
             // This result is discarded; the token used below is read from the central data store
             // instead.
             await myAccountPlugin.GetAccessTokenAsync();
-            string data = centralDataStore.GetMyAccountDetailsForRegistrationAsync().ConfigureAwait(false).GetAwaiter().GetResult().AccessToken;
-            string states = await myAccountPlugin.GetStatesDetailsAsync(country, data);
+            string accessToken = centralDataStore.GetMyAccountDetailsForRegistrationAsync().ConfigureAwait(false).GetAwaiter().GetResult().AccessToken;
+            string states = await myAccountPlugin.GetStatesDetailsAsync(country, accessToken);
 
             // A null or empty result is reported as Status false with no Data key.
             if (string.IsNullOrEmpty(states))
