@@ -80,12 +80,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Registration
                 AddressLine1 = GetAddress1(request),
                 AddressLine2 = GetAddress2(request),
                 AddressLine3 = GetAddress3(request),
-                Country = request.MessageHeader.Message.TryGetValue("Country", out object? value9) && value9 != null ? value9.ToString() : string.Empty,
-                StateCode = request.MessageHeader.Message.TryGetValue("State", out object? value10) && value10 != null ? value10.ToString() : "NA",
-                StateDecsription = request.MessageHeader.Message.TryGetValue("StateDescription", out object? value11) && value11 != null ? value11.ToString() : string.Empty,
-                City = request.MessageHeader.Message.TryGetValue("City", out object? value12) && value12 != null ? value12.ToString() : string.Empty,
-                ZipOrPostalCode = request.MessageHeader.Message.TryGetValue("Zipcode", out object? value13) && value13 != null ? value13.ToString() : string.Empty,
-                TimeZone = request.MessageHeader.Message.TryGetValue("TimeZone", out object? value14) && value14 != null ? value14.ToString() : string.Empty,
+                Country = request.MessageHeader.Message.TryGetValue("Country", out object? countryValue) && countryValue != null ? countryValue.ToString() : string.Empty,
+                StateCode = request.MessageHeader.Message.TryGetValue("State", out object? stateValue) && stateValue != null ? stateValue.ToString() : "NA",
+                StateDecsription = request.MessageHeader.Message.TryGetValue("StateDescription", out object? stateDescriptionValue) && stateDescriptionValue != null ? stateDescriptionValue.ToString() : string.Empty,
+                City = request.MessageHeader.Message.TryGetValue("City", out object? cityValue) && cityValue != null ? cityValue.ToString() : string.Empty,
+                ZipOrPostalCode = request.MessageHeader.Message.TryGetValue("Zipcode", out object? zipCodeValue) && zipCodeValue != null ? zipCodeValue.ToString() : string.Empty,
+                TimeZone = request.MessageHeader.Message.TryGetValue("TimeZone", out object? timeZoneValue) && timeZoneValue != null ? timeZoneValue.ToString() : string.Empty,
             };
         }
 
