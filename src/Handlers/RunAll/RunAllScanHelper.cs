@@ -40,7 +40,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.RunAll
         /// Names of the tiles actually queued, kept for callers after the run-all list itself is
         /// cleared.
         /// </summary>
-        private readonly List<string> getcurrentscanlist = new List<string>();
+        private readonly List<string> queuedTileNames = new List<string>();
         private readonly IInitExtensionHelper _initExtensionHelper;
         private readonly IUICoreProcessor _uiCoreProcessor;
         private string passCode = string.Empty;
@@ -111,7 +111,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.RunAll
             foreach (var res in rescomponentsData)
             {
                 var currentTileUi = GetCurrentEUiTileName(res);                         
-                bool isAdminSession = false;
+                bool isTileAllowed = false;
 
                 // PCIDevice and DriverPack are queued only when the feature is enabled for a
                 // temporary admin session; the other three tiles are always queued. A name listed
@@ -119,10 +119,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.RunAll
                 switch (currentTileUi)
                 {
                     case EUiTileName.PCIDevice:
-                        isAdminSession = _uiCoreProcessor.IsFeatureEnabledDuringTemporaryAdminSession(EFeatureName.PCIDevice, ELaunchContext.RunAll, _runAllmessage, pageName);
+                        isTileAllowed = _uiCoreProcessor.IsFeatureEnabledDuringTemporaryAdminSession(EFeatureName.PCIDevice, ELaunchContext.RunAll, _runAllmessage, pageName);
                         break;
                     case EUiTileName.DriverPack:
-                        isAdminSession = _uiCoreProcessor.IsFeatureEnabledDuringTemporaryAdminSession(EFeatureName.DriverUpdate, ELaunchContext.RunAll, _runAllmessage, pageName);
+                        isTileAllowed = _uiCoreProcessor.IsFeatureEnabledDuringTemporaryAdminSession(EFeatureName.DriverUpdate, ELaunchContext.RunAll, _runAllmessage, pageName);
                         break;
                     case EUiTileName.SoftwareScan:
                         runAllScanList.Add(EUiTileName.SoftwareScan, ETileScanStatus.Initial);
@@ -136,8 +136,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.RunAll
                     default:
                         break;
                 }
-                logger.Info($"Tile : {currentTileUi} | isAdminSession  : {isAdminSession}");
-                if (isAdminSession)
+                logger.Info($"Tile : {currentTileUi} | isAdminSession  : {isTileAllowed}");
+                if (isTileAllowed)
                 {                    
                     runAllScanList.Add(currentTileUi, ETileScanStatus.Initial);
                 }
@@ -152,7 +152,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.RunAll
             List<string> uiScanList = new List<string>();
             try
             {
-                var serviceTagResult = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
+                var centralDataStore = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
                 // A run-all already in progress keeps its state; the new request is only refused.
                 if (UiPluginHelper.IsRunAllTriggered)
                 {
@@ -187,7 +187,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.RunAll
                     }
 
                     // Not awaited; the scan starts regardless of whether the timestamp is stored.
-                    serviceTagResult!.SaveAppSettingValueAsync(EAppSetting.LastScanTime, DateTime.Now.ToUnixTimeStamp().ToString());
+                    centralDataStore!.SaveAppSettingValueAsync(EAppSetting.LastScanTime, DateTime.Now.ToUnixTimeStamp().ToString());
                     // If no tile was queued, ElementAt throws here and the catch below reports
                     // errors for every requested tile.
                     logger.Info($"Initiating scan for the tile: {runAllScanList.ElementAt(scanCounter).Key}");
@@ -243,16 +243,16 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.RunAll
             GetScanErrorCode().Clear();
 
             scanCounter = 0;
-            getcurrentscanlist.Clear();
+            queuedTileNames.Clear();
             foreach (var item in runAllScanList)
             {
-                getcurrentscanlist.Add(item.Key.ToString());
+                queuedTileNames.Add(item.Key.ToString());
             }
             return uiScanList;
         }
         public List<string> GetCurrentScanList()
         {
-            return getcurrentscanlist;
+            return queuedTileNames;
         }
         public void SetScanErrorCode(string scanname, string errordesc)
         {
