@@ -47,8 +47,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                     return;
                 }
 
-                string regKeyTimed = _registryUtility.GetPropertyValue("RegKey", "SOFTWARE\\TORRITIX\\DordeTorAgent\\Profile");
-                if (string.IsNullOrEmpty(regKeyTimed))
+                string totpSecret = _registryUtility.GetPropertyValue("RegKey", "SOFTWARE\\TORRITIX\\DordeTorAgent\\Profile");
+                if (string.IsNullOrEmpty(totpSecret))
                 {
                     _logger.Error($"RegKey is Empty | TOTP generation can't be continued for Run As Admin feature.");
                     SendAckMessage(message, isValidPasscode);
@@ -57,7 +57,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
                 // The registry string itself, as ASCII bytes, is the TOTP secret; changing the
                 // encoding would change every generated code.
-                byte[] regKeyBytes = Encoding.ASCII.GetBytes(regKeyTimed);
+                byte[] regKeyBytes = Encoding.ASCII.GetBytes(totpSecret);
                 string enteredPasscode = passCode.ToString();
 
                 // Sixty-second steps with SHA-512 and six digits. These must match the generator's
