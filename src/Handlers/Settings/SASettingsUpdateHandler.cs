@@ -210,18 +210,18 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Settings
         private void UpdateNotificationSettings(BaseModel request)
         {
             var deserializedMessage = JsonSerializer.Deserialize<Dictionary<string, object>>(JsonSerializer.Serialize(request.MessageHeader.Message[EDordeTorSettings.NotificationSettings.ToString()], (JsonSerializerOptions)null), (JsonSerializerOptions)null);
-            INotificationManager dataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
+            INotificationManager notificationManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
             if (deserializedMessage.Count > 0)
             {
-                foreach (var message in deserializedMessage)
+                foreach (var setting in deserializedMessage)
                 {
-                    if (message.Key == EAppSetting.NotificationEnable.ToString())
-                        dataStore.SaveAppSettingValueAsync(EAppSetting.NotificationEnable, deserializedMessage[EAppSetting.NotificationEnable.ToString()].ToString(), false).ConfigureAwait(false).GetAwaiter().GetResult(); //To maintain order of saving setting        
-                    else if (message.Key == EAppSetting.NotificationCooldownTime.ToString())
-                        dataStore.SaveAppSettingValueAsync(EAppSetting.NotificationCooldownTime, deserializedMessage[EAppSetting.NotificationCooldownTime.ToString()].ToString(), false).ConfigureAwait(false).GetAwaiter().GetResult();
+                    if (setting.Key == EAppSetting.NotificationEnable.ToString())
+                        notificationManager.SaveAppSettingValueAsync(EAppSetting.NotificationEnable, deserializedMessage[EAppSetting.NotificationEnable.ToString()].ToString(), false).ConfigureAwait(false).GetAwaiter().GetResult(); //To maintain order of saving setting        
+                    else if (setting.Key == EAppSetting.NotificationCooldownTime.ToString())
+                        notificationManager.SaveAppSettingValueAsync(EAppSetting.NotificationCooldownTime, deserializedMessage[EAppSetting.NotificationCooldownTime.ToString()].ToString(), false).ConfigureAwait(false).GetAwaiter().GetResult();
                     // Update only if request is created in proper format
-                    else if (!string.IsNullOrEmpty(message.Value.ToString()))
-                        dataStore.SaveAppSettingValueAsync((EAppSetting)Enum.Parse(typeof(EAppSetting), message.Key), message.Value.ToString(), false).ConfigureAwait(false).GetAwaiter().GetResult();
+                    else if (!string.IsNullOrEmpty(setting.Value.ToString()))
+                        notificationManager.SaveAppSettingValueAsync((EAppSetting)Enum.Parse(typeof(EAppSetting), setting.Key), setting.Value.ToString(), false).ConfigureAwait(false).GetAwaiter().GetResult();
                 }
             }
         }
