@@ -66,10 +66,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             if (stateInfoList.Any(item => item.OperationType == EOperationType.HardwareScan))
             {
                 Logger.Info("Calling Cancel Job for Hardware Scan");
-                var eiaUi = PluginResolver.GetExternalPlugin(UIPlugin.UIAgent, typeof(IHardwareDiagnostics), EServiceType.DiagsSoftwareService) as IHardwareDiagnostics;
+                var hardwareDiagnostics = PluginResolver.GetExternalPlugin(UIPlugin.UIAgent, typeof(IHardwareDiagnostics), EServiceType.DiagsSoftwareService) as IHardwareDiagnostics;
                 // The request id comes from the start-scan job details, so the cancel targets the
                 // scan that was started from the UI. The call is not awaited.
-                eiaUi?.CancelJobAsync(new RequestDetails
+                hardwareDiagnostics?.CancelJobAsync(new RequestDetails
                 {
                     RequestId = HandlerUtilities.GetRequestIdFromJobDetails(EApiMessageId.GetStartScan),
                     LaunchContext = ELaunchContext.UI,
@@ -86,20 +86,20 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 
                 // If the software agent cannot be resolved, the software scan cancel is skipped
                 // without an error.
-                var _softwareAgent = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IIotPlugin)) as IIotPlugin;
-                if (_softwareAgent != null)
+                var iotPlugin = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IIotPlugin)) as IIotPlugin;
+                if (iotPlugin != null)
                 {
-                    _softwareAgent.CancelSoftwareScanAsync();
+                    iotPlugin.CancelSoftwareScanAsync();
                 }
             }
             else if (stateInfoList.Any(item => item.OperationType == EOperationType.DriverUpdate))
             {
                 Logger.Info("Calling Cancel Job for DriverUpdate Scan");
 
-                var Driveragent = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IDriverManager)) as IDriverManager;
+                var driverManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IDriverManager)) as IDriverManager;
                 // Unlike the hardware branch, a missing driver manager is not checked for null
                 // here.
-                Driveragent.CancelAsync(new RequestDetails
+                driverManager.CancelAsync(new RequestDetails
                 {
                     RequestId = HandlerUtilities.GetMessageIdFromJobDetailsInProgress("Driver").ToString(),
                     ScanSource = EScanSource.Local
