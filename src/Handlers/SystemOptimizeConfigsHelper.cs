@@ -63,7 +63,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
                 // Puts the remembered passcode back into the response, so the temp-admin session
                 // checks in GetFeatureValue and GetPreferenceValue can see it.
-                isPassCodeValid(getConfigsResponse);
+                RestoreValidPassCode(getConfigsResponse);
 
                 Logs.Info("Started processing SystemOptimization ScanResults request");
                 EStatusCode scanStatusCode;
@@ -100,7 +100,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
         }
 
         [ExcludeFromCodeCoverage]
-        private void isPassCodeValid(BaseModel getConfigsResponse)
+        private void RestoreValidPassCode(BaseModel getConfigsResponse)
         {
             if (passcode != null)
             {
@@ -173,10 +173,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             DriverScan driverScan = driverScans?.Where(d => d.Status != EDriverScanStatus.Failed).OrderByDescending(x => x.ID).FirstOrDefault(); ;
             // ModifiedTime holds Unix seconds as text and is formatted as MM/dd/yyyy, for example
             // 03/07/2024.
-            string str = driverScan != null ? Convert.ToInt64(driverScan.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy") : string.Empty;
+            string lastScanDate = driverScan != null ? Convert.ToInt64(driverScan.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy") : string.Empty;
             long driverScanEstimatedTimeValue = CentralDataStore.GetDriverScanEstimatedTimeAsync().GetAsyncResult(false);
             Dictionary<string, object> driverScanInfo = new Dictionary<string, object>();
-            driverScanInfo.Add("LastScanDate", str);
+            driverScanInfo.Add("LastScanDate", lastScanDate);
             driverScanInfo.Add("AverageScanTime", driverScanEstimatedTimeValue);
             Dictionary<string, string> errorkeyvalues = RunAllScanHelper.GetScanErrorCode();
             Dictionary<string, object> driverfailure = new Dictionary<string, object>();
@@ -219,8 +219,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
         {
             Logs.Info("Fetching the commodity details");
             List<AlertDetails> alerts = CentralDataStore.GetAlertDetailsToBeProcessedAsync(false).GetAsyncResult(false);
-            int toggle = 0;
-            string dataelement = null;
+            int commodityAlertCount = 0;
+            string commodity = null;
 
             // With an empty or null list the result is null.
             if (alerts != null && alerts.Count > 0)
@@ -229,14 +229,14 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 {
                     if (!string.IsNullOrEmpty(alert.Commodity))
                     {
-                        toggle++;
+                        commodityAlertCount++;
                     }
                 }
                 // Two or more alerts that have a commodity give "Multiple". Otherwise the first
                 // alert that has a commodity gives it.
-                dataelement = toggle > 1 ? "Multiple" : (alerts.FirstOrDefault(a => !string.IsNullOrEmpty(a.Commodity)) ?? alerts.ElementAt(0)).Commodity;
+                commodity = commodityAlertCount > 1 ? "Multiple" : (alerts.FirstOrDefault(a => !string.IsNullOrEmpty(a.Commodity)) ?? alerts.ElementAt(0)).Commodity;
             }
-            return dataelement;
+            return commodity;
         }
         public Dictionary<string, object> GetHardwareScanDetails()
         {
@@ -245,9 +245,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             // Unlike the other lookups, there is no null check here, so a null list from the store
             // throws.
             HardwareDiagResults hardwareDiagResult = CentralDataStore.GetHardwareDiagsAsync().GetAsyncResult(false).OrderByDescending(x => x.Id).FirstOrDefault();
-            string str = hardwareDiagResult != null ? Convert.ToInt64(hardwareDiagResult.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy") : string.Empty;
+            string lastScanDate = hardwareDiagResult != null ? Convert.ToInt64(hardwareDiagResult.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy") : string.Empty;
             long hwEstimatedTimeValue = CentralDataStore.GetHardwareScanEstimatedTimeAsync().GetAsyncResult(false);
-            scanDetails.Add("LastScanDate", str);
+            scanDetails.Add("LastScanDate", lastScanDate);
             scanDetails.Add("AverageScanTime", hwEstimatedTimeValue);
             Dictionary<string, object> failure = new Dictionary<string, object>()
             {
@@ -272,25 +272,25 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 GetTunePerformanceAsync().GetAsyncResult(false)?.
                 OrderByDescending(x => x.Id).
                 FirstOrDefault(x => string.IsNullOrEmpty(x.DIY));
-            string str = string.Empty;
-            long num;
+            string lastScanDate = string.Empty;
+            long averageScanTime;
             // With no clean-file run, the date and time come from tune performance. If neither
             // exists, the time defaults to 2.
             if (cleanFile == null)
             {
-                str = tunePerformance != null ? Convert.ToInt64(tunePerformance.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy") : string.Empty;
-                num = tunePerformance != null ? CentralDataStore.GetTunePerformanceEstimatedTimeAsync().GetAsyncResult(false) : 2L;
+                lastScanDate = tunePerformance != null ? Convert.ToInt64(tunePerformance.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy") : string.Empty;
+                averageScanTime = tunePerformance != null ? CentralDataStore.GetTunePerformanceEstimatedTimeAsync().GetAsyncResult(false) : 2L;
             }
             else
             {
-                str = Convert.ToInt64(cleanFile.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy");
+                lastScanDate = Convert.ToInt64(cleanFile.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy");
                 // With a clean-file run, the time is the integer mean of both estimates, for
                 // example (5 + 8) / 2 = 6.
-                num = (CentralDataStore.GetCleanFilesEstimatedTimeAsync().GetAsyncResult(false) + CentralDataStore.GetTunePerformanceEstimatedTimeAsync().GetAsyncResult(false)) / 2L;
+                averageScanTime = (CentralDataStore.GetCleanFilesEstimatedTimeAsync().GetAsyncResult(false) + CentralDataStore.GetTunePerformanceEstimatedTimeAsync().GetAsyncResult(false)) / 2L;
             }
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            dictionary.Add("LastScanDate", str);
-            dictionary.Add("AverageScanTime", num);
+            dictionary.Add("LastScanDate", lastScanDate);
+            dictionary.Add("AverageScanTime", averageScanTime);
             Dictionary<string, string> errorkeyvalues = RunAllScanHelper.GetScanErrorCode();
             Dictionary<string, object> boostFailure = new Dictionary<string, object>();
             // Boost and Network errors are keyed by the ESoftwareScanType name, while drivers and
@@ -310,11 +310,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
         {
             Logs.Info("Fetching the optimize network scan details");
             OptimizeNetwork optimizeNetwork = CentralDataStore.GetOptimizeNetworkAsync().GetAsyncResult(false)?.OrderByDescending(x => x.Id).FirstOrDefault(x => string.IsNullOrEmpty(x.DIY));
-            string str = optimizeNetwork != null ? Convert.ToInt64(optimizeNetwork.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy") : string.Empty;
-            long num = CentralDataStore.GetOptimizeNetworkEstimatedTimeAsync().GetAsyncResult(false);
+            string lastScanDate = optimizeNetwork != null ? Convert.ToInt64(optimizeNetwork.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy") : string.Empty;
+            long averageScanTime = CentralDataStore.GetOptimizeNetworkEstimatedTimeAsync().GetAsyncResult(false);
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            dictionary.Add("LastScanDate", str);
-            dictionary.Add("AverageScanTime", num);
+            dictionary.Add("LastScanDate", lastScanDate);
+            dictionary.Add("AverageScanTime", averageScanTime);
             Dictionary<string, object> networkFailure = new Dictionary<string, object>();
             Dictionary<string, string> errorkeyvalues = RunAllScanHelper.GetScanErrorCode();
             if (errorkeyvalues.ContainsKey(ESoftwareScanType.Network.ToString()))
@@ -334,10 +334,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             Logs.Info("Fetching the virus malware scan details");
             List<AntiVirus> antiViruses = CentralDataStore.GetAntiVirusScanDetailsAsync().GetAsyncResult(false);
             AntiVirus localAntivirus = antiViruses?.OrderByDescending(x => x.Id).FirstOrDefault(x => string.IsNullOrEmpty(x.DIY)); ;
-            string str = localAntivirus != null ? Convert.ToInt64(localAntivirus.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy") : string.Empty;
+            string lastScanDate = localAntivirus != null ? Convert.ToInt64(localAntivirus.ModifiedTime).ConvertToSystemDateTimeFromUnixTimeStamp().ToString("MM/dd/yyyy") : string.Empty;
             long antivirusEstimatedTimeValue = CentralDataStore.GetAntivirusScanEstimatedTimeAsync().GetAsyncResult(false);
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            dictionary.Add("LastScanDate", str);
+            dictionary.Add("LastScanDate", lastScanDate);
             dictionary.Add("AverageScanTime", antivirusEstimatedTimeValue);
             Dictionary<string, object> virusFailure = new Dictionary<string, object>();
             if(RunAllScanHelper.GetScanErrorCode().TryGetValue("Security", out string securityType))
@@ -353,7 +353,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
         }
         public Dictionary<string, object> GetFeaturesAvailable(EStatusCode scanstatuscode, BaseModel getConfigsResponse)
         {
-            // Captures the passcode from the response into memory. isPassCodeValid then puts it
+            // Captures the passcode from the response into memory. RestoreValidPassCode then puts it
             // back on the next call.
             if (getConfigsResponse?.MessageHeader?.Message?.ContainsKey("PassCode") == true)
             {
@@ -465,13 +465,13 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
         public bool IsAntiVirusEnabled()
         {
-            IUICoreProcessor antivirusMonitor = UIPlugin.DependencyContainer.GetService<IUICoreProcessor>();
+            IUICoreProcessor uiCoreProcessor = UIPlugin.DependencyContainer.GetService<IUICoreProcessor>();
             // A true feature state means antivirus is blocked, so the result is inverted.
             bool isAntivirusAllowed = !PolicyManager.GetFeatureStateAsync(EFeatureName.AntiVirusDetection).GetAsyncResult(false);
-            int antiVirusentitleid = UIEntitlementUtilityHelper.CheckAntiVirusAvalibility(CentralDataStore, antivirusMonitor);
+            int antiVirusAvailability = UIEntitlementUtilityHelper.CheckAntiVirusAvalibility(CentralDataStore, uiCoreProcessor);
             // Antivirus counts as enabled only when policy allows it and the availability check
             // returns exactly 2.
-            return isAntivirusAllowed && antiVirusentitleid == 2;
+            return isAntivirusAllowed && antiVirusAvailability == 2;
         }
 
         private void CleanfilesLastScanId(Dictionary<string, object> scan)
@@ -505,8 +505,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 if (lastbatchid == latestbatchId.ToString())
                 {
                 var driverScanDetails = CentralDataStore.GetLastScanDriverDetailsAsync().GetAsyncResult(false);
-                int psUserUpdates = driverScanDetails.Count;
-                scan.Add("UpdatesAvailable", psUserUpdates.ToString());
+                int availableUpdateCount = driverScanDetails.Count;
+                scan.Add("UpdatesAvailable", availableUpdateCount.ToString());
             }
         }
         private void FilesOptimizedLastScanId(Dictionary<string, object> scan)
