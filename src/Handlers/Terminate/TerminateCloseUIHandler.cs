@@ -160,12 +160,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers.Terminate
             // detail fails the match and skips the refresh.
             if (string.Equals(centralDataStore.GetInstallDetailsAsync().GetAsyncResult<InstallDetails?>()?.Build, "PROD", StringComparison.InvariantCultureIgnoreCase))
             {
-                IServiceWindowLauncher _serviceWindowLauncher = UIServiceContainer.InitializeDependencies.GetService<IServiceWindowLauncher>()!;
+                IServiceWindowLauncher serviceWindowLauncher = UIServiceContainer.InitializeDependencies.GetService<IServiceWindowLauncher>()!;
                 // Re-checks admin rights for the logged-in user and then clears cached feature
                 // states, so the next session re-evaluates features with the current rights.
-                ApplicationConstants.LoggedInUserInfo.IsAdminUser = _serviceWindowLauncher.ValidateIfUserIsAdmin();
-                var policyProcessor = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IPolicyManager)) as IPolicyManager;
-                policyProcessor.ClearFeatureStateDataSetAsync().GetAsyncResult<bool>();
+                ApplicationConstants.LoggedInUserInfo.IsAdminUser = serviceWindowLauncher.ValidateIfUserIsAdmin();
+                var policyManager = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IPolicyManager)) as IPolicyManager;
+                policyManager.ClearFeatureStateDataSetAsync().GetAsyncResult<bool>();
             }
         }
         #endregion
