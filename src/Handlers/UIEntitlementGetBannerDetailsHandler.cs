@@ -64,7 +64,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 if (message.MetaData.AckRequired)
                 {
                     Logger.Debug("Sending Banner details to Controller");
-                    MessageRouter.SendMessageToExternalClient(SendAcknowledgement(message));
+                    MessageRouter.SendMessageToExternalClient(CreateAcknowledgement(message));
                 }
 
                 BaseModel response = ConstructBannerResponseMessage(message, centralDataStorePlugin, policyManagerPlugin, warrantyPlugin);
@@ -104,7 +104,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
         /// Method to send acknowledgement message
         /// </summary>
         /// <param name="baseModel">Model containing Json Data</param>
-        private static BaseModel SendAcknowledgement(BaseModel baseModel)
+        private static BaseModel CreateAcknowledgement(BaseModel baseModel)
         {
             // Swaps Source and Target and copies sequence number, version, ID and command, so the
             // sender can match the ACK to its request. Logs the ack as sent, although the caller
