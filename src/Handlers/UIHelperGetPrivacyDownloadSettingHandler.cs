@@ -34,18 +34,18 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 Logger.Debug("Processing GetPrivacyDownloadSetting command.");
 
                 //Get the value from db
-                var value = (PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore).GetAppSettingsValueAsync(EAppSetting.PrivacyDownloadSetting).ConfigureAwait(false).GetAwaiter().GetResult();
+                var privacyDownloadSetting = (PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore).GetAppSettingsValueAsync(EAppSetting.PrivacyDownloadSetting).ConfigureAwait(false).GetAwaiter().GetResult();
 
                 BaseModel response = GetDefaultResponse(message);
                 response.MessageHeader.Message = new Dictionary<string, object>();
                 
-                if(string.IsNullOrEmpty(value))
+                if(string.IsNullOrEmpty(privacyDownloadSetting))
                 {
                     response.MessageHeader.Message.Add(EWindowExternalApi.PrivacyDownloadSetting.ToString(), true);
                 }
                 else
                 {
-                    response.MessageHeader.Message.Add(EWindowExternalApi.PrivacyDownloadSetting.ToString(), Convert.ToBoolean(value));
+                    response.MessageHeader.Message.Add(EWindowExternalApi.PrivacyDownloadSetting.ToString(), Convert.ToBoolean(privacyDownloadSetting));
                 }
 
                 base.MessageRouter.SendMessageToExternalClient(response);

@@ -30,9 +30,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 Logger.Debug("Processing ValidateURL command.");
 
                 ICertificateUtilityExtn certificateUtility = new CertificateUtilityExtn(new CertificateUtility());
-                var value = message.MessageHeader.Message[EWindowExternalApi.TargetPath.ToString()].ToString();
+                var targetUrl = message.MessageHeader.Message[EWindowExternalApi.TargetPath.ToString()].ToString();
 
-                bool isValid = certificateUtility.ValidateUrl(value);
+                bool isValid = certificateUtility.ValidateUrl(targetUrl);
                 Logger.Info($"The value of isValid is {isValid}");
 
                 BaseModel response = GetDefaultResponse(message);
@@ -42,7 +42,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 }
 
                 response.MessageHeader.Message = new Dictionary<string, object>();
-                response.MessageHeader.Message.Add(EWindowExternalApi.TargetPath.ToString(), value);
+                response.MessageHeader.Message.Add(EWindowExternalApi.TargetPath.ToString(), targetUrl);
                 response.MessageHeader.Message.Add(EWindowExternalApi.IsValidUrl.ToString(), isValid);
                 
                 base.MessageRouter.SendMessageToExternalClient(response);
