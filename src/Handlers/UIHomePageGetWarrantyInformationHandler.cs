@@ -168,22 +168,22 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
             foreach (string singleEntitlementCode in duplicateServiceLaunchCodes)
             {
-                List<WarrantyDetails> list = allEntitlements.Where(entitlement => entitlement.ServiceLevelCode == singleEntitlementCode).OrderByDescending(entitlement => (Convert.ToDateTime(entitlement.StartDate, CultureInfo.InvariantCulture).ToUniversalTime())).ToList();
+                List<WarrantyDetails> entitlementsForCode = allEntitlements.Where(entitlement => entitlement.ServiceLevelCode == singleEntitlementCode).OrderByDescending(entitlement => (Convert.ToDateTime(entitlement.StartDate, CultureInfo.InvariantCulture).ToUniversalTime())).ToList();
 
-                if (list?.Count > 0)
+                if (entitlementsForCode?.Count > 0)
                 {
                     // The list is sorted newest start first, so the last item is the
                     // earliest-starting period. The other periods with this code get merged into
                     // it.
-                    WarrantyDetails firstEntitlement = list[(list.Count - 1)];
-                    List<WarrantyDetails> otherListOfEntitlements = list.Take(list.Count - 1).ToList();
+                    WarrantyDetails firstEntitlement = entitlementsForCode[(entitlementsForCode.Count - 1)];
+                    List<WarrantyDetails> otherListOfEntitlements = entitlementsForCode.Take(entitlementsForCode.Count - 1).ToList();
                     List<WarrantyDetails> nonSeqEntitlements = new List<WarrantyDetails>();
                     // Ascending expiry order lets the earliest period grow one step at a time. For
                     // example, 1 Jan to 1 Jun followed by 1 Jun to 1 Dec merges into 1 Jan to 1
                     // Dec before the next period is checked.
-                    foreach (WarrantyDetails entitlements in otherListOfEntitlements.OrderBy(x => x.ExpiryDate))
+                    foreach (WarrantyDetails entitlement in otherListOfEntitlements.OrderBy(x => x.ExpiryDate))
                     {
-                        GetSeqEntitlements(firstEntitlement, nonSeqEntitlements, entitlements);
+                        GetSeqEntitlements(firstEntitlement, nonSeqEntitlements, entitlement);
                     }
 
                     if (listActiveEntitlements != null)
@@ -205,32 +205,32 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             return listActiveEntitlements;
         }
 
-        private static void GetSeqEntitlements(WarrantyDetails firstEntitlement, List<WarrantyDetails> nonSeqEntitlements, WarrantyDetails entitlements)
+        private static void GetSeqEntitlements(WarrantyDetails firstEntitlement, List<WarrantyDetails> nonSeqEntitlements, WarrantyDetails entitlement)
         {
             // Treats a later period as continuing the earliest one when it starts 0 to 3600
             // seconds after that period's end. A start 30 minutes after the end joins it; a start
             // 2 hours after does not.
-            TimeSpan diff1 = Convert.ToDateTime(entitlements.StartDate).ToUniversalTime() - Convert.ToDateTime(firstEntitlement.ExpiryDate).ToUniversalTime();
+            TimeSpan gapAfterFirstExpiry = Convert.ToDateTime(entitlement.StartDate).ToUniversalTime() - Convert.ToDateTime(firstEntitlement.ExpiryDate).ToUniversalTime();
             // Also treats a period as continuing when it starts on or before the earliest one's
             // current expiry, so an overlapping period is merged rather than listed on its own.
-            TimeSpan diff2 = (Convert.ToDateTime(firstEntitlement.ExpiryDate, CultureInfo.InvariantCulture).ToUniversalTime()) - ((Convert.ToDateTime(entitlements.StartDate, CultureInfo.InvariantCulture).ToUniversalTime()));
-            if ((diff1.TotalSeconds <= 3600 && diff1.TotalSeconds >= 0) || diff2.TotalDays >= 0)
+            TimeSpan overlapWithFirstPeriod = (Convert.ToDateTime(firstEntitlement.ExpiryDate, CultureInfo.InvariantCulture).ToUniversalTime()) - ((Convert.ToDateTime(entitlement.StartDate, CultureInfo.InvariantCulture).ToUniversalTime()));
+            if ((gapAfterFirstExpiry.TotalSeconds <= 3600 && gapAfterFirstExpiry.TotalSeconds >= 0) || overlapWithFirstPeriod.TotalDays >= 0)
             {
                 // Only lengthens the earliest period and never shortens it, so a period that lies
                 // wholly inside it is absorbed without changing its end.
-                if (Convert.ToDateTime(entitlements.ExpiryDate, CultureInfo.InvariantCulture).ToUniversalTime() > Convert.ToDateTime(firstEntitlement.ExpiryDate, CultureInfo.InvariantCulture).ToUniversalTime())
+                if (Convert.ToDateTime(entitlement.ExpiryDate, CultureInfo.InvariantCulture).ToUniversalTime() > Convert.ToDateTime(firstEntitlement.ExpiryDate, CultureInfo.InvariantCulture).ToUniversalTime())
                 {
                     // This changes the earliest period object in place. Callers process the
                     // periods in rising expiry order, so each check sees the expiry stretched by
                     // the periods before it.
-                    firstEntitlement.ExpiryDate = Convert.ToDateTime(entitlements.ExpiryDate, CultureInfo.InvariantCulture).ToUniversalTime();
+                    firstEntitlement.ExpiryDate = Convert.ToDateTime(entitlement.ExpiryDate, CultureInfo.InvariantCulture).ToUniversalTime();
                 }
             }
             else
             {
                 // A period that neither overlaps nor directly follows the chain so far is kept as
                 // a separate entry.
-                nonSeqEntitlements.Add(entitlements);
+                nonSeqEntitlements.Add(entitlement);
             }
         }
          
@@ -268,13 +268,13 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 Dictionary<string, IList<string>> KeyValuePairForWarrantyDict = new Dictionary<string, IList<string>>();
                 // The product line decides between the Premium tiers for consumers and the
                 // ProSupport tiers for everyone else.
-                ELob getElobDetails = HandlerUtilities.GetLOBDetails(centralDataStore.GetDeviceDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult().Model);
+                ELob lob = HandlerUtilities.GetLOBDetails(centralDataStore.GetDeviceDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult().Model);
                 // Each case fills at most one key. A status not listed leaves the dictionary
                 // empty, so no support levels are produced.
                 switch (warrantyDetails.Status)
                 {
                     case EWarrantyStatus.Basic:
-                        KeyValuePairForBasicWarranty(exclusiveEntitlementDetails, KeyValuePairForWarrantyDict, getElobDetails);
+                        KeyValuePairForBasicWarranty(exclusiveEntitlementDetails, KeyValuePairForWarrantyDict, lob);
                         break;
                     case EWarrantyStatus.PremiumSupport:
                         KeyValuePairForWarrantyDict[EWarrantyStatus.PremiumSupport.ToString()] = new List<string> { EWarrantyStatus.Basic.ToString(), EWarrantyStatus.PremiumSupport.ToString(), EWarrantyStatus.PremiumSupportPlus.ToString() };
@@ -283,10 +283,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                         KeyValuePairForWarrantyDict[EWarrantyStatus.PremiumSupportPlus.ToString()] = new List<string> { EWarrantyStatus.Basic.ToString(), EWarrantyStatus.PremiumSupport.ToString(), EWarrantyStatus.PremiumSupportPlus.ToString() };
                         break;
                     case EWarrantyStatus.Expired:
-                        KeyValuePairForWarrantyDict = CreateDictionaryForExpiredWarranty(KeyValuePairForWarrantyDict, warrantyList, getElobDetails, exclusiveEntitlementDetails, centralDataStore);
+                        KeyValuePairForWarrantyDict = CreateDictionaryForExpiredWarranty(KeyValuePairForWarrantyDict, warrantyList, lob, exclusiveEntitlementDetails, centralDataStore);
                         break;
                     case EWarrantyStatus.Unknown:
-                        KeyValuePairForWarrantyDict = CreateDictionaryForExpiredWarranty(KeyValuePairForWarrantyDict, warrantyList, getElobDetails, exclusiveEntitlementDetails, centralDataStore);
+                        KeyValuePairForWarrantyDict = CreateDictionaryForExpiredWarranty(KeyValuePairForWarrantyDict, warrantyList, lob, exclusiveEntitlementDetails, centralDataStore);
                         break;
                     case EWarrantyStatus.ProSupport:
                         KeyValuePairForWarrantyDict[EWarrantyStatus.ProSupport.ToString()] = new List<string> { EWarrantyStatus.Basic.ToString(), EWarrantyStatus.ProSupport.ToString(), EWarrantyStatus.ProSupportPlus.ToString() };
@@ -295,7 +295,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                         KeyValuePairForWarrantyDict[EWarrantyStatus.ProSupportPlus.ToString()] = new List<string> { EWarrantyStatus.Basic.ToString(), EWarrantyStatus.ProSupport.ToString(), EWarrantyStatus.ProSupportPlus.ToString() };
                         break;
                 }
-                response.MessageHeader.Message[EInitMessage.SupportLevelInfo.ToString()] = CreateListForSupportLevels(warrantyDetails, KeyValuePairForWarrantyDict, warrantyList, getElobDetails, centralDataStore);
+                response.MessageHeader.Message[EInitMessage.SupportLevelInfo.ToString()] = CreateListForSupportLevels(warrantyDetails, KeyValuePairForWarrantyDict, warrantyList, lob, centralDataStore);
             }
             catch (Exception ex)
             {
@@ -304,9 +304,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
         }
 
 
-        private static void KeyValuePairForBasicWarranty(WarrantyDetails exclusiveEntitlementDetails, Dictionary<string, IList<string>> KeyValuePairForWarrantyDict, ELob getElobDetails)
+        private static void KeyValuePairForBasicWarranty(WarrantyDetails exclusiveEntitlementDetails, Dictionary<string, IList<string>> KeyValuePairForWarrantyDict, ELob lob)
         {
-            if (getElobDetails == ELob.Consumer)
+            if (lob == ELob.Consumer)
             {
                 if (exclusiveEntitlementDetails == null)
                 {
@@ -328,7 +328,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             }
         }
 
-        private Dictionary<string, IList<string>> CreateDictionaryForExpiredWarranty(Dictionary<string, IList<string>> keyValuePairForWarrantyDict, List<WarrantyDetails> warrantyList, ELob getElobDetails, WarrantyDetails exclusiveEntitlementDetails, ICentralDataStore centralDataStore)
+        private Dictionary<string, IList<string>> CreateDictionaryForExpiredWarranty(Dictionary<string, IList<string>> keyValuePairForWarrantyDict, List<WarrantyDetails> warrantyList, ELob lob, WarrantyDetails exclusiveEntitlementDetails, ICentralDataStore centralDataStore)
         {
 
             try
@@ -339,7 +339,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                 DateTime startDate = (warrantyList != null && warrantyList.Count != 0) ? warrantyList.OrderBy(e => Convert.ToDateTime(e.StartDate)).Select(s => Convert.ToDateTime(s.StartDate)).FirstOrDefault() : DateTime.MinValue;
 
                 //For consumer type LoB
-                if (getElobDetails == ELob.Consumer)
+                if (lob == ELob.Consumer)
                 {
                     // With no DSS entitlement, a consumer with an expired warranty is only told it
                     // has expired.
@@ -379,9 +379,9 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             return keyValuePairForWarrantyDict;
         }
 
-        private List<SupportLevelDetails> CreateListForSupportLevels(WarrantyDetails warrantyDetails, Dictionary<string, IList<string>> keyValuePairForWarrantyDict, List<WarrantyDetails> warrantyList, ELob getElobDetails, ICentralDataStore centralDataStore)
+        private List<SupportLevelDetails> CreateListForSupportLevels(WarrantyDetails warrantyDetails, Dictionary<string, IList<string>> keyValuePairForWarrantyDict, List<WarrantyDetails> warrantyList, ELob lob, ICentralDataStore centralDataStore)
         {
-            List<SupportLevelDetails> WarrantyList = new List<SupportLevelDetails>();
+            List<SupportLevelDetails> supportLevels = new List<SupportLevelDetails>();
             try
             {
                 List<string> warrantyLists = new List<string>();
@@ -404,25 +404,25 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                     // An expired warranty goes through the normal path even near end of life.
                     if (thirtyDaysBeforeEOSL && warrantyDetails != null && warrantyDetails.ExpiryDate >= DateTime.Now)
                     {
-                        WarrantyList = CreateListFor30daysBeforeEOSL(warrantyLists, warrantyDetails);
-                        return WarrantyList;
+                        supportLevels = CreateListFor30daysBeforeEOSL(warrantyLists, warrantyDetails);
+                        return supportLevels;
                     }
                     foreach (string warranty in warrantyLists)
                     {
                         SupportLevelDetails supportLevelDetails = new SupportLevelDetails();
                         supportLevelDetails.DisplayName = FindDisplayName(warranty.ToString());
                         SupportLevelDetailsBasedOnWarrantyDetails(warrantyDetails, warranty, supportLevelDetails);
-                        supportLevelDetails.UpsellWarranty = FindUpsellWarrantyPage(warranty, warrantyList, getElobDetails, centralDataStore);
-                        WarrantyList.Add(supportLevelDetails);
+                        supportLevelDetails.UpsellWarranty = FindUpsellWarrantyPage(warranty, warrantyList, lob, centralDataStore);
+                        supportLevels.Add(supportLevelDetails);
                     }
                 }
             }
             catch (Exception ex)
             {
                 Logger.Error("Error Occurred while creating Support level lists :" + ex.Message);
-                WarrantyList = null;
+                supportLevels = null;
             }
-            return WarrantyList;
+            return supportLevels;
         }
 
         private static void SupportLevelDetailsBasedOnWarrantyDetails(WarrantyDetails warrantyDetails, string warranty, SupportLevelDetails supportLevelDetails)
@@ -449,7 +449,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
 
         private List<SupportLevelDetails> CreateListFor30daysBeforeEOSL(List<string> warrantyLists, WarrantyDetails warrantyDetails)
         {
-            List<SupportLevelDetails> WarrantyList = new List<SupportLevelDetails>();
+            List<SupportLevelDetails> supportLevels = new List<SupportLevelDetails>();
             try
             {
                 foreach (string warranty in warrantyLists)
@@ -479,15 +479,15 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                         supportLevelDetails.ISActive = true;
                         supportLevelDetails.UpsellWarranty = EWarrantyStatus.TorritixSoftwareSupport.ToString();
                     }
-                    WarrantyList.Add(supportLevelDetails);
+                    supportLevels.Add(supportLevelDetails);
                 }
             }
             catch (Exception ex)
             {
                 Logger.Error("Error occurred while ecreating supportlevel object for 30 days before of EOSL : " + ex.Message);
-                WarrantyList = null;
+                supportLevels = null;
             }
-            return WarrantyList;
+            return supportLevels;
         }
 
         private void SupportLevelDetailsForBasicWarranty(WarrantyDetails warrantyDetails, string warranty, SupportLevelDetails supportLevelDetails)
@@ -644,19 +644,19 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             string upsellWarranty = string.Empty;
             try
             {
-                int numberOfDaysOfExpiry = centralDataStore.GetSystemEndOfLifeRemainingDaysAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                int endOfLifeRemainingDays = centralDataStore.GetSystemEndOfLifeRemainingDaysAsync().ConfigureAwait(false).GetAwaiter().GetResult();
                 DateTime startDate = (warrantyList != null && warrantyList.Count != 0) ? warrantyList.OrderBy(e => Convert.ToDateTime(e.StartDate)).Select(s => Convert.ToDateTime(s.StartDate)).FirstOrDefault() : DateTime.MinValue;
                 if (eLOB == ELob.Consumer)
                 {
-                    upsellWarranty = UpsellWarrantyForConsumerType(numberOfDaysOfExpiry, startDate);
+                    upsellWarranty = UpsellWarrantyForConsumerType(endOfLifeRemainingDays, startDate);
                 }
                 else
                 {
                     // Systems that are not consumer systems get an upgrade offer only while 30 or
                     // more days remain before end of life.
-                    if (numberOfDaysOfExpiry - 30 >= 0)
+                    if (endOfLifeRemainingDays - 30 >= 0)
                     {
-                        upsellWarranty = expiredwarrantystatus(ELob.Others);
+                        upsellWarranty = GetUpsellFromWarrantyBeforeExpiry(ELob.Others);
                     }
                     else
                     {
@@ -671,17 +671,17 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             return upsellWarranty;
         }
 
-        private string UpsellWarrantyForConsumerType(int NumberOfDaysOfExpiry, DateTime startDate)
+        private string UpsellWarrantyForConsumerType(int endOfLifeRemainingDays, DateTime startDate)
         {
             string upsellWarranty = string.Empty;
             try
             {
                 // With 30 or more days left, the offer follows the warranty held before expiry.
-                if (NumberOfDaysOfExpiry - 30 >= 0)
+                if (endOfLifeRemainingDays - 30 >= 0)
                 {
-                    upsellWarranty = expiredwarrantystatus(ELob.Consumer);
+                    upsellWarranty = GetUpsellFromWarrantyBeforeExpiry(ELob.Consumer);
                 }
-                else if (NumberOfDaysOfExpiry - 30 < 0 && startDate.Date != DateTime.MinValue.Date)
+                else if (endOfLifeRemainingDays - 30 < 0 && startDate.Date != DateTime.MinValue.Date)
                 {
                     // Inside the 2891-day window from the first start, software support is offered
                     // when the DSS feature is on. Otherwise the offer falls back to the tier held
@@ -694,7 +694,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
                         }
                         else
                         {
-                            upsellWarranty = expiredwarrantystatus(ELob.Consumer);
+                            upsellWarranty = GetUpsellFromWarrantyBeforeExpiry(ELob.Consumer);
 
                         }
                     }
@@ -715,7 +715,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Handlers
             }
             return upsellWarranty;
         }
-        private string expiredwarrantystatus(ELob eLob)
+        private string GetUpsellFromWarrantyBeforeExpiry(ELob eLob)
         {
             string upsellWarranty = string.Empty;
             try
