@@ -22,11 +22,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics
         private readonly ILogger Logger = LogManager.GetLogger(typeof(HardwareDeviceApi));
 
         ///Constructor 
-        public HardwareDeviceApi(IDiagsHelper processEnumeration, IMessageTracker messageTracker, IMessageRouterManager messageRouterManager, IPluginResolver pluginResolver) :
+        public HardwareDeviceApi(IDiagsHelper diagsHelper, IMessageTracker messageTracker, IMessageRouterManager messageRouterManager, IPluginResolver pluginResolver) :
             base(messageRouterManager)
         {
             MessageTracker = messageTracker;
-            DiagsHelper = processEnumeration;
+            DiagsHelper = diagsHelper;
             PluginResolver = pluginResolver;
         }
 
