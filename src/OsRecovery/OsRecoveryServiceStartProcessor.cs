@@ -94,8 +94,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
             // unregisters itself. Until then, every run asks the service for fresh details.
             if (osRecoverySettings != null && osRecoverySettings.BackUpExists == true)
             {
-                var prePopupNotification = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
-                prePopupNotification.ProcessNotificationAsync(ENotificationName.OsRecoveryBackupCompleted, string.Empty);
+                var notificationManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
+                notificationManager.ProcessNotificationAsync(ENotificationName.OsRecoveryBackupCompleted, string.Empty);
                 DataAccess.SaveAppSettingValue(EUiAppsetting.OsRecoveryBackupNotificationSent.ToString(), "true");
                 var schedulerBackup = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IScheduler)) as IScheduler;
                 schedulerBackup.UnRegisterAsync(EScheulerJobEventName.OsRecoveryBackUpJob.ToString());
@@ -113,8 +113,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
             if (!(this.OsRecoveryProcessor.IsMinimumSpaceAvailable(DataAccess, out minimumValue)))
             {
                 Logger.Info("Push free space Notification as part of Monthly Job");
-                var freeSpacePrePopup = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
-                freeSpacePrePopup.ProcessNotificationAsync(ENotificationName.LowDiskSpace, string.Empty);
+                var notificationManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
+                notificationManager.ProcessNotificationAsync(ENotificationName.LowDiskSpace, string.Empty);
             }
         }
 
@@ -127,8 +127,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
             // The low-space and space-restored jobs alternate: each one unregisters itself and
             // subscribes the other, so only one disk threshold watch is active at a time.
             Logger.Info("Disk space has been increased than the minimum required ,so deleting the free space notification");
-            var freeSpacePrePopup = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
-            freeSpacePrePopup.DeleteNotificationAsync(ENotificationName.LowDiskSpace, string.Empty);
+            var notificationManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
+            notificationManager.DeleteNotificationAsync(ENotificationName.LowDiskSpace, string.Empty);
             var freeSpaceIncreaseScheduler = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IScheduler)) as IScheduler;
             freeSpaceIncreaseScheduler.UnRegisterAsync(EScheulerJobEventName.OsRecoveryFreeSpaceIncreaseJob.ToString());
             OsRecoveryDetails osRecoverySettings = DataAccess.GetOsRecoverySettings();
@@ -145,8 +145,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
         public void OsRecoveryDiskSpaceReducedJob(object sender, EventManagerArgs e)
         {
             Logger.Info("Disk space is less than minimum space required for OsRecovery backup");
-            var freeSpacePrePopup = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
-            freeSpacePrePopup.ProcessNotificationAsync(ENotificationName.LowDiskSpace, string.Empty);
+            var notificationManager = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(INotificationManager)) as INotificationManager;
+            notificationManager.ProcessNotificationAsync(ENotificationName.LowDiskSpace, string.Empty);
             var freeSpaceReduceScheduler = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IScheduler)) as IScheduler;
             freeSpaceReduceScheduler.UnRegisterAsync(EScheulerJobEventName.OsRecoveryFreeSpaceReducedJob.ToString());
             OsRecoveryDetails osRecoverySettings = DataAccess.GetOsRecoverySettings();
@@ -193,8 +193,8 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
                 }
                 else if (settingStatus.Equals(EOsRecoverySetupReq.PartitionSuccess.ToString(), StringComparison.InvariantCultureIgnoreCase))
                 {
-                    ICentralDataStore _cds = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
-                    bool uiBusyStatus = _cds.IsUIBusyAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                    ICentralDataStore centralDataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
+                    bool uiBusyStatus = centralDataStore.IsUIBusyAsync().ConfigureAwait(false).GetAwaiter().GetResult();
                     // The background upgrade is skipped while the UI is busy, so it does not
                     // interfere with user-driven work. It is retried on the next start or call.
                     if (uiBusyStatus)
