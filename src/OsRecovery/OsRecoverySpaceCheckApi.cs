@@ -58,13 +58,13 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
                 {
                     // The "as" cast yields null when the payload is not OsRecoveryDetails, and
                     // that null is handed on to ProcessApiSuccessStatus unchanged.
-                    var os = (message.ResponseData as OsRecoveryDetails);
-                    bool isBlockerNotFound = OsRecoveryProcessor.ProcessApiSuccessStatus(os);
+                    var osRecoveryDetails = (message.ResponseData as OsRecoveryDetails);
+                    bool isBlockerNotFound = OsRecoveryProcessor.ProcessApiSuccessStatus(osRecoveryDetails);
                     // False means a blocker was found, so no settings are sent and the UI gets
                     // code 5002 asking for an install or upgrade.
                     if (isBlockerNotFound)
                     {
-                        OsRecoveryProcessor.SendSettingsResponse(os, EApiMessageId.CheckAndInitializeOsRecovery);
+                        OsRecoveryProcessor.SendSettingsResponse(osRecoveryDetails, EApiMessageId.CheckAndInitializeOsRecovery);
                     }
                     else
                     {

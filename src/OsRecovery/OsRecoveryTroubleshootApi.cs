@@ -57,13 +57,13 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.OsRecovery
                 }
                 else
                 {
-                    var os = (message.ResponseData as OsRecoveryDetails);
-                    bool isBlockerNotFound = OsRecoveryProcessor.ProcessApiSuccessStatus(os);
+                    var osRecoveryDetails = (message.ResponseData as OsRecoveryDetails);
+                    bool isBlockerNotFound = OsRecoveryProcessor.ProcessApiSuccessStatus(osRecoveryDetails);
                     // Only when no blocker is found does the troubleshoot data go out; otherwise
                     // the UI gets code 5002.
                     if (isBlockerNotFound)
                     {
-                        OsRecoveryProcessor.SendTroubleShootResponse(os);
+                        OsRecoveryProcessor.SendTroubleShootResponse(osRecoveryDetails);
                     }
                     else
                     {
