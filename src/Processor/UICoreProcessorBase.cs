@@ -82,15 +82,15 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Processor
             try
             {
                 Logger.Info(">> " + nameof(SaveSeedValueForNonAdminUser));
-                var PolicyProcessor = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IPolicyManager)) as IPolicyManager;
-                if (PolicyProcessor == null)
+                var policyManager = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IPolicyManager)) as IPolicyManager;
+                if (policyManager == null)
                 {
                     Logger.Info("PolicyManager instance is null");
                     return;
                 }
 
                 // No seed is written or cleared unless policy enables Run As Admin at app launch.
-                if (!PolicyProcessor.GetFeatureStateAsync(EFeatureName.RunAsAdmin, ELaunchContext.AppLaunch).ConfigureAwait(false).GetAwaiter().GetResult())
+                if (!policyManager.GetFeatureStateAsync(EFeatureName.RunAsAdmin, ELaunchContext.AppLaunch).ConfigureAwait(false).GetAwaiter().GetResult())
                 {
                     Logger.Info("Run As Admin feature is not enabled, hence no need to write SeedValue in registry.");
                     return;
