@@ -47,11 +47,11 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Security
                     ParamValue = token
                 };
 
-                ICentralDataStore icentraldatastore = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
+                ICentralDataStore centralDataStore = _pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
 
                 // Blocking on the async result keeps this method synchronous. If the store can't
                 // be resolved, installDetails is null.
-                InstallDetails installDetails = icentraldatastore?.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                InstallDetails installDetails = centralDataStore?.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
                 // A null or unknown build falls back to the production key.
                 string serviceProviderKey = GetServiceProviderKey(installDetails?.Build);
                 Dictionary<string, string> requestHeader = new Dictionary<string, string>()
@@ -60,14 +60,14 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Security
                     { "SubClientType", "CONSUMER"}
                 };
 
-                string serialnumber = icentraldatastore?.GetDeviceDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult()?.ServiceTag;
+                string serviceTag = centralDataStore?.GetDeviceDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult()?.ServiceTag;
                 // installDetails.Version is read without a null check, so a missing store ends up
                 // in the catch and the method returns false.
                 Dictionary<string, string> configuration = new()
                 {
                     {"ClientVersion" , installDetails.Version},
-                    {"SubClientType", icentraldatastore?.GetSubClientTypeAsync().GetAsyncResult(false).ToString()},
-                    {"DeviceID", serialnumber}
+                    {"SubClientType", centralDataStore?.GetSubClientTypeAsync().GetAsyncResult(false).ToString()},
+                    {"DeviceID", serviceTag}
                 };
                 string result = _restClient.PerformAction<SecurityTokenRequest, string>(EHttpRestVerb.POST, securityTokenUrl, requestHeader, securityTokenRequest, configuration, out string error);
                 if (result != null)
