@@ -387,13 +387,13 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.SoftwareDiagnostics
         /// <summary>
         /// Gets Message tracker key
         /// </summary>
-        /// <param name="responseId">Response Id</param>
+        /// <param name="messageIdText">Response Id</param>
         /// <returns>Returns Message tracker key enum</returns>
-        private static EMessageTrackerkey GetMessageTrackerkey(string responseId)
+        private static EMessageTrackerkey GetMessageTrackerkey(string messageIdText)
         {
             // Maps a message id to the key used in the message tracker; ids that do not parse or
             // are not listed map to CleanFiles.
-            EApiMessageId? messageId = GetSreMessageId(responseId);
+            EApiMessageId? messageId = GetSreMessageId(messageIdText);
             EMessageTrackerkey eMessageTrackerkey = EMessageTrackerkey.CleanFiles;
 
             // Both checks test the same condition.
