@@ -84,15 +84,15 @@ namespace Torritix.DordeTor.Client.Plugin.UIAgent.Handlers
             if (canSendMessageToMigratePlugin == true)
             {
                 //this will only trigger Migration Plugin , Call Launch UI mode directly for UI Launch  
-                string messageId = Guid.NewGuid().ToString();
-                HandlerUtilities.AddJobDetails(messageId, EApiMessageId.LaunchCDMUI);
+                string requestId = Guid.NewGuid().ToString();
+                HandlerUtilities.AddJobDetails(requestId, EApiMessageId.LaunchCDMUI);
 
                 var task = (PluginResolver.GetExternalPlugin(
                                UIPlugin.UIAgent,
                                typeof(IDataMigration),
                                 EServiceType.SelfHost) as IDataMigration).InitializeMigrationAsync(new RequestDetails
                                 {
-                                    RequestId = messageId,
+                                    RequestId = requestId,
                                     ScanSource = EScanSource.Startup
                                 });
 
