@@ -190,17 +190,17 @@ public static class UiPluginHelper
                 // redirection message, so the UI receives them in that order.
                 if (IsRunAllCancelled)
                 {
-                    BaseModel navigateToDashboardActionMsg = FormBaseModelReponseToUI(UIAgentCommandMapping.SoftwareScanCancelCompleteHandler);
-                    messageRouterManager.SendMessageToExternalClient(navigateToDashboardActionMsg);
+                    BaseModel cancelCompleteMessage = FormBaseModelReponseToUI(UIAgentCommandMapping.SoftwareScanCancelCompleteHandler);
+                    messageRouterManager.SendMessageToExternalClient(cancelCompleteMessage);
                 }
-                BaseModel hardwareDiagsRedirectionHandler = FormBaseModelReponseToUI(UIPluginCommandTable.HardwareRedirectionHandler);
-                hardwareDiagsRedirectionHandler.MessageHeader.Message.Add(ERedirectToPage.Page.ToString(), alertFlowStatus.Page);
+                BaseModel redirectionMessage = FormBaseModelReponseToUI(UIPluginCommandTable.HardwareRedirectionHandler);
+                redirectionMessage.MessageHeader.Message.Add(ERedirectToPage.Page.ToString(), alertFlowStatus.Page);
 
                 BaseModel initExtensionMessageResponse = initExtensionHelper.ConstructInitExtensionMessage(messageRouterManager, alertFlowStatus, setHWRunAll);
                 // The init-extension payload can be null; a null value is then stored under the
                 // Data key.
-                hardwareDiagsRedirectionHandler.MessageHeader.Message.Add(ERedirectToPage.Data.ToString(), initExtensionMessageResponse?.MessageHeader.Message);
-                messageRouterManager.SendMessageToExternalClient(hardwareDiagsRedirectionHandler);
+                redirectionMessage.MessageHeader.Message.Add(ERedirectToPage.Data.ToString(), initExtensionMessageResponse?.MessageHeader.Message);
+                messageRouterManager.SendMessageToExternalClient(redirectionMessage);
                 Logger.Info("InitExtension Sent");
             }
         }
@@ -339,7 +339,7 @@ public static class UiPluginHelper
     public static bool IsSystemStateFree(IPluginResolver pluginResolver, EOperationType eOperationType)
     {
         Logger.Info("IsSystemStateFree Method called");
-        bool result = true; // true means free status
+        bool isSystemFree = true; // true means free status
 
         ICentralDataStore centralDataStore = pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
 
@@ -364,7 +364,7 @@ public static class UiPluginHelper
                 ))
                 {
                     Logger.Info("Hit - For Context type USER or Driver Install is in progress & Launch context is system");
-                    result = false; // system is busy; cannot trigger new operation
+                    isSystemFree = false; // system is busy; cannot trigger new operation
                 }
                 else if (stateInfo.Any(item => item.Context == ELaunchContext.System))
                 {
@@ -374,9 +374,9 @@ public static class UiPluginHelper
             }
 
             // Save the new state if the system is free & event preference is not default
-            if (result && eOperationType != EOperationType.None)
+            if (isSystemFree && eOperationType != EOperationType.None)
             {
-                Logger.Info("Saving the current app state" + result + "returned true");
+                Logger.Info("Saving the current app state" + isSystemFree + "returned true");
                 // The save is not awaited, so the state is written in the background while the
                 // method returns.
                 centralDataStore?.SaveCurrentAppStateAsync(new StateInfo
@@ -388,7 +388,7 @@ public static class UiPluginHelper
                     OperationType = eOperationType,
                 });
             }
-            return result;
+            return isSystemFree;
         }
         catch (Exception ex)
         {
@@ -763,7 +763,7 @@ public static class UiPluginHelper
                 // CurrentBrowserName is kept for later requests so that a second instance can
                 // report which browser is connected.
                 launchArgs.ConnectedBrowser = CurrentBrowserName = connectedBrowser;
-                string resp = GetLaunchArguments(new ClientRequest()
+                string launchArgumentsResponse = GetLaunchArguments(new ClientRequest()
                 {
                     RequestArguments = new List<Arguments>()
                     {
@@ -775,21 +775,21 @@ public static class UiPluginHelper
                     }
                 }, isBrowserSupported);
 
-                Logger.Info($"Response from GetLaunchArguments, length {resp?.Length}");
+                Logger.Info($"Response from GetLaunchArguments, length {launchArgumentsResponse?.Length}");
                 // GetLaunchArguments returns error strings instead of throwing. These two values
                 // are passed back to the caller through errorType, and the other values are
                 // deserialized as JSON.
-                if (resp == "Error: API Call Error" || resp == "Error: invalid Request")
+                if (launchArgumentsResponse == "Error: API Call Error" || launchArgumentsResponse == "Error: invalid Request")
                 {
-                    Logger.Error($"Error occured in loading the get launch args with error as  {resp}");
-                    errorType = resp;
+                    Logger.Error($"Error occured in loading the get launch args with error as  {launchArgumentsResponse}");
+                    errorType = launchArgumentsResponse;
                     return launchArgs;
                 }
 
                 // The version is read again after SetLaunchArgs, so the installed version
                 // overrides the value in the deserialized arguments.
-                LaunchArgs serializedLaunchArgs = JsonSerializer.Deserialize<LaunchArgs>(resp);
-                launchArgs.SetLaunchArgs(serializedLaunchArgs);
+                LaunchArgs deserializedLaunchArgs = JsonSerializer.Deserialize<LaunchArgs>(launchArgumentsResponse);
+                launchArgs.SetLaunchArgs(deserializedLaunchArgs);
 
                 launchArgs.Version = centralDataStore.GetInstallDetailsAsync().GetAsyncResult(false).Version;
                 launchArgs.SessionId = Utilities.CreateGuid.GenerateSessionId(Utilities.CreateGuid.SessionIdKey.PluginSession);
@@ -895,8 +895,8 @@ public static class UiPluginHelper
                     }
                 }
 
-                var src = LaunchAguments.GetClientSource(requestMessage);
-                var session = messageRouterManager.GetClientSession(src);
+                var clientSource = LaunchAguments.GetClientSource(requestMessage);
+                var session = messageRouterManager.GetClientSession(clientSource);
 
                 if (isBrowser)
                 {
@@ -911,7 +911,7 @@ public static class UiPluginHelper
                     WSSServer.OnWebSocketDisconnected -= WSSServer_OnWebSocketDisconnected;
                     WSSServer.OnWebSocketDisconnected += WSSServer_OnWebSocketDisconnected;
                     
-                    return LaunchAguments.GetLaunchArguments(src, WSSServer.WSSPort.ToString(), "", session.ToString());
+                    return LaunchAguments.GetLaunchArguments(clientSource, WSSServer.WSSPort.ToString(), "", session.ToString());
                 }
 
                 InstallDetails installDetails = (pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore).GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
@@ -943,7 +943,7 @@ public static class UiPluginHelper
                 var certPfxPath = pfxFile != null && pfxFile.Length > 0 ? pfxFile[0] : string.Empty;
                 Logger.Info($"GetLaunchArgumentsAsync - CertificatePath : {certPfxPath}");
 
-                return LaunchAguments.GetLaunchArguments(src, WSSServer.WSSPort.ToString(), new X509Certificate2(certPfxPath).Thumbprint, session.ToString());
+                return LaunchAguments.GetLaunchArguments(clientSource, WSSServer.WSSPort.ToString(), new X509Certificate2(certPfxPath).Thumbprint, session.ToString());
             }
             Logger.Info($"GetLaunchArgumentsAsync - ClientRequest/arguments not provided");
         }
@@ -1081,9 +1081,9 @@ public static class UiPluginHelper
         var policyManager = pluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(IPolicyManager)) as IPolicyManager;
         // The policy time interval defaults to 15. A value that cannot be parsed turns into 0, not
         // 15, because TryParse writes 0 when it fails.
-        int defaultTimeInterval = 15;
-        object timeInterval = policyManager.GetFeatureSettingsAsync(EFeatureSettingKeys.TimeInterval, ELaunchContext.User).GetAsyncResult(false) ?? defaultTimeInterval;
-        Int32.TryParse(Convert.ToString(timeInterval), out defaultTimeInterval);
+        int allowedPreviousOtpCount = 15;
+        object timeInterval = policyManager.GetFeatureSettingsAsync(EFeatureSettingKeys.TimeInterval, ELaunchContext.User).GetAsyncResult(false) ?? allowedPreviousOtpCount;
+        Int32.TryParse(Convert.ToString(timeInterval), out allowedPreviousOtpCount);
 
         string sharedSecret = UIPlugin.DependencyContainer.GetService<IRegistryUtility>().GetPropertyValue("RegKey", "SOFTWARE\\TORRITIX\\DordeTorAgent\\Profile");
         
@@ -1099,7 +1099,7 @@ public static class UiPluginHelper
         var totp = new Totp(Encoding.ASCII.GetBytes(sharedSecret), 60, OtpHashMode.Sha512, 6, null);
         // Earlier codes inside the policy interval are also accepted, so a code stays valid for a
         // while after its step ends.
-        isValid = totp.IsTotpMatchingAnyPreviousOtps(passCode.ToString(), defaultTimeInterval);
+        isValid = totp.IsTotpMatchingAnyPreviousOtps(passCode.ToString(), allowedPreviousOtpCount);
 
         Logger.Info($"IsTempAdminSessionValid status - {isValid}");
         return isValid;
