@@ -22,7 +22,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.WebServer
         public void ConfigureServices(IServiceCollection services)
         {
             // List of allowed url from which server allow request
-            var SANextGenUrl = new[] { $"https://{new Uri(WebServerHelper.GetSANextGenUrl).Host}" };
+            var allowedOrigins = new[] { $"https://{new Uri(WebServerHelper.GetSANextGenUrl).Host}" };
 
             services.AddCors(options => {
                 options.AddDefaultPolicy(builder =>
@@ -30,12 +30,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.WebServer
                     // The default policy and EnableAllPolicy are the same. The pipeline uses
                     // EnableAllPolicy, and [EnableCors] with no name on the controller uses the
                     // default one.
-                    builder.WithOrigins(SANextGenUrl);
+                    builder.WithOrigins(allowedOrigins);
                     builder.AllowAnyMethod();
                 });
                 options.AddPolicy("EnableAllPolicy", builder =>
                 {
-                    builder.WithOrigins(SANextGenUrl);
+                    builder.WithOrigins(allowedOrigins);
                     builder.AllowAnyMethod();
                 });
             });
