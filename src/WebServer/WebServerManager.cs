@@ -48,7 +48,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.WebServer
                 // A second call while a host exists does nothing and still returns true.
                 if (_webhost == null)
                 {
-                    var host = CreateWebHostBuilder(5700);
+                    var host = CreateWebHost(5700);
                     // Blocks the calling thread until Kestrel is listening. If binding the port
                     // fails, the unstarted host is disposed and _webhost stays null, so a later
                     // start tries again.
@@ -110,7 +110,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.WebServer
         /// </summary>
         /// <param name="port">port no where webserver listen </param>
         /// <returns>New instance of IWebHost</returns>
-        private static IWebHost CreateWebHostBuilder(int port)
+        private static IWebHost CreateWebHost(int port)
         {
             return WebHost.CreateDefaultBuilder()
                     .UseKestrel() //configure kestrel server
