@@ -103,13 +103,12 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.History
                 var value = DriveInformation.SizeSuffix(Convert.ToInt64(s.DataTransferred), 2);
                 s.DataTransferred = value.Size + value.Suffix;
             });
-            var dataList = list;
             // An empty list is returned unchanged since there is nothing to format.
-            if (dataList == null || dataList?.Count == 0)
+            if (list == null || list?.Count == 0)
             {
                 return list;
             }
-            dataList.ToList().ForEach(s =>
+            list.ToList().ForEach(s =>
             {
                 var value = DriveInformation.SizeSuffix(Convert.ToInt64(s.AlreadyExistingDataInBytes), 2);
                 s.AlreadyExistingDataInBytes = value.Size + value.Suffix;
