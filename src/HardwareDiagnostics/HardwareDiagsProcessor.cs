@@ -118,8 +118,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics
             // The language may be null or empty here. Unlike the BSOD path, there is no en-US
             // fallback.
             var language = dataStore.GetAppSettingsValueAsync(EAppSetting.LastUsedCulture).ConfigureAwait(false).GetAwaiter().GetResult();
-            var messageId = Guid.NewGuid();
-            var requestId = messageId.ToString();
+            var requestId = Guid.NewGuid().ToString();
             // The job is registered under the same id that is sent in RequestDetails, so responses
             // can be matched to it.
             HandlerUtilities.AddJobDetails(requestId, EApiMessageId.SystemInfo);
@@ -470,11 +469,10 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.HardwareDiagnostics
                 caseDetails = caseDetails.Where(x => Convert.ToInt64(x.ClosedOn) == 0).OrderByDescending(x => (Convert.ToInt64(x.LastUpdatedOn).ConvertToSystemDateTimeFromUnixTimeStamp())).ToList();
                 if (caseDetails.Count != 0)
                 {
-                    List<CaseDetails> latestCase = new()
+                    return new()
                     {
                         caseDetails.First()
                     };
-                    return latestCase;
                 }
                 else
                 {
