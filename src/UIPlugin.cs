@@ -348,7 +348,7 @@ namespace Torritix.DordeTor.Client.Plugin.UICore
 
             // The loop body never reads the element, so the count alone matters. For example, two
             // CDM warranties send the banner response twice and one sends it once.
-            foreach (var _ in cdmEntitlement)
+            foreach (var entitlement in cdmEntitlement)
             {
                 var centralDataStore = PluginResolver.GetInternalPlugin(UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
                 var warranty = PluginResolver.GetInternalPlugin(UIAgent, typeof(IWarranty)) as IWarranty;
