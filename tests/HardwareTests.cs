@@ -1,7 +1,9 @@
 using System.Text.Json;
+using Microsoft.Extensions.DependencyInjection;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.DomainModel.DriverUpdate;
+using Torritix.DordeTor.Client.DriverProcessor;
 using Torritix.DordeTor.Client.Host;
 using Torritix.DordeTor.Client.Plugin.UICore;
 using Xunit;
@@ -399,6 +401,24 @@ namespace UICore.Tests
             Assert.NotNull(_plugin.Receive("DriversDownload", "DriverInstallStatus", m => Message(m).GetProperty("IsDownloadCompleted").GetBoolean()));
             var summary = SendAndReceive("UIHomePage", "SogSummary", null, "UIHomePage", "SogSummary", m => m.GetProperty("MetaData").GetProperty("MessageType").GetString() != "ACK");
             Assert.Equal("2", Message(summary).GetProperty("HistorySummary").GetProperty("UpdatesInstalledCount").GetProperty("Optimized").GetString());
+        }
+
+        [Fact]
+        public void InstallWhileTheServiceIsBusyIsRefusedAndKeepsTheRunningInstallsList()
+        {
+            var processor = UIPlugin.DependencyContainer.GetService<IDriverProcessor>();
+            var running = processor.DriverInstallList;
+            Store.SaveCurrentAppStateAsync(new StateInfo { Context = ELaunchContext.System, CurrentOwner = EScanSource.Service, OperationType = EOperationType.DriverInstall, IsServiceBusy = true }).Wait();
+            try
+            {
+                var reply = SendAndReceive("DriversDownload", "Install", new { driverFiles = "[{\"DriverID\":\"D9\"}]" }, "DriversDownload", "DriverInstallStatus");
+                Assert.Equal("AgentAlreadyProcessingRequest", Header(reply).GetProperty("ErrorDetails").GetProperty("ErrorNumber").GetString());
+                Assert.Same(running, processor.DriverInstallList);
+            }
+            finally
+            {
+                Store.RemoveCurrentAppStateAsync(EOperationType.DriverInstall, EScanSource.Service).Wait();
+            }
         }
 
         [Fact]

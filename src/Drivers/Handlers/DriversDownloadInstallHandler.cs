@@ -1,4 +1,4 @@
-using Torritix.DordeTor.Client.AgentContracts;
+﻿using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.DomainModel.DriverUpdate;
 using Torritix.DordeTor.Client.DriverProcessor;
@@ -65,16 +65,14 @@ namespace Torritix.DordeTor.Client.Plugin.UICore.Drivers.Handlers
                 // below.
                 string driverInstallData = message.MessageHeader.Message[nameof(EDriversDownload.driverFiles)].ToString();
                 ICentralDataStore centralDataStore = PluginResolver.GetInternalPlugin(UIPlugin.UIAgent, typeof(ICentralDataStore)) as ICentralDataStore;
-                // Both checks run before the payload is parsed, so a busy agent still gets its
-                // install list replaced on the next line.
                 bool isReadyForScan = DriverProcessor.PrecheckForScan(centralDataStore, UIPlugin.UIAgent, EServiceType.DriverPlugin);
                 bool isProcessingAllowed = DriverProcessor.CanProcessRequest(centralDataStore, EDriverOperationCategory.DriverInstall);
                 List<DriverFile> driverFilesList = JsonSerializer.Deserialize<List<DriverFile>>(driverInstallData);
-                // The install list is stored on the processor even when the request is then
-                // rejected as busy.
-                DriverProcessor.DriverInstallList = driverFilesList;
                 if (isReadyForScan && isProcessingAllowed)
                 {
+                    // Only an accepted request replaces the install list; a busy refusal leaves the
+                    // running install's list alone.
+                    DriverProcessor.DriverInstallList = driverFilesList;
 
                     EScanSource scansource = UiPluginHelper.GetScansource(message);
                     UIConstants.SourceOfScan = scansource;
