@@ -409,6 +409,17 @@ namespace UICore.Tests
             Assert.NotNull(command == "CloseApplications" ? _plugin.Receive("PreCheckUI", "CloseApplicationsResponse", m => !IsAck(m)) : _plugin.Receive("PreCheckUI", "PreCheckStatus", IsPreCheckSuccess));
         }
 
+        [Theory]
+        [InlineData("TrustNetwork", "PreCheckStatus")]
+        [InlineData("CloseApplications", "CloseApplicationsResponse")]
+        public void PreCheckRequestsWithoutAnAckAreStillAnswered(string command, string answer)
+        {
+            MigrationStartIsAcknowledgedAndAnswersThePreCheck();
+            _plugin.Clear();
+            _plugin.Send("PreCheckUI", command, ackRequired: false);
+            Assert.NotNull(_plugin.Receive("PreCheckUI", answer));
+        }
+
         [Fact]
         public void CloseApplicationsResponseIsOnlyAcknowledged()
         {

@@ -77,11 +77,11 @@ namespace UICore.Tests
         /// <summary>
         /// Sends a UI message as JSON over the WebSocket, with the session signature unless another is given.
         /// </summary>
-        public void Send(string messageId, string command, object message = null, string sessionSignature = null)
+        public void Send(string messageId, string command, object message = null, string sessionSignature = null, bool ackRequired = true)
         {
             var model = new
             {
-                MetaData = new { Source = "UI", Target = "UIService", SessionSignature = sessionSignature ?? SessionSignature, SequenceNumber = Interlocked.Increment(ref _sequenceNumber), MessageType = "Request", AckRequired = true, Version = "1.0.0" },
+                MetaData = new { Source = "UI", Target = "UIService", SessionSignature = sessionSignature ?? SessionSignature, SequenceNumber = Interlocked.Increment(ref _sequenceNumber), MessageType = "Request", AckRequired = ackRequired, Version = "1.0.0" },
                 MessageHeader = new { MessageID = messageId, Command = command, Message = message ?? new { }, Progress = new { }, Status = true }
             };
             var bytes = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(model));

@@ -44,31 +44,28 @@ namespace Torritix.DordeTor.Client.UIAgent.Handlers
                 _logger.Info("CloseApplications: " + message.MessageHeader.MessageID + " " + message.MessageHeader.Command);
                 if (message.MetaData.AckRequired)
                 {
-                    // Here the ack, job registration and plugin call all sit inside the
-                    // AckRequired check, so a message without AckRequired is logged and otherwise
-                    // ignored.
                     SendAckMessageToExternalClient(message);
                     _logger.Info(string.Format("Acknowledge send for Message for UI: {0} and Command: {1}", message.MessageHeader.MessageID, message.MessageHeader.Command));
-                    // A new GUID per request keeps each close-applications job separately tracked.
-                    string requestId = Guid.NewGuid().ToString();
-                    HandlerUtilities.AddJobDetails(requestId, apiMessageId: EApiMessageId.CloseApplicationForDataMigration);
-                    RequestDetails requestDetails = new RequestDetails
-                    {
-                        RequestId = requestId,
-                        ScanSource = EScanSource.module
-                    };
-                    // A null plugin from the "as" cast throws NullReferenceException on the method
-                    // call and is handled by the catch as a generic failure.
-                    var task = (PluginResolver.GetExternalPlugin(
-                                UIPlugin.UIAgent,
-                                typeof(IDataMigration),
-                                EServiceType.PreInstall
-                                ) as IDataMigration)
-                                .InitiateClosingApplicationsAsync(requestDetails);
-                    // The returned task is not awaited; this logs whether it had already finished,
-                    // and later faults do not reach the catch.
-                    _logger.Info($"Successfully Send message to data migration plugin {task.IsCompleted}");
                 }
+                // A new GUID per request keeps each close-applications job separately tracked.
+                string requestId = Guid.NewGuid().ToString();
+                HandlerUtilities.AddJobDetails(requestId, apiMessageId: EApiMessageId.CloseApplicationForDataMigration);
+                RequestDetails requestDetails = new RequestDetails
+                {
+                    RequestId = requestId,
+                    ScanSource = EScanSource.module
+                };
+                // A null plugin from the "as" cast throws NullReferenceException on the method
+                // call and is handled by the catch as a generic failure.
+                var task = (PluginResolver.GetExternalPlugin(
+                            UIPlugin.UIAgent,
+                            typeof(IDataMigration),
+                            EServiceType.PreInstall
+                            ) as IDataMigration)
+                            .InitiateClosingApplicationsAsync(requestDetails);
+                // The returned task is not awaited; this logs whether it had already finished,
+                // and later faults do not reach the catch.
+                _logger.Info($"Successfully Send message to data migration plugin {task.IsCompleted}");
 
             }
             catch (Exception exception)

@@ -50,36 +50,33 @@ namespace Torritix.DordeTor.Client.UIAgent.Handlers
                 Logger.Info($"TrustNetwork: " +
                      $"{message.MessageHeader.MessageID} " +
                      $"{message.MessageHeader.Command}");
-                // All work is inside this check, so a message that does not ask for an
-                // acknowledgement is logged and then ignored, and no trust-network check is
-                // started.
                 if (message.MetaData.AckRequired)
                 {
                     this.SendAckMessageToExternalClient(message);
                     Logger.Info($"Acknowledge send for Message: {message.MessageHeader.MessageID}" +
                         $" and Command: {message.MessageHeader.Command}");
-                    //this will only trigger Migration Plugin , Call Launch UI mode directly for UI Launch  
-                    string requestId = Guid.NewGuid().ToString();
-                    // The job is recorded under the fresh request id before the plugin call, so
-                    // that a response arriving for that id can be matched to the LaunchCDMUI job.
-                    HandlerUtilities.AddJobDetails(requestId, EApiMessageId.LaunchCDMUI);
-
-                    // The task is not awaited, and a failure inside it does not reach the catch
-                    // below. If the resolver returns something that is not IDataMigration, the
-                    // cast gives null and the call throws here.
-                    var task = (PluginResolver.GetExternalPlugin(
-                                   UIPlugin.UIAgent,
-                                   typeof(IDataMigration),
-                                    EServiceType.SelfHost) as IDataMigration).InitiateTrustNetworkAsync(new RequestDetails
-                                    {
-                                        RequestId = requestId,
-                                        ScanSource = EScanSource.Startup
-                                    });
-
-                    // IsCompleted is normally false at this point, because the call has only been
-                    // started.
-                    Logger.Info($"Successfully Send message to data migration plugin {task.IsCompleted}");
                 }
+                //this will only trigger Migration Plugin , Call Launch UI mode directly for UI Launch  
+                string requestId = Guid.NewGuid().ToString();
+                // The job is recorded under the fresh request id before the plugin call, so
+                // that a response arriving for that id can be matched to the LaunchCDMUI job.
+                HandlerUtilities.AddJobDetails(requestId, EApiMessageId.LaunchCDMUI);
+
+                // The task is not awaited, and a failure inside it does not reach the catch
+                // below. If the resolver returns something that is not IDataMigration, the
+                // cast gives null and the call throws here.
+                var task = (PluginResolver.GetExternalPlugin(
+                               UIPlugin.UIAgent,
+                               typeof(IDataMigration),
+                                EServiceType.SelfHost) as IDataMigration).InitiateTrustNetworkAsync(new RequestDetails
+                                {
+                                    RequestId = requestId,
+                                    ScanSource = EScanSource.Startup
+                                });
+
+                // IsCompleted is normally false at this point, because the call has only been
+                // started.
+                Logger.Info($"Successfully Send message to data migration plugin {task.IsCompleted}");
             }
             catch (Exception ex)
             {
