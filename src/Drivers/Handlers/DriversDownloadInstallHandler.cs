@@ -1,4 +1,4 @@
-﻿using Torritix.DordeTor.Client.AgentContracts;
+using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.DomainModel.DriverUpdate;
 using Torritix.DordeTor.Client.DriverProcessor;
